@@ -1,0 +1,6 @@
+namespace SeeYouStructure
+{
+	public class CurveFit
+	{
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace SeeYouStructure
+{
+	public class BaseSettings : ISettings
+	{
+		public void Changed()
+		{
+			this.Change(this);
+		}
+
+		public event ChangingHandler Change;
+		public virtual void SetDefault()
+		{
+			throw new NotImplementedException();
+		}
+
+		public virtual object Member(string member)
+		{
+			return this.GetType().GetProperty(member).GetValue(this, (object[])null);
+		}
+
+		public virtual object Member(string member, object target)
+		{
+			object member2;
+			if ((member2 = this.Member(member)) != null)
+			{
+				return member2;
+			}
+			return target;
+		}
+	}
+}

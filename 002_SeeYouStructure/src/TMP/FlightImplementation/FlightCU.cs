@@ -1,0 +1,1423 @@
+using System;
+using System.Globalization;
+
+namespace SeeYouStructure.FlightImplementation
+{
+	public class FlightCU : Flight, IFlightCU, IFlight, ISettingsClient
+	{
+		public FixData Parameters { get; set; }
+
+		public ITaskCU TaskItem { get; set; }
+
+		public IEtap EtapItem { get; set; }
+
+		public IPolar PolarItem { get; set; }
+
+		public bool Event { get; set; }
+
+		public IFixCU Takeoff { get; set; }
+
+		public IFixCU Landing { get; set; }
+
+		public IFixCU MinFix { get; set; }
+
+		public IFixCU MaxFix { get; set; }
+
+		public IFixCU DifFix { get; set; }
+
+		public IFixCU SelFix { get; set; }
+
+		public double VarioAverage { get; set; }
+
+		public double VarioAbsolute { get; set; }
+
+		public double VarioSq2 { get; set; }
+
+		public double MaxAltGain { get; set; }
+
+		public double AptPressure { get; set; }
+
+		public double AptElevation { get; set; }
+
+		public double AvgGsp { get; set; }
+
+		public double AltCorr { get; set; }
+
+		public double QnhOffset { get; set; }
+
+		public double AltOffset { get; set; }
+
+		public double OldAltOffset { get; set; }
+
+		public int SynTime { get; set; }
+
+		public int TimeOffset { get; set; }
+
+		public int OldTimeOffset { get; set; }
+
+		public int TimeZoneOffset { get; set; }
+
+		public int Sunset { get; set; }
+
+		public int Sunrise { get; set; }
+
+		public int EngineTime { get; set; }
+
+		public bool PureGlider { get; set; }
+
+		public bool BeginEqualTakeOff { get; set; }
+
+		private int soaringBegin;
+		private int soaringEnd;
+		private int selfSoaringBegin;
+		private int selfSoaringEnd;
+		private int bundesBegin;
+		private int bundesEnd;
+
+		public int SoaringBegin
+		{
+			get
+			{
+				if (soaringBegin == -1 || soaringEnd < soaringBegin)
+				{
+					soaringBegin = Takeoff.Index;
+					soaringEnd = Takeoff.Index;
+					int si = soaringBegin;
+					int ei = -1;
+					for (int i = Takeoff.Index; i <= Landing.Index; i++)
+					{
+						if (((IFixCU)Fixes[i]).Status.Contains(FixMode.NoSoaring))
+						{
+							if (ei == -1)
+							{
+								ei = i;
+								if (Fixes[ei].UtcTime - Fixes[si].UtcTime > Fixes[soaringEnd].UtcTime - Fixes[soaringBegin].UtcTime)
+								{
+									soaringBegin = si;
+									soaringEnd = ei;
+								}
+								si = -1;
+							}
+						}
+						else
+						{
+							if (si == -1)
+							{
+								si = i;
+								ei = -1;
+							}
+						}
+					}
+					if (ei == -1)
+					{
+						ei = Landing.Index;
+						if (Fixes[ei].UtcTime - Fixes[si].UtcTime > Fixes[soaringEnd].UtcTime - Fixes[soaringBegin].UtcTime)
+						{
+							soaringBegin = si;
+							soaringEnd = ei;
+						}
+					}
+					selfSoaringBegin = soaringBegin;
+					selfSoaringEnd = soaringEnd;
+				}
+				return soaringBegin;
+			}
+			set { soaringBegin = value; }
+		}
+
+		public int SoaringEnd
+		{
+			get
+			{
+				if (soaringEnd == -1)
+				{
+					soaringBegin = SoaringBegin;
+				}
+				return soaringEnd;
+			}
+			set { soaringEnd = value; }
+		}
+
+		public int BundesBegin
+		{
+			get
+			{
+				if (bundesBegin == -1 || bundesEnd < bundesBegin)
+				{
+					bundesBegin = -1;
+					bundesEnd = -1;
+					double bestAlt = 2147483647;
+					for (int i = Takeoff.Index; i <= Landing.Index; i++)
+					{
+						if (((IFixCU)Fixes[i]).Status.Contains(FixMode.NoSoaring))
+						{
+							if (bundesEnd > 0)
+								break;
+							bestAlt = 2147483647;
+							bundesBegin = -1;
+							continue;
+						}
+						if (bundesBegin < 0)
+						{
+							bundesBegin = i;
+						}
+						if (Fixes[i].Altitude < bestAlt)
+						{
+							bestAlt = Fixes[i].Altitude;
+						}
+						if (Fixes[i].Altitude - bestAlt >= 100 || bundesEnd >= 0)
+						{
+							bundesEnd = i;
+						}
+					}
+				}
+				return bundesBegin;
+			}
+			set { bundesBegin = value; }
+		}
+
+		public int BundesEnd
+		{
+			get
+			{
+				if (bundesEnd == -1)
+				{
+					bundesBegin = BundesBegin;
+				}
+				return bundesEnd;
+			}
+			set { bundesEnd = value; }
+		}
+
+		public int AltGainBegin { get; set; }
+
+		public int AltGainEnd { get; set; }
+
+		public int AltGainSi { get; set; }
+
+		public int AltGainEi { get; set; }
+
+		public IWindContainer WindContainerRef { get; set; }
+
+		public IVm2Container Vm2ContainerRef { get; set; }
+
+		private AutoAlt flightAutoAlt;
+
+		private int StatMinCirc;
+		private int StatMinDist;
+
+
+		public void ReloadSettings(ISettings sender)
+		{
+			ISettings setting = sender;
+			switch (sender.GetType().Name)
+			{
+				case "StatisticsSettings":
+					StatMinCirc = (int)setting.Member("StatMinCirc", StatMinCirc);
+					StatMinDist = (int)setting.Member("StatMinDist", StatMinDist);
+					break;
+				case "UnitSettings":
+					flightAutoAlt = (AutoAlt)setting.Member("flightAutoAlt", flightAutoAlt);
+					break;
+				default:
+					throw new Exception("Unhandled Change Event");
+			}
+		}
+
+		public void SetDefaultSettings()
+		{
+			StatMinCirc = 45;
+			StatMinDist = 200;
+			flightAutoAlt = AutoAlt.Qnh;
+		}
+
+		public FlightCU()
+		{
+			TaskItem = new TaskCU();
+			PolarItem = new SeeYouStructure.PolarImplementation.Polar();
+			WindContainerRef = null;
+			SetDefaultSettings();
+		}
+
+		public override IFixUtc NewFix()
+		{
+			return new SeeYouStructure.FixImplementation.FixCU();
+		}
+
+		public override IFixUtc NewFix(IFixUtc fix)
+		{
+			IFixCU newFix = (IFixCU)NewFix();
+			newFix.Assign((IFixCU)fix);
+			return newFix;
+		}
+
+		public override void Reset()
+		{
+			AptElevation = -16384;
+			BundesEnd = BundesBegin = SoaringEnd = SoaringBegin = -1;
+			Parameters = FixData.Time | FixData.Lat | FixData.Lon | FixData.AirAlt | FixData.GpsAlt;
+		}
+
+		public override void Load()
+		{
+			base.Load();
+			this.Calculate();
+			this.TaskItem.Load(this);
+		}
+
+		/// <summary>
+		/// Performs all available calculations for the task.
+		/// If the calculation fails an exception is thrown.
+		/// </summary>
+		public void Calculate()
+		{
+			this.Init();
+			if (Fixes.Count == 0)
+			{
+				throw new Exception("Flight file is empty!");
+			}
+			this.GspTrk();
+			this.Vario();
+			this.Status();
+			this.TkfLnd();
+			this.Engine();
+			this.Offset();
+			this.Takeoff.UtcTime += TimeZoneOffset;
+			this.Landing.UtcTime += TimeZoneOffset;
+			foreach (IFixCU fix in Fixes)
+			{
+				fix.UtcTime += TimeZoneOffset;
+			}
+			this.Netto();
+			this.MinMax();
+			this.Sun();
+		}
+
+		public void Offset()
+		{
+			if (Vm2ContainerRef == null)
+			{
+				return;
+			}
+			IFixCU point;
+			if (Takeoff.Altitude - Landing.Altitude > 100)
+			{
+				point = Landing;
+			}
+			else
+			{
+				point = Takeoff;
+			}
+			QnhOffset = 0;
+			int alt = (int)Vm2ContainerRef.GetAltAt(point.Longitude, point.Latitude);
+			if (alt.HasValue())
+			{
+				QnhOffset = alt - point.Altitude;
+			}
+			if (AptElevation.HasValue())
+			{
+				QnhOffset = AptElevation - point.Altitude;
+			}
+			switch (flightAutoAlt)
+			{
+				case AutoAlt.Qnh:
+					AltOffset = QnhOffset;
+					break;
+				case AutoAlt.Qfe:
+					AltOffset = -point.Altitude;
+					break;
+			}
+			if (AptElevation.HasValue())
+			{
+				CorrectAltitude(AptPressure, AptElevation);
+			}
+			else
+			{
+				CorrectAltitude(AptPressure, alt);
+			}
+			AptPressure = -1;
+		}
+
+		public void Engine()
+		{
+			if (PureGlider || MinFix.ENL >= MaxFix.ENL)
+				return;
+
+			int stepWidth = 7;
+
+			int[] hist = new int[100];
+			double gSpeed = 0, gelmSum = 0;
+
+			for (int actualFix = 0; actualFix <= 99; actualFix++)
+				hist[actualFix] = 0;
+
+			double negSpan = Math.Max(Math.Round(MaxFix.ENL / (double)100), stepWidth);
+
+			IFixCU fix = (IFixCU)Fixes[0], helpFix = (IFixCU)Fixes[0];
+
+			for (int actualFix = Takeoff.Index; actualFix <= Landing.Index; actualFix++)
+			{
+				IFixCU LFix = fix;
+				fix = helpFix;
+				if (actualFix < Fixes.Count - 1)
+				{
+					helpFix = (IFixCU)Fixes[actualFix + 1];
+				}
+				double helpTime = fix.UtcTime - LFix.UtcTime;
+				double nextTime = helpFix.UtcTime - fix.UtcTime;
+
+				gSpeed = (gSpeed + fix.ENL * helpTime / 30) / (helpTime / 30 + 1);
+
+				gelmSum += fix.ENL * (helpTime + nextTime) / 2;
+
+				int index = (int)Math.Round(gSpeed / negSpan);
+				if (index > 99)
+				{
+					index = 99;
+				}
+				if (index >= 0)
+					hist[index]++;
+			}
+			EngineTime = 0;
+
+			gelmSum /= Fixes[0].UtcTime - Fixes[0].UtcTime;
+			int peak = -1;
+			double max = 0;
+			for (int actualFix = 0; actualFix <= 99; actualFix++)
+			{
+				if (hist[actualFix] > max)
+				{
+					max = hist[actualFix];
+					peak = actualFix;
+					continue;
+				}
+				if (hist[actualFix] < 4 * max && actualFix > 50)
+					break;
+			}
+			int lower = -1;
+			double min = 10000;
+			if (peak >= 0)
+			{
+				for (int actualFix = peak; actualFix <= 99; actualFix++)
+				{
+					if (hist[actualFix] <= min)
+					{
+						min = hist[actualFix];
+						lower = actualFix;
+						continue;
+					}
+					if (hist[actualFix] > Math.Max(4 * min, 4))
+						break;
+				}
+			}
+			max = peak * negSpan;
+			min = Math.Min(Math.Max(lower * negSpan, 100), 600);
+
+			max = (min + max) / 2;
+
+			int startPos = -1;
+			if (gelmSum > 0)
+			{
+				fix = (IFixCU)Fixes[0];
+				helpFix = fix;
+				gSpeed = fix.ENL;
+				for (int actualFix = Takeoff.Index; actualFix <= Landing.Index; actualFix++)
+				{
+					IFixCU LFix = fix;
+					fix = helpFix;
+					if (actualFix < Fixes.Count - 1)
+					{
+						helpFix = (IFixCU)Fixes[actualFix + 1];
+					}
+					double helpTime = fix.UtcTime - LFix.UtcTime;
+
+					gSpeed = (gSpeed + fix.ENL * helpTime / 30) / (helpTime / 30 + 1);
+					if (startPos == -1 && fix.ENL > min)
+					{
+						startPos = actualFix;
+						continue;
+					}
+					if (startPos < 0)
+						continue;
+					if (gSpeed >= max && actualFix < Landing.Index)
+						continue;
+
+					int end = actualFix;
+					int begin = actualFix;
+					for (; begin > startPos; begin--)
+					{
+						if (((IFixCU)Fixes[begin]).ENL > min)
+							break;
+						end = begin;
+					}
+					begin = startPos;
+					for (; begin > 0; begin--)
+					{
+						if (((IFixCU)Fixes[begin]).ENL < min)
+							break;
+						startPos = begin;
+					}
+					if (Fixes[end].UtcTime - Fixes[startPos].UtcTime <= 30)
+					{
+						startPos = -1;
+						continue;
+					}
+					gelmSum = 0;
+					double gel = 0;
+					double distance = (double)((IFixCU)Fixes[startPos]).Altitude;
+
+					for (int index = startPos; index <= end; index++)
+					{
+						if (((IFixCU)Fixes[index]).Altitude > distance)
+							distance = ((IFixCU)Fixes[index]).Altitude;
+						gelmSum = (float)(gelmSum + ((IFixCU)Fixes[index]).ENL);
+						gel += ((IFixCU)Fixes[index]).D;
+					}
+					distance -= ((IFixCU)Fixes[startPos]).Altitude;
+					double mnSpeed = gel / (Fixes[end].UtcTime - Fixes[startPos].UtcTime);
+					if (gel != 0)
+					{
+						gel = (((IFixCU)Fixes[startPos]).Altitude - ((IFixCU)Fixes[end]).Altitude) / gel;
+					}
+					else
+					{
+						gel = 0;
+					}
+					gelmSum /= end - startPos + 1;
+					if (gel < -0.01 || gelmSum > max && mnSpeed < 35 && gel < 0.01 || gelmSum > 0.9 * MaxFix.ENL || distance > 150)
+					{
+						this.SetStatus(startPos, end, FixMode.NoSoaring | FixMode.EngineOn);
+					}
+					startPos = -1;
+				}
+				fix = (IFixCU)Fixes[Takeoff.Index + 1];
+				for (int actualFix = Takeoff.Index + 1; actualFix <= Landing.Index; actualFix++)
+				{
+					IFixCU LFix = fix;
+					fix = (IFixCU)Fixes[actualFix];
+					if (fix.Status.Contains(FixMode.EngineOn) || LFix.Status.Contains(FixMode.EngineOn))
+					{
+						EngineTime += fix.UtcTime - LFix.UtcTime;
+					}
+				}
+			}
+
+		}
+
+		public void SetStatus(int si, int ei, FixMode Status)
+		{
+			for (int i = si; i <= ei; i++)
+			{
+				if (Fixes[i] is IFixExt)
+				{
+					((IFixExt)Fixes[i]).Status |= Status;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Computes the statistical values for a leg.
+		/// </summary>
+		/// <param name="index">Index of an arbitrary figure on that leg.</param>
+		public void Etap(int index)
+		{
+			int cnt = 0;
+			int si = index;
+			int dt;
+			double tmp;
+			double ias = 0;
+			double d = 0;
+			double dh;
+			bool isOnGround;
+			IFixCU fix = null;
+			IFixCU last = null;
+			IFixCU next = null;
+			fix = (IFixCU)Fixes[si];
+			isOnGround = fix.Status.Contains(FixMode.NoSoaring);
+			while (fix.Status.Contains(EtapItem.Mode) && isOnGround == fix.Status.Contains(FixMode.NoSoaring) && si > Takeoff.Index)
+			{
+				last = (IFixCU)Fixes[si];
+				if (last.D.HasValue())
+				{
+					d += last.D;
+				}
+				if (last.TAS.HasValue())
+				{
+					ias += Globals.TasToIas(last.TAS, last.Altitude);
+					cnt++;
+				}
+				si--;
+			}
+			if (isOnGround != last.Status.Contains(FixMode.NoSoaring))
+			{
+				si++;
+			}
+			int ei = index + 1;
+			if (ei > Landing.Index)
+			{
+				ei = Landing.Index;
+			}
+			next = (IFixCU)Fixes[ei];
+			while (next.Status.Contains(EtapItem.Mode) && isOnGround == last.Status.Contains(FixMode.NoSoaring) && ei < Landing.Index)
+			{
+				if (next.D.HasValue())
+				{
+					d += next.D;
+				}
+				if (next.TAS.HasValue())
+				{
+					ias += Globals.TasToIas(next.TAS, next.Altitude);
+					cnt++;
+				}
+				ei++;
+			}
+			EtapItem.Empty();
+			EtapItem.StartIndex = si;
+			EtapItem.EndIndex = ei;
+			dh = next.Altitude - last.Altitude;
+			dt = next.UtcTime - last.UtcTime;
+			EtapItem.dh = dh.ToString(NumberFormatInfo.InvariantInfo);
+			EtapItem.dt = dt.ToString(NumberFormatInfo.InvariantInfo);
+			if (cnt > 0)
+			{
+				ias /= (double)cnt;
+				EtapItem.ias = ias.ToString(NumberFormatInfo.InvariantInfo) + " ";
+			}
+			tmp = 0;
+			if (dt > 0)
+			{
+				tmp = dh / dt;
+				EtapItem.w = tmp.ToString(NumberFormatInfo.InvariantInfo);
+			}
+			if (cnt > 0 && dt > 0)
+			{
+				EtapItem.netto = (tmp + PolarItem.W(ias)).ToString(NumberFormatInfo.InvariantInfo) + " ";
+			}
+			if (EtapItem.Mode.Equals(FixMode.Straight))
+			{
+				EtapItem.d = d.ToString(NumberFormatInfo.InvariantInfo);
+				EtapItem.e = Globals.EToStr(d, dh);
+				if (dt > 0)
+				{
+					EtapItem.v = (d / (double)dt).ToString(NumberFormatInfo.InvariantInfo) + " ";
+				}
+			}
+		}
+
+		/// <summary>
+		/// Calculates track and gps speed for all <seealso cref="Flight">Flight</seealso> 
+		/// figures.
+		/// </summary>
+		public void GspTrk()
+		{
+			bool firstFix = false;
+			int i;
+			double trk = 0;
+			double d = 0;
+			double dt, dt2;
+			IFixCU actualFix = (IFixCU)Fixes[0];
+			IFixCU helpFix = actualFix;
+			firstFix = false;
+			for (i = 0; i < Fixes.Count; i++)
+			{
+				IFixCU LFix = actualFix;
+				actualFix = helpFix;
+				if (i < Fixes.Count - 1)
+				{
+					helpFix = (IFixCU)Fixes[i + 1];
+				}
+				dt = actualFix.UtcTime - LFix.UtcTime;
+				dt2 = helpFix.UtcTime - actualFix.UtcTime;
+				Globals.DisCrs(ref d, ref trk, actualFix.Latitude, actualFix.Longitude, helpFix.Latitude, helpFix.Longitude);
+				if (actualFix.Status.Contains(FixMode.Ok))
+					firstFix = true;
+				if (d > 200 * dt2 && !helpFix.Status.Contains(FixMode.Ok) || (actualFix.Longitude == 0 && actualFix.Latitude == 0) || d > 3000 * dt2 && d > 100000)
+				{
+					if (firstFix)
+					{
+						helpFix.Longitude = actualFix.Longitude;
+						helpFix.Latitude = actualFix.Latitude;
+						Fixes[i + 1] = helpFix;
+					}
+					d = 0;
+				}
+				if (d < 1)
+				{
+					trk = LFix.TRK;
+				}
+				if (!actualFix.TRK.HasValue())
+				{
+					actualFix.TRK = trk;
+				}
+				actualFix.D = d;
+				if (dt > 0 && dt2 > 0 && !actualFix.GSP.HasValue() && LFix.D.HasValue())
+				{
+					actualFix.GSP = (actualFix.D * dt / dt2 + LFix.D * dt2 / dt) / (dt + dt2);
+				}
+				if (actualFix.Status.Contains(FixMode.Bad) || LFix.Status.Contains(FixMode.Bad) || helpFix.Status.Contains(FixMode.Bad) || actualFix.GSP > 150)
+				{
+					actualFix.GSP = LFix.GSP;
+				}
+				Fixes[i] = actualFix;
+			}
+		}
+
+		/// <summary>
+		/// Eliminates anomalies in a flight recording,
+		/// sorts the figures by time and reads the
+		/// extreme values
+		/// </summary>
+		public void Init()
+		{
+			int i = 0;
+			bool overmind;
+			double lon, lat;
+			IFixCU fix;
+			for (; i <= Fixes.Count - 1; i++)
+			{
+				fix = (IFixCU)Fixes[i];
+				if (fix.UtcTime.HasValue())
+				{
+					fix.UtcTime = ((fix.UtcTime - TimeOffset) + 86400) % 86400;
+				}
+				if (fix.UtcTime.HasValue())
+				{
+					fix.Altitude -= AltOffset;
+				}
+				fix.Status &= ~FixMode.Extrapolated;
+				fix.Status &= ~FixMode.Event;
+				fix.Status &= ~FixMode.Declutter;
+				fix.Status &= ~(FixMode.NoSoaring);
+				fix.Status &= ~(FixMode.Bad);
+				fix.Status &= ~(FixMode.Ok);
+				fix.Status &= ~(FixMode.Side);
+			}
+			lon = 0;
+			lat = 0;
+			i = 0;
+			for (; i <= Fixes.Count - 1; i++)
+			{
+				fix = (IFixCU)Fixes[i];
+				if ((fix.Longitude == 0) && (fix.Latitude == 0))
+				{
+					fix.Longitude = lon;
+					fix.Latitude = lat;
+				}
+				else
+				{
+					lon = fix.Longitude;
+					lat = fix.Latitude;
+				}
+			}
+			i = 0;
+			overmind = false;
+			while (i < Fixes.Count)
+			{
+				fix = (IFixCU)Fixes[i];
+				if ((fix.UtcTime > 86400) || (fix.UtcTime < 0) || ((fix.Longitude == 0) && (fix.Latitude == 0)))
+				{
+					Fixes.RemoveAt(i);
+				}
+				else
+				{
+					if (i > 0)
+					{
+						IFixCU LFix = (IFixCU)Fixes[i - 1];
+						if (!overmind && (LFix.UtcTime > (86400 - (15 * 60))) && (fix.UtcTime < 15 * 60))
+						{
+							overmind = true;
+						}
+						if (overmind)
+						{
+							fix.UtcTime += 86400;
+						}
+						if (LFix.UtcTime >= fix.UtcTime)
+						{
+							if (LFix.Status.Contains(FixMode.Ok))
+							{
+								Fixes.RemoveAt(i);
+							}
+							else
+							{
+								Fixes.RemoveAt(i - 1);
+								i--;
+							}
+						}
+						else
+						{
+							i++;
+						}
+					}
+					else
+					{
+						i++;
+					}
+				}
+			}
+			MinFix = (IFixCU)NewFix(Fixes[0]);
+			MaxFix = (IFixCU)NewFix(Fixes[0]);
+			i = 0;
+			for (; i <= Fixes.Count - 1; i++)
+			{
+				fix = (IFixCU)Fixes[i];
+				if (fix.Index != i)
+				{
+					fix.Index = i;
+				}
+				Globals.GetMin(fix, MinFix);
+				Globals.GetMax(fix, MaxFix);
+			}
+			if ((MinFix.Altitude == 0) && (MaxFix.Altitude == 0))
+			{
+				foreach (IFixCU fixk in Fixes)
+				{
+					fixk.Altitude = fixk.GA;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Reads the extreme values for the activities parameters.
+		/// </summary>
+		public void MinMax()
+		{
+			int i;
+			double sum = 0;
+			double sq_sum = 0, ar_sum = 0;
+			double dif;
+			DifFix = (IFixCU)NewFix();
+			for (i = 0; i <= Fixes.Count - 1; i++)
+			{
+				if (((IFixExt)Fixes[i]).Status.Contains(FixMode.Bad))
+				{
+					MinFix = (IFixCU)NewFix(Fixes[i]);
+					MaxFix = (IFixCU)NewFix(Fixes[i]);
+					break;
+				}
+			}
+			IFixCU fix = (IFixCU)Fixes[0];
+			IFixCU LFix;
+			IFixCU nextFix = (IFixCU)Fixes[0];
+			for (i = 0; i < Fixes.Count - 1; i++)
+			{
+				LFix = fix;
+				fix = nextFix;
+				nextFix = (IFixCU)Fixes[i + 1];
+				if (fix.VAR.HasValue())
+				{
+					sq_sum += fix.VAR * fix.VAR;
+					sum += fix.VAR;
+					ar_sum += Math.Abs(fix.VAR);
+				}
+				Globals.GetMin(fix, MinFix);
+				Globals.GetMax(fix, MaxFix);
+				dif = Math.Abs(fix.Altitude - LFix.Altitude);
+				if (dif > DifFix.Altitude)
+				{
+					DifFix.Altitude = dif;
+				}
+				if (Math.Abs(fix.UtcTime - LFix.UtcTime) > DifFix.UtcTime)
+				{
+					DifFix.UtcTime = Math.Abs(fix.UtcTime - LFix.UtcTime);
+				}
+				if (fix.Status.Contains(FixMode.Bad))
+				{
+					dif = Math.Abs(fix.Latitude - LFix.Latitude);
+					if (dif > DifFix.Latitude)
+					{
+						DifFix.Latitude = dif;
+					}
+					dif = Math.Abs(fix.Longitude - LFix.Longitude);
+					if (dif > DifFix.Longitude)
+					{
+						DifFix.Longitude = dif;
+					}
+				}
+			}
+			MinFix.ENL = 0;
+			if (MaxFix.ENL < 100)
+			{
+				MaxFix.ENL = 100;
+			}
+			MinFix.GSP = 0;
+			if (MaxFix.GSP < 1)
+			{
+				MaxFix.GSP = 1;
+			}
+			MinFix.TAS = 0;
+			if (MaxFix.TAS < 1)
+			{
+				MaxFix.TAS = 1;
+			}
+			MinFix.FXA = 0;
+			if (MaxFix.FXA < 100)
+			{
+				MaxFix.FXA = 100;
+			}
+			if (MaxFix.Altitude < 100)
+			{
+				MaxFix.Altitude = 100;
+			}
+			if (MaxFix.GA < 100)
+			{
+				MaxFix.GA = 100;
+			}
+			sum = sum / Fixes.Count;
+			sq_sum = sq_sum / Fixes.Count;
+			MaxFix.SoT = Globals.KphToMps(10);
+			MinFix.VAR = -3 * Math.Sqrt(sq_sum - sum * sum);
+			MaxFix.VAR = 3 * Math.Sqrt(sq_sum - sum * sum);
+			if (MinFix.VAR == 0)
+			{
+				MinFix.VAR = -5;
+			}
+			if (MaxFix.VAR == 0)
+			{
+				MaxFix.VAR = 5;
+			}
+			MinFix.NET = MinFix.VAR;
+			MaxFix.NET = MaxFix.VAR;
+		}
+
+		public void Netto()
+		{
+			if (PolarItem != null)
+			{
+				foreach (IFixCU figure in Fixes)
+				{
+					figure.NET = Globals.IasToTas(GetNetto(Globals.TasToIas(figure.VAR, figure.Altitude), Globals.TasToIas(figure.TAS, figure.Altitude)), figure.Altitude);
+				}
+			}
+		}
+
+		private double GetNetto(double W, double TAS)
+		{
+			if (!W.HasValue() || !TAS.HasValue())
+			{
+				return -16384;
+			}
+			return W + PolarItem.W(TAS);
+		}
+
+		/// <summary>
+		/// Perform flight status analysis.
+		/// </summary>
+		public void Status()
+		{
+			int si, ei, st;
+			double dif, s = 0;
+			double sec = 0, sesum = 0;
+			FixMode laststatus = FixMode.None;
+			FixMode mode;
+			IFixCU nextFix = (IFixCU)Fixes[0];
+			IFixCU LFix;
+			st = nextFix.UtcTime;
+			sesum = nextFix.UtcTime;
+			for (si = 0; si < Fixes.Count; si++)
+			{
+				LFix = nextFix;
+				nextFix = (IFixCU)Fixes[si];
+				double deltaTime = nextFix.UtcTime - LFix.UtcTime;
+				if (deltaTime > 0)
+				{
+					dif = Globals.AngleDif(nextFix.TRK, LFix.TRK);
+					sec = (sec + ((dif / deltaTime) * deltaTime / 6)) / (deltaTime / 6 + 1);
+				}
+				if (deltaTime < 10)
+				{
+					if (Math.Abs(sec) > Globals.DegreeToRadian(6) || (Math.Abs(sec) > Globals.DegreeToRadian(2) && LFix.Status.IsSupersetOf(FixMode.Circling) && nextFix.VAR > 0))
+					{
+						nextFix.Status |= FixMode.Circling;
+						if (sec < 0)
+						{
+							nextFix.Status |= FixMode.Right;
+						}
+						else
+						{
+							nextFix.Status |= FixMode.Left;
+						}
+					}
+					else
+					{
+						nextFix.Status |= FixMode.Straight;
+					}
+				}
+				else
+				{
+					if ((Math.Abs(sec) > Globals.DegreeToRadian(3)) || (nextFix.GSP < Globals.KphToMps(80) && LFix.Status.IsSupersetOf(FixMode.Circling) && nextFix.VAR > 0))
+					{
+						nextFix.Status |= FixMode.Circling;
+						if (LFix.Status.IsSupersetOf(FixMode.Straight))
+						{
+							if (sec < 0)
+							{
+								nextFix.Status |= FixMode.Right;
+							}
+							else
+							{
+								nextFix.Status |= FixMode.Left;
+							}
+						}
+						else
+						{
+							if (LFix.Status.IsSupersetOf(FixMode.Right))
+							{
+								nextFix.Status |= FixMode.Right;
+							}
+							else
+							{
+								nextFix.Status |= FixMode.Left;
+							}
+						}
+					}
+					else
+					{
+						nextFix.Status |= FixMode.Straight;
+					}
+				}
+				if (!nextFix.Status.IsSupersetOf(laststatus))
+				{
+					mode = nextFix.Status & (FixMode.Circling | FixMode.Straight | FixMode.Left | FixMode.Right);
+					if (laststatus.Contains(FixMode.Straight) && s < StatMinDist)
+					{
+						ei = si - 1;
+						for (; (Fixes[ei].UtcTime >= st) && (ei > 0); ei--)
+						{
+							((IFixExt)Fixes[ei]).Status -= laststatus - mode;
+						}
+					}
+					else
+					{
+						s = 0;
+						st = nextFix.UtcTime;
+					}
+					laststatus = mode & (FixMode.Circling | FixMode.Straight);
+				}
+				else
+				{
+					s += nextFix.D;
+				}
+			}
+			laststatus = FixMode.None;
+			for (si = 0; si < Fixes.Count; si++)
+			{
+				nextFix = (IFixCU)Fixes[si];
+				if (!nextFix.Status.IsSupersetOf(laststatus))
+				{
+					mode = nextFix.Status & (FixMode.Circling | FixMode.Straight | FixMode.Left | FixMode.Right);
+					if (laststatus.Contains(FixMode.Circling) && Math.Abs(nextFix.UtcTime - sesum) < StatMinCirc)
+					{
+						ei = si - 1;
+						for (; (Fixes[ei].UtcTime >= sesum) && (ei > 0); ei--)
+						{
+							((IFixExt)Fixes[ei]).Status -= (laststatus - mode);
+						}
+					}
+					else
+					{
+						sesum = nextFix.UtcTime;
+					}
+					laststatus = mode & (FixMode.Circling | FixMode.Straight);
+				}
+			}
+
+		}
+
+		public void TkfLnd()
+		{
+			int c, ctim, j;
+			double eta;
+			double etaminus;
+			IFixCU fix;
+			IFixCU helpFix = (IFixCU)NewFix();
+			Takeoff = (IFixCU)NewFix(Fixes[0]);
+			Landing = (IFixCU)NewFix(Fixes[0]);
+			AvgGsp = 0;
+			ctim = 0;
+			j = 1;
+			for (; j < Fixes.Count; j++)
+			{
+				fix = (IFixCU)Fixes[j];
+				if (fix.GSP.HasValue() && fix.Status.Contains(FixMode.Straight) && !fix.Status.Contains(FixMode.Bad))
+				{
+					c = Math.Abs(fix.UtcTime - Fixes[j - 1].UtcTime);
+					AvgGsp += fix.GSP * c;
+					ctim += c;
+				}
+			}
+			if (ctim > 0)
+			{
+				AvgGsp /= ctim;
+			}
+			else
+			{
+				AvgGsp = 30;
+			}
+			eta = 0;
+			etaminus = 0.3 * AvgGsp;
+			helpFix.UtcTime = -1;
+			j = 0;
+			for (; j < Fixes.Count; j++)
+			{
+				fix = (IFixCU)Fixes[j];
+				if (fix.GSP.HasValue())
+				{
+					if (eta > 0 && j > 0)
+					{
+						eta = (fix.GSP * (fix.UtcTime - Fixes[j - 1].UtcTime) + 60 * eta) / (fix.UtcTime - Fixes[j - 1].UtcTime + 60);
+
+					}
+					else
+					{
+						eta = fix.GSP;
+					}
+				}
+				if (fix.GSP > etaminus || (Math.Abs(fix.VAR) > 1 && fix.VAR.HasValue()))
+				{
+					if (helpFix.UtcTime < 0)
+					{
+						helpFix = fix;
+						if (fix.Index > 0)
+						{
+							helpFix = (IFixCU)Fixes[fix.Index - 1];
+						}
+						continue;
+					}
+				}
+				if ((eta < 0.5 && (Math.Abs(fix.VAR) < 0.3) && (fix.Altitude < 2000)) || j == Fixes.Count - 1)
+				{
+					if (helpFix.UtcTime > 0)
+					{
+						while ((fix.Index > helpFix.Index) && (fix.GSP < etaminus))
+						{
+							fix = (IFixCU)Fixes[fix.Index - 1];
+						}
+						SetStatus(helpFix.Index, fix.Index, FixMode.Flying);
+						if (Globals.TimeDif(Takeoff.UtcTime, Landing.UtcTime) < Globals.TimeDif(helpFix.UtcTime, fix.UtcTime) || (Landing.Index - Takeoff.Index) * 5 < (fix.Index - helpFix.Index))
+						{
+							Takeoff = helpFix;
+							Landing = fix;
+							helpFix = (IFixCU)NewFix(helpFix);
+							helpFix.UtcTime = -1;
+						}
+						else
+						{
+							helpFix = (IFixCU)NewFix(helpFix);
+							helpFix.UtcTime = -1;
+						}
+					}
+				}
+			}
+			Takeoff = (IFixCU)NewFix(Takeoff);
+			Landing = (IFixCU)NewFix(Landing);
+			c = 1;
+			j = Takeoff.Index - 1;
+			for (; (j >= 0) && (!((IFixExt)Fixes[j]).Status.Contains(FixMode.Flying)) && (Fixes[j].Altitude != 0); j--)
+			{
+				Takeoff.Altitude += Fixes[j].Altitude;
+				c++;
+			}
+			Takeoff.Altitude /= c;
+			c = 1;
+			j = Landing.Index + 1;
+			for (; (j < Fixes.Count) && (!((IFixExt)Fixes[j]).Status.Contains(FixMode.Flying)); j++)
+			{
+				Landing.Altitude += Fixes[j].Altitude;
+				c++;
+			}
+			Landing.Altitude /= c;
+			c = -1;
+			if (!BeginEqualTakeOff)
+			{
+				double etamax = Takeoff.Altitude + 20;
+				int etimax = Takeoff.UtcTime + 30;
+				c = Takeoff.Index;
+				j = Takeoff.Index + 1;
+				for (; j < Fixes.Count; j++)
+				{
+					fix = (IFixCU)Fixes[j];
+					if (fix.Status.Contains(FixMode.Straight) && fix.Altitude > Fixes[c].Altitude)
+					{
+						c = j;
+					}
+					if (((fix.Status.Contains(FixMode.Circling) && fix.UtcTime > etimax) || (fix.VAR < -0.9)) && fix.Altitude > etamax)
+					{
+						break;
+					}
+				}
+			}
+			SetStatus(Takeoff.Index, c - 1, FixMode.NoSoaring);
+		}
+
+		public void Vario()
+		{
+			int ch;
+			double ele, deltaTime, deltaTimeKorr, vspKorr, vspman, navg, varSum, varAbsSum;
+			IFixCU fix = (IFixCU)Fixes[0];
+			IFixCU LFix = fix;
+			VarioAverage = 0;
+			VarioAbsolute = 0;
+			VarioSq2 = 0;
+			navg = 0;
+			varSum = 0;
+			varAbsSum = 0;
+			vspman = 0;
+			vspKorr = 0;
+			for (ch = 0; ch < Fixes.Count - 1; ch++)
+			{
+				IFixCU LLFix = fix;
+				fix = LFix;
+				if (ch < Fixes.Count)
+				{
+					LFix = (IFixCU)Fixes[ch + 1];
+				}
+				deltaTime = fix.UtcTime - LLFix.UtcTime;
+				deltaTimeKorr = LFix.UtcTime - fix.UtcTime;
+				if (deltaTime > 0 && deltaTimeKorr > 0 && fix.Altitude != 0 && LLFix.Altitude != 0 && LFix.Altitude != 0)
+				{
+					vspman = 0;
+					vspKorr = 0;
+					if (fix.TAS.HasValue())
+					{
+						ele = (fix.TAS * fix.TAS);
+						if (LFix.TAS.HasValue())
+						{
+							vspman = ((LFix.TAS * LFix.TAS) - ele) / 19.62;
+						}
+						if (LLFix.TAS.HasValue())
+						{
+							vspKorr = (ele - (LLFix.TAS * LLFix.TAS)) / 19.62;
+						}
+					}
+					ele = ((deltaTime / deltaTimeKorr) * (LFix.Altitude - fix.Altitude + vspman) + ((deltaTimeKorr / deltaTime) * (fix.Altitude - LLFix.Altitude + vspKorr))) / (deltaTime + deltaTimeKorr);
+					VarioAverage += ele;
+					VarioAbsolute += Math.Abs(ele);
+					VarioSq2 += ele * ele;
+					if (!fix.VAR.HasValue())
+					{
+						fix.VAR = ele;
+					}
+					if (fix.VAR.HasValue())
+					{
+						navg += fix.VAR * fix.VAR;
+						varSum += fix.VAR;
+						varAbsSum += Math.Abs(fix.VAR);
+					}
+				}
+			}
+			VarioAverage /= Fixes.Count;
+			VarioAbsolute /= Fixes.Count;
+			VarioSq2 /= Fixes.Count;
+			varAbsSum /= Fixes.Count;
+			if (varAbsSum > 0 && VarioAbsolute > 0)
+			{
+				varAbsSum = Math.Pow(10, Math.Round(Math.Log10(VarioAbsolute / varAbsSum)));
+				if (varAbsSum != 1)
+				{
+					foreach (IFixCU fix2 in Fixes)
+					{
+						fix2.VAR *= varAbsSum;
+					}
+				}
+			}
+		}
+
+		public void Wind()
+		{
+			MinMax();
+			WindContainerRef.Calculate(this);
+			double wx_, wy_, wx_si = -16384, wy_si = -16384, wx__ = -16384, wy__ = -16384;
+			double deltaTime;
+			IWind wind;
+			var windList = WindContainerRef.MakeWindList(MinFix, MaxFix, UtcDate);
+			foreach (IFixCU fix in Fixes)
+			{
+				deltaTime = 0;
+				if (fix.Index > 0)
+				{
+					deltaTime = fix.UtcTime - Fixes[fix.Index - 1].UtcTime;
+				}
+				if (!fix.WX.HasValue() || !fix.WY.HasValue())
+				{
+					wind = WindContainerRef.GetWindAt(fix.Longitude, fix.Latitude, (int)Math.Round(fix.Altitude), UtcDate.AddSeconds(fix.UtcTime), windList);
+					fix.WX = -16384;
+					fix.WY = -16384;
+					if (wind != null)
+					{
+						fix.WX = wind.wx;
+						fix.WY = wind.wy;
+					}
+				}
+
+				if ((fix.WX != wx__ || fix.WY != wy__) && fix.WX.HasValue() && fix.WY.HasValue())
+				{
+					fix.Status |= FixMode.Wind;
+					wx__ = fix.WX;
+					wy__ = fix.WY;
+				}
+				else
+				{
+					fix.Status &= ~FixMode.Wind;
+				}
+				if (fix.WX.HasValue() && fix.WY.HasValue())
+				{
+					if (!wx_si.HasValue() || !wy_si.HasValue())
+					{
+						wx_si = fix.WX;
+						wy_si = fix.WY;
+					}
+					wx_si = ((30 * (wx_si)) + deltaTime * fix.WX) / (30 + deltaTime);
+					wy_si = ((30 * (wy_si)) + deltaTime * fix.WY) / (30 + deltaTime);
+				}
+				fix.WX = wx_si;
+				fix.WY = wy_si;
+				if (fix.WX.HasValue() && fix.WY.HasValue() && fix.GSP.HasValue() && fix.TRK.HasValue())
+				{
+					wx_ = fix.GSP * Math.Sin(fix.TRK) + fix.WX;
+					wy_ = fix.GSP * Math.Cos(fix.TRK) + fix.WY;
+					if (!Parameters.Contains(FixData.TAS))
+					{
+						fix.TAS = Math.Sqrt(wx_ * wx_ + wy_ * wy_);
+					}
+					if (!Parameters.Contains(FixData.HDM) || !Parameters.Contains(FixData.HDT))
+					{
+						fix.HDG = Globals.RadianToDegree(Math.Atan2(wx_, wy_));
+					}
+				}
+			}
+			windList.Clear();
+		}
+
+		public void CalculateAltitudeOffset(AutoAlt FlightAutoAlt)
+		{
+			IFixCU fix;
+
+			if (Takeoff.Altitude - Landing.Altitude > 100)
+			{
+				fix = Landing;
+			}
+			else
+			{
+				fix = Takeoff;
+			}
+
+			QnhOffset = 0;
+			double myAlt = 0;
+			if (myAlt.HasValue())
+			{
+				QnhOffset = myAlt - fix.Altitude;
+			}
+
+			if (AptElevation.HasValue())
+			{
+				QnhOffset = AptElevation - fix.Altitude;
+			}
+
+			switch (FlightAutoAlt)
+			{
+				case AutoAlt.Qnh:
+					AltOffset = QnhOffset;
+					break;
+				case AutoAlt.Qfe:
+					AltOffset = -fix.Altitude;
+					break;
+			}
+
+			if (AptElevation.HasValue())
+			{
+				CorrectAltitude(AptPressure, AptElevation);
+			}
+			else
+			{
+				CorrectAltitude(AptPressure, myAlt);
+			}
+
+			AptPressure = -1;
+
+			Takeoff.UtcTime += TimeOffset;
+			Takeoff.Altitude += AltOffset;
+			Landing.UtcTime += TimeOffset;
+			Landing.Altitude += AltOffset;
+			foreach (IFixCU fix3 in Fixes)
+			{
+				fix3.UtcTime += TimeOffset;
+				fix3.Altitude += AltOffset;
+			}
+			OldTimeOffset = TimeOffset;
+			OldAltOffset = AltOffset;
+		}
+
+		public void CorrectAltitude(double Qnh, double elev)
+		{
+			AptPressure = Qnh;
+			AptElevation = elev;
+			double deltaElevation = Globals.PressureToAlt(Globals.AltToPressure(elev) + Qnh - 1013.25) - (Takeoff.Altitude - OldAltOffset);
+			Takeoff.Altitude += deltaElevation;
+			Landing.Altitude += deltaElevation;
+			foreach (IFixCU fix in Fixes)
+			{
+				fix.Altitude += deltaElevation;
+			}
+			AltOffset -= deltaElevation;
+			QnhOffset -= deltaElevation;
+		}
+
+		/// <summary>
+		/// Calculates the maximum altitude gain within
+		/// the soaring period of the activity.
+		/// </summary>
+		private double CalcMaxAltGain()
+		{
+			int i1, i2;
+			if (AltGainBegin != SoaringBegin || AltGainEnd != SoaringEnd)
+			{
+				AltGainBegin = SoaringBegin;
+				AltGainEnd = SoaringEnd;
+				MaxAltGain = -99999;
+				for (i1 = AltGainBegin; i1 < AltGainEnd; i1++)
+				{
+					for (i2 = i1; i2 < AltGainEnd; i2++)
+					{
+						double dH;
+						IFixCU fix;
+						fix = (IFixCU)Fixes[i2];
+						dH = fix.Altitude - Fixes[i1].Altitude;
+						if (dH > MaxAltGain)
+						{
+							AltGainSi = i1;
+							AltGainEi = i2;
+							MaxAltGain = dH;
+						}
+					}
+				}
+			}
+			return MaxAltGain;
+		}
+
+		public int FindNearestTime(int Time, FixMode Status)
+		{
+			int find = int.MaxValue, act;
+			int retindex = -1;
+			foreach (IFixCU fix in Fixes)
+			{
+				if (Status.Equals(FixMode.None) || fix.Status.IsSupersetOf(Status))
+				{
+					act = Math.Abs(Time - fix.UtcTime);
+					if (act < find)
+					{
+						retindex = fix.Index;
+						find = act;
+					}
+				}
+			}
+			return retindex;
+		}
+
+		public void Sun()
+		{
+			Sunset = Globals.Sunset(Landing.Latitude, Landing.Longitude, this.UtcDate) + TimeOffset;
+			Sunrise = Globals.Sunrise(Takeoff.Latitude, Takeoff.Longitude, this.UtcDate) + TimeOffset;
+		}
+
+	}
+}
