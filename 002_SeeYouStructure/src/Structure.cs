@@ -736,7 +736,11 @@ namespace SeeYouStructure
         /// Flying
         /// </summary>
         Flying = 4096,
-        Wind = 8192
+        Wind = 8192,
+        Extrapolated = 0x4000,
+        Event = 0x8000,
+        Declutter = 0x10000,
+        Side = 0x20000
     }
 
     /// <summary>

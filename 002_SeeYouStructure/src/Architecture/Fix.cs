@@ -41,9 +41,9 @@ namespace SeeYouStructure.FixImplementation
         public Fix()
         {
             Lock = new object();
-            Longitude = Globals.fixUnknown;
-            Latitude = Globals.fixUnknown;
-            Altitude = Globals.fixUnknown;
+            Longitude = Globals.NODATA;
+            Latitude = Globals.NODATA;
+            Altitude = Globals.NODATA;
         }
 
         /// <summary>
@@ -230,20 +230,20 @@ namespace SeeYouStructure.FixImplementation
         /// </summary>
         public FixCU()
         {
-            SIU = Globals.fixUnknown;
-            GSP = Globals.fixUnknown;
-            TAS = Globals.fixUnknown;
-            TRK = Globals.fixUnknown;
-            HDG = Globals.fixUnknown;
-            this.VAR = Globals.fixUnknown;
-            WX = Globals.fixUnknown;
-            WY = Globals.fixUnknown;
-            Index = (int)Globals.fixUnknown;
-            D = Globals.fixUnknown;
-            DoT = Globals.fixUnknown;
-            SoT = Globals.fixUnknown;
-            NET = Globals.fixUnknown;
-            GND = Globals.fixUnknown;
+            SIU = Globals.NODATA;
+            GSP = Globals.NODATA;
+            TAS = Globals.NODATA;
+            TRK = Globals.NODATA;
+            HDG = Globals.NODATA;
+            this.VAR = Globals.NODATA;
+            WX = Globals.NODATA;
+            WY = Globals.NODATA;
+            Index = (int)Globals.NODATA;
+            D = Globals.NODATA;
+            DoT = Globals.NODATA;
+            SoT = Globals.NODATA;
+            NET = Globals.NODATA;
+            GND = Globals.NODATA;
         }
 
         /// <summary>
@@ -305,9 +305,9 @@ namespace SeeYouStructure.FixImplementation
         /// </summary>
         public FixExt()
         {
-            GA = Globals.fixUnknown;
-            FXA = (int)Globals.fixUnknown;
-            ENL = (int)Globals.fixUnknown;
+            GA = Globals.NODATA;
+            FXA = (int)Globals.NODATA;
+            ENL = (int)Globals.NODATA;
             Status = FixMode.None;
         }
 
@@ -494,8 +494,8 @@ namespace SeeYouStructure.FixImplementation
             Distance = 0.0;
             Speed = -1.0;
             XcSpeed = -1.0;
-            WindSpeed = Globals.fixUnknown;
-            WindDirection = Globals.fixUnknown;
+            WindSpeed = Globals.NODATA;
+            WindDirection = Globals.NODATA;
         }
     }
 

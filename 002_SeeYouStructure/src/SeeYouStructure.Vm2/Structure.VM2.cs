@@ -96,7 +96,7 @@ namespace SeeYouStructure.Vm2 {
         /// <summary>
         /// Show ground contours
         /// </summary>
-        public Vm2.IsoStyle IsoStyle;
+        public SeeYouStructure.IsoStyle IsoStyle;
         /// <summary>
         /// Enable elevation-shading
         /// </summary>

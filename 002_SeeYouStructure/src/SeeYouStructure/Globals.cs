@@ -335,7 +335,7 @@ namespace SeeYouStructure
 					hdg = azimut;
 					break;
 
-				case DistanceFormula.Spheric:
+				case DistanceFormula.Spheroid:
 					result = DisCrsSph(ref dis, ref hdg, la1, lo1, la2, lo2);
 					break;
 			}
@@ -488,7 +488,7 @@ namespace SeeYouStructure
 					lo = Lon2;
 					break;
 
-				case DistanceFormula.Spheric:
+				case DistanceFormula.Spheroid:
 					s = s / Globals.LATRADM;
 					la = Math.Asin(Math.Sin(lat1) * Math.Cos(s) + Math.Cos(lat1) * Math.Sin(s) * Math.Cos(faz));
 					SS = Math.Cos(la);

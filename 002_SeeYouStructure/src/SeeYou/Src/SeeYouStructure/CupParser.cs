@@ -373,7 +373,7 @@ namespace SeeYouStructure
             wp.WpStyle = (WaypointStyle) (uint) Globals.StrToIntDef(fields[i], 0);
             break;
           case WaypointField.RunwayDirection:
-            wp.RunwayDirection = Globals.StrToIntDef(fields[i], 0) * Globals.Deg2Rad;
+            wp.RunwayDirection = Globals.StrToIntDef(fields[i], 0) * Globals.DEG2RAD;
             break;
           case WaypointField.RunwayLength:
             wp.RunwayLength = Globals.StrToDistDef(fields[i], 1.0);
@@ -435,7 +435,7 @@ namespace SeeYouStructure
           case WaypointField.RunwayDirection:
             if (((uint) wp.WpStyle >= 2) && ((uint) wp.WpStyle <= 5)
                 && (wp.RunwayDirection != -16384.0))
-              line.Append((int) Math.Round(wp.RunwayDirection*Globals.Rad2Deg)).Append(',');
+              line.Append((int) Math.Round(wp.RunwayDirection*Globals.RAD2DEG)).Append(',');
             else
               line.Append(',');
             break;
@@ -519,11 +519,11 @@ namespace SeeYouStructure
           else if (value == "R2")  // ObsZone=0,R2=Rad[<km | nm | mi | m>]
             zone.R2 = (int) Math.Round(Globals.StrToDistDef(str, 0));
           else if (value == "A1")  // ObsZone=0,A1=Ang[degrees]
-            zone.A1 = Globals.StrToIntDef(str, (int) Math.Round(Math.PI * Globals.Rad2Deg)) * Globals.Deg2Rad;
+            zone.A1 = Globals.StrToIntDef(str, (int) Math.Round(Math.PI * Globals.RAD2DEG)) * Globals.DEG2RAD;
           else if (value == "A2")  // ObsZone=0,A2=Ang[degrees]
-            zone.A2 = Globals.StrToIntDef(str, (int) Math.Round(0.0)) * Globals.Deg2Rad;
+            zone.A2 = Globals.StrToIntDef(str, (int) Math.Round(0.0)) * Globals.DEG2RAD;
           else if (value == "A12")  // ObsZone=0,A12=Ang[degrees]
-            zone.A12 = Globals.StrToDouble(str, 0, ref ok) * Globals.Deg2Rad;
+            zone.A12 = Globals.StrToDouble(str, 0, ref ok) * Globals.DEG2RAD;
           else if (value == "STYLE")  // ObsZone=0,Style=StyleCode
             zone.Style = (ObservationZoneStyle) Globals.StrToIntDef(str, 5);
           else if (value == "MOVE")  // ObsZone=0,Move=Bool
@@ -560,13 +560,13 @@ namespace SeeYouStructure
       if (zone.R1 != 10)        // ObsZone=0,R1=Rad[<km | nm | mi | m>]
         cup.Append(",R1=").Append(zone.R1).Append('m');
       if (zone.A1 != Math.PI)  // ObsZone=0,A1=Ang[degrees]
-        cup.Append(",A1=").Append((int) Math.Round(zone.A1*Globals.Rad2Deg));
+        cup.Append(",A1=").Append((int) Math.Round(zone.A1*Globals.RAD2DEG));
       if (zone.R2 != 0)        // ObsZone=0,R2=Rad[<km | nm | mi | m>]
         cup.Append(",R2=").Append(zone.R2).Append('m');
       if (zone.A2 != 0)        // ObsZone=0,A2=Ang[degrees]
-        cup.Append(",A2=").Append((int) Math.Round(zone.A2*Globals.Rad2Deg));
+        cup.Append(",A2=").Append((int) Math.Round(zone.A2*Globals.RAD2DEG));
       if (zone.A12 != 0)        // ObsZone=0,A12=Ang[degrees]
-        cup.Append(",A12=").Append((zone.A12*Globals.Rad2Deg).ToString("F1", NumberFormatInfo.InvariantInfo));
+        cup.Append(",A12=").Append((zone.A12*Globals.RAD2DEG).ToString("F1", NumberFormatInfo.InvariantInfo));
       if (zone.MaxAlt != 0)      // ObsZone=0,MaxAlt=Alt[<m | ft>]
         cup.Append(",MaxAlt=").Append(zone.MaxAlt.ToString("F0", NumberFormatInfo.InvariantInfo)).Append('m');
       if (zone.MovePoint)     // ObsZone=0,Move=Bool
