@@ -19,6 +19,12 @@ namespace NanoConfig.Updating
         All = 7
     }
 
+    public enum UpdateTaskType
+    {
+        CheckForUpdate,
+        Update
+    }
+
     #region UpdateEvent
 
     delegate void UpdateEventHandler(object sender, UpdateArgs e);

@@ -13,10 +13,7 @@ using NanoConfig.Updating;
 using NanoConfig.Modules.DataStructures;
 using NanoConfig.GUI.PilotManager;
 using NanoConfig.GUI.Ads;
-using NanoConfig.GUI.Update;
-using NanoConfig.GUI.Util;
 using SeeYouStructure;
-using NanoConfig.LXGridUtils;
 using NanoConfig.MacGUI.LXTableView;
 
 #endregion
@@ -52,7 +49,7 @@ namespace NanoConfig
         public bool skipClosingDialog = false;
         public bool hasChanged = false;
         public readonly DateTime FirstDate = new DateTime(2013, 1, 1);
-        public LatLonFormat latLonFormat = LatLonFormat.DD_MM_mmm;
+        public LatLonFormat latLonFormat = LatLonFormat.DegreesDecimalMinutes;
         public DateTime declarationDate = DateTime.UtcNow;
 
         public bool showAds;
