@@ -161,7 +161,8 @@ namespace AppKit
                         foreach (XElement s in values.Elements("string"))
                             ((NSComboBox)o).Add(new NSString(s.Value));
                 }
-                else t.Editable = (string)cell.Attribute("editable") == "YES";
+                if (cell.Attribute("editable") != null || !(o is NSComboBox))
+                    t.Editable = (string)cell.Attribute("editable") == "YES";
                 t.StringValue = (string)cell.Attribute("title") ?? "";
             }
             else if (o is NSBox)
