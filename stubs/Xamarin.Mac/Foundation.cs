@@ -92,7 +92,7 @@ namespace Foundation
     public class NSProcessInfo : NSObject
     {
         public static NSProcessInfo ProcessInfo { get; } = new NSProcessInfo();
-        public string[] Arguments { get { return Environment.GetCommandLineArgs(); } }
+        public string[] Arguments { get { return AppKit.Host.Arguments ?? Environment.GetCommandLineArgs(); } }
     }
 
     public class NSData : NSObject

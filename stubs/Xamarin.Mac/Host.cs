@@ -8,7 +8,7 @@
 //                                 tables' rows as their data source gives them, popovers shown
 //   click CONTROL                 click a button (a check box toggles), or click into a view
 //   check CONTROL / uncheck CONTROL   set a check box on / off (a click when it changes)
-//   type CONTROL TEXT             type TEXT into a text field or combo box (replacing its text) and press Return
+//   type CONTROL [TEXT]           type TEXT into a text field or combo box (replacing its text) and press Return
 //   pick COMBO INDEX|ITEM         choose an item of a combo box's list
 //   set STEPPER VALUE             step a stepper to VALUE
 //   select TABLE ROW|none         select a table row (none: clear the selection)
@@ -57,6 +57,12 @@ namespace AppKit
         // where the host prints (standard output unless set)
         public static TextWriter Output = Console.Out;
 
+        // the arguments the program is started with (those of this process unless set)
+        public static string[] Arguments;
+
+        // ends with each reset, releasing background threads still waiting on the old main thread
+        static CancellationTokenSource session = new CancellationTokenSource();
+
         internal static void Reset()
         {
             lock (gate)
@@ -66,6 +72,8 @@ namespace AppKit
                 timers.Clear();
                 fed = false;
                 mainThread = Thread.CurrentThread.ManagedThreadId;
+                session.Cancel();
+                session = new CancellationTokenSource();
             }
             Windows.Clear();
             Popovers.Clear();
@@ -129,10 +137,12 @@ namespace AppKit
                 return;
             }
             Exception error = null;
+            CancellationToken token;
+            lock (gate) token = session.Token;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
                 Post(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
-                done.Wait();
+                done.Wait(token);
             }
             if (error != null)
                 throw new TargetInvocationException(error);
@@ -379,10 +389,10 @@ namespace AppKit
                         }
                     case "type":
                         {
-                            string[] p = Split(line, 3);
-                            NSTextField f = Find<NSTextField>(p[1]);
-                            if (!f.Editable || !f.Enabled) throw new CommandException(p[1] + " takes no typing");
-                            f.StringValue = p[2];
+                            string[] p = Split(line, 2)[1].Split(new[] { ' ' }, 2);
+                            NSTextField f = Find<NSTextField>(p[0]);
+                            if (!f.Editable || !f.Enabled) throw new CommandException(p[0] + " takes no typing");
+                            f.StringValue = p.Length < 2 ? "" : p[1].Trim();
                             f.SendAction();
                             break;
                         }
@@ -552,7 +562,7 @@ namespace AppKit
             else if (v is NSTextField)
             {
                 NSTextField t = (NSTextField)v;
-                Print(Indent(indent.Substring(2) + (t.Editable ? "field" : "label") + name + ": " + t.StringValue, "  ") + off + tip);
+                Print(indent + (t.Editable ? "field" : "label") + name + ": " + Indent(t.StringValue, nested).TrimStart() + off + tip);
             }
             else if (v is NSTableView)
                 DescribeTable((NSTableView)v, indent, name, tip);

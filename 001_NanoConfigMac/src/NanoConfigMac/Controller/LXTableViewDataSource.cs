@@ -58,7 +58,7 @@ namespace NanoConfig
                 }
             }
 
-            Parent.hasChanged = !Rows[(int)row][ColIdx].Equals(OldValue);
+            Parent.hasChanged |= !Rows[(int)row][ColIdx].Equals(OldValue);
             Rows[(int)row][ColIdx] = OldValue;
             Parent.ValidateRows(true);
         }
