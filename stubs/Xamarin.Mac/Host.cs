@@ -60,8 +60,10 @@ namespace AppKit
         // the arguments the program is started with (those of this process unless set)
         public static string[] Arguments;
 
-        // ends with each reset, releasing background threads still waiting on the old main thread
+        // ends with each reset, releasing background threads still waiting on the old main thread; a background
+        // thread belongs to the session it was started in
         static CancellationTokenSource session = new CancellationTokenSource();
+        static readonly AsyncLocal<CancellationTokenSource> startedIn = new AsyncLocal<CancellationTokenSource>();
 
         internal static void Reset()
         {
@@ -74,6 +76,7 @@ namespace AppKit
                 mainThread = Thread.CurrentThread.ManagedThreadId;
                 session.Cancel();
                 session = new CancellationTokenSource();
+                startedIn.Value = session;
             }
             Windows.Clear();
             Popovers.Clear();
@@ -138,7 +141,8 @@ namespace AppKit
             }
             Exception error = null;
             CancellationToken token;
-            lock (gate) token = session.Token;
+            lock (gate) token = (startedIn.Value ?? session).Token;
+            token.ThrowIfCancellationRequested();
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
                 Post(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });

@@ -1,0 +1,32 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace NanoConfig.Tests
+{
+    // job 1: start
+    public class StartTests
+    {
+        [Fact]
+        public void Start_FindsTheNano_SaysSo_AndCreatesItsSystemFolder()
+        {
+            using (NanoHarness h = new NanoHarness(NanoHarness.Files("info.txt", "LX Nano3\nApplication v1.00\n")))
+            {
+                Assert.StartsWith("Nano3 detected on drive " + h.MountPoint + "/", h.Controller.lStatus.StringValue);
+                Assert.True(Directory.Exists(Path.Combine(h.Drive, "system")));
+                Assert.False(h.Terminated);
+            }
+        }
+
+        [Fact]
+        public void Start_WithoutNano_OffersRetry_ThenTellsWhyAndExits()
+        {
+            using (NanoHarness h = new NanoHarness(mount: false, answers: new[] { "Retry", "Cancel", "OK" }))
+            {
+                Assert.Equal(2, Regex.Matches(h.StartOutput, "Nano cannot be detected").Count);
+                Assert.Contains("NanoConfig cannot operate without Nano connected", h.StartOutput);
+                Assert.True(h.Terminated);
+            }
+        }
+    }
+}
