@@ -580,7 +580,7 @@ namespace SeeYouStructure
 		{
 			if (iBegin >= 0)
 				s = iLen >= 0 ? s.Substring(iBegin, iLen) : s.Substring(iBegin);
-			return Globals.StrToIntDef(s, defVal);
+			return Globals.StrToInt(s, defVal, ref bErr);
 		}
 
 		public static int StrToIntDef(string s)
@@ -615,7 +615,7 @@ namespace SeeYouStructure
 		{
 			if (iBegin >= 0)
 				s = iLen >= 0 ? s.Substring(iBegin, iLen) : s.Substring(iBegin);
-			return Globals.StrToDoubleDef(s, defVal);
+			return Globals.StrToDouble(s, defVal, ref bErr);
 		}
 
 		public static double StrToDoubleDef(string s)
