@@ -128,11 +128,11 @@ namespace SeeYouStructure
                 task = new TaskLX();
 
                 string[] wps = Tools.SplitEnvelopedString(line);
-                task.Name = wps[0];
+                task.Name = Tools.AnsiExtractQuotedStr(wps[0], '"');
 
                 for (int i = 1; i < wps.Length; i++)
                 {
-                  string wp = wps[i];
+                  string wp = Tools.AnsiExtractQuotedStr(wps[i], '"');
 
                   if (wp.Length < 1)
                     break;
@@ -230,7 +230,7 @@ namespace SeeYouStructure
 
         // save takeoff
         if ((task.Takeoff != null) && (String.IsNullOrEmpty(task.Takeoff.Name) == false))
-          line.Append('"').Append(task.Takeoff.Name).Append('"');
+          line.Append(',').Append('"').Append(task.Takeoff.Name).Append('"');
 
         // save waypoints
         foreach (ITaskPoint tp in task)
@@ -244,7 +244,7 @@ namespace SeeYouStructure
 
         // save landing
         if ((task.Landing != null) && (String.IsNullOrEmpty(task.Landing.Name) == false))
-          line.Append('"').Append(task.Landing.Name).Append('"');
+          line.Append(',').Append('"').Append(task.Landing.Name).Append('"');
 
         // write task
         sw.WriteLine(line.ToString());
@@ -278,8 +278,8 @@ namespace SeeYouStructure
           }
 
           // save task point observation zone
-          if ((tp.OZ != null) && (i > 0))
-            sw.WriteLine(SaveObservationZone(tp.OZ, i - 1));
+          if (tp.OZ != null)
+            sw.WriteLine(SaveObservationZone(tp.OZ, i));
 
           i++;
         }
@@ -579,7 +579,7 @@ namespace SeeYouStructure
         cup.Append(",Autonext=").Append(zone.IsAutoNext ? '1' : '0');
       if (zone.IsAAT)
       {
-        cup.Append(",AAT=").Append(zone.IsAutoNext ? '1' : '0');
+        cup.Append(",AAT=").Append(zone.IsAAT ? '1' : '0');
         if (zone.AATLat != -16384.0)  // ObsZone=0,Lat=Value
           cup.Append(",Lat=").Append(Globals.LatToIgcStr(zone.AATLat, true, false));
         if (zone.AATLon != -16384.0)  // ObsZone=0,Lon=Value
@@ -660,7 +660,7 @@ namespace SeeYouStructure
           else if (value == "BONUS")
           {
             // TaskOptions=,Bonus=Int
-            task.Bonus = Globals.StrToIntDef(str, -16384);
+            task.Bonus = Globals.StrToDoubleDef(str, -16384.0);
           }
           else if (value == "STARTONENTRY")
           {
@@ -724,13 +724,13 @@ namespace SeeYouStructure
       if (task.IsRandomOrder)  // TaskOptions=,RandomOrder=Bool
         cup.Append(",RandomOrder=").Append(task.IsRandomOrder.ToString(NumberFormatInfo.InvariantInfo));
       if (!task.IsWpDist)   // TaskOptions=,WpDis=Bool
-        cup.Append(",WpDis=").Append(task.IsWpDist ? '1' : '0');
+        cup.Append(",WpDis=").Append(task.IsWpDist);
       if (task.NearDis != -16384.0)    // TaskOptions=,NearDis=Dist[<km | nm | mi | m>]
         cup.Append(",NearDis=").Append(task.NearDis.ToString(NumberFormatInfo.InvariantInfo)).Append('m');
       if (task.NearAlt != -16384.0)    // TaskOptions=,NearAlt=Dist[<km | nm | mi | m>]
         cup.Append(",NearAlt=").Append(task.NearAlt.ToString(NumberFormatInfo.InvariantInfo)).Append('m');
       if (!task.IsMinDist)    // TaskOptions=,MinDis=Bool
-        cup.Append(",MinDis=").Append(task.IsMinDist ? '1' : '0');
+        cup.Append(",MinDis=").Append(task.IsMinDist);
       if (task.MaxPts != -16384)   // TaskOptions=,MaxPts=Int
         cup.Append(",MaxPts=").Append(task.MaxPts.ToString(NumberFormatInfo.InvariantInfo));
       if (task.BeforePts != -16384)   // TaskOptions=,BeforePts=Int
@@ -740,9 +740,9 @@ namespace SeeYouStructure
       if (task.Bonus != -16384.0)   // TaskOptions=,Bonus=Int
         cup.Append(",Bonus=").Append(task.Bonus.ToString(NumberFormatInfo.InvariantInfo));
       if (task.StartOnEntry)  // TaskOptions=,StartOnEntry=Bool
-        cup.Append(",StartOnEntry=").Append(task.StartOnEntry ? '1' : '0');
+        cup.Append(",StartOnEntry=").Append(task.StartOnEntry);
       if (task.MultiStart)   // TaskOptions=,MultiStart=Bool
-        cup.Append(",MultiStart=").Append(task.MultiStart ? '1' : '0');
+        cup.Append(",MultiStart=").Append(task.MultiStart);
       if (task.MinFinishAlt != -16384.0)  // TaskOptions=,MinFinAlt=Alt[<m | ft>]
         cup.Append(",MinFinAlt=").Append(task.MinFinishAlt.ToString(NumberFormatInfo.InvariantInfo)).Append('m');
       if (task.StartMaxGsp != -16384.0)   // TaskOptions=,MaxGsp=Speed[<m/s | km/h | kt>]
@@ -761,7 +761,7 @@ namespace SeeYouStructure
       if (task.StartBelowTimer != -16384)    // TaskOptions=,BelTime=Time[ms]
         cup.Append(",BelTime=").Append(task.StartBelowTimer.ToString(NumberFormatInfo.InvariantInfo));
       if (task.Finish1000m)    // TaskOptions=,1000m=Bool
-        cup.Append(",1000m=").Append(task.Finish1000m ? '1' : '0');
+        cup.Append(",1000m=").Append(task.Finish1000m);
       return cup.ToString();
     }
   }
