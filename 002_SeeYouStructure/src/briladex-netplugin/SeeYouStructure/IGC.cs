@@ -304,7 +304,7 @@ namespace SeeYouStructure
                         case "DTE":
                             j = 5;
                             while (!char.IsNumber(buffer[j])) j++;
-                            if (int.Parse(buffer.Substring(j, 2)) > 32) { tmp = 1900; } else { tmp = 2000; }
+                            if (int.Parse(buffer.Substring(j + 4, 2)) > 32) { tmp = 1900; } else { tmp = 2000; }
                             try { FlightItem.UtcDate = new DateTime(tmp + int.Parse(buffer.Substring(j + 4, 2)), int.Parse(buffer.Substring(j + 2, 2)), int.Parse(buffer.Substring(j, 2))); }
                             catch (Exception) { FlightItem.UtcDate = DateTime.MinValue; result = -1; }
                             break;
@@ -374,7 +374,7 @@ namespace SeeYouStructure
         public static void EncodeHRecord(StreamWriter writer, IFlight flightInfo)
         {
             if (flightInfo.UtcDate != DateTime.MinValue) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "DTE", flightInfo.UtcDate.ToString(@"ddMMyy", NumberFormatInfo.InvariantInfo)));
-            if (flightInfo.FXA != -16384) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "FXA", Math.Min(flightInfo.FXA, 999)));
+            if (flightInfo.FXA != -16384) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1:000}\r\n", "FXA", Math.Min(flightInfo.FXA, 999)));
             if (!String.IsNullOrEmpty(flightInfo.Pilot)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "PLTPILOT:", flightInfo.Pilot), true));
             if (!String.IsNullOrEmpty(flightInfo.CoPilot)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "CM2CREW2:", flightInfo.CoPilot), true));
             if (!String.IsNullOrEmpty(flightInfo.Glider)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "GTYGLIDERTYPE:", flightInfo.Glider), true));
@@ -391,7 +391,7 @@ namespace SeeYouStructure
             if (flightInfo is IFlightCU)
             {
                 IFlightCU flight = (IFlightCU)flightInfo;
-                if (flight.TimeZoneOffset != -16384) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "TZNTIMEZONE:", flight.TimeZoneOffset), true));
+                if (flight.TimeZoneOffset != -16384) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "TZNTIMEZONE:", flight.TimeZoneOffset / 3600), true));
                 if (flight.AptPressure != -16384d) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ATS:", flight.AptPressure), true));
                 if (flight.AptElevation != -16384d) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ELV:", flight.AptElevation), true));
             }
