@@ -271,11 +271,11 @@ namespace SeeYouStructure.FlightImplementation
 		/// </summary>
 		public void Calculate()
 		{
-			this.Init();
 			if (Fixes.Count == 0)
 			{
 				throw new Exception("Flight file is empty!");
 			}
+			this.Init();
 			this.GspTrk();
 			this.Vario();
 			this.Status();
