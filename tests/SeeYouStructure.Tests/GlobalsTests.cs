@@ -114,6 +114,9 @@ namespace SeeYouStructure.Tests
             Assert.False(err);
             Globals.IgcStrToLat("9530.000N", true, ref err);
             Assert.True(err);
+            err = false;
+            Globals.IgcStrToLon("014x5.500E", true, ref err);
+            Assert.True(err);
         }
 
         [Fact]
