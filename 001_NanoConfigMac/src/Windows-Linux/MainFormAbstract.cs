@@ -761,7 +761,7 @@ namespace NanoConfig
             if (t.Count > 2)
             {
                 t.Geometry();
-                if (t.Description == TaskType.AreaTask)
+                if (t.Description == TaskType.MultiPointPolygon)
                     SetText(this.taskGroup,
                         String.Format("Task: {0:F1}{1}, Polygon with {2} points", Globals.ConvertFromMetres(totalDistance, this.DistanceUnit),
                         unitString, t.Count - 2));
