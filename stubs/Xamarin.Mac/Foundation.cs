@@ -116,7 +116,7 @@ namespace Foundation
         internal NSIndexSet(IEnumerable<nuint> items) { indexes = new SortedSet<nuint>(items); }
         public nuint Count { get { return (nuint)indexes.Count; } }
         // NSNotFound when empty
-        public nuint FirstIndex { get { return indexes.Count == 0 ? (nuint)(ulong)long.MaxValue : indexes.Min; } }
+        public nuint FirstIndex { get { return indexes.Count == 0 ? unchecked((nuint)(ulong)long.MaxValue) : indexes.Min; } }
         public nuint[] ToArray() { return indexes.ToArray(); }
     }
 
