@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -26,6 +27,25 @@ namespace NanoConfig.Tests
                 Assert.Equal(2, Regex.Matches(h.StartOutput, "Nano cannot be detected").Count);
                 Assert.Contains("NanoConfig cannot operate without Nano connected", h.StartOutput);
                 Assert.True(h.Terminated);
+            }
+        }
+
+        // job 12: NanoConfig's copy on the Nano
+        [Fact]
+        public void Start_CopiesNanoConfigOntoTheNano_UnlessItsCopyIsAsNew()
+        {
+            string running = typeof(MainFormAbstract).Assembly.Location;
+            using (NanoHarness h = new NanoHarness())
+            {
+                h.Run("wait 2");
+                string copy = Path.Combine(h.Drive, "NanoConfig.exe");
+                Assert.Equal(AssemblyName.GetAssemblyName(running).Version, AssemblyName.GetAssemblyName(copy).Version);
+                Assert.Contains("NanoConfig on Nano updated to version 1.0.0.", h.Controller.lStatus.StringValue);
+            }
+            using (NanoHarness h = new NanoHarness(drive => File.Copy(running, Path.Combine(drive, "NanoConfig.exe"))))
+            {
+                h.Run("wait 2");
+                Assert.DoesNotContain("NanoConfig on Nano updated", h.Controller.lStatus.StringValue);
             }
         }
     }
