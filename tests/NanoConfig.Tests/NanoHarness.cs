@@ -116,6 +116,8 @@ namespace NanoConfig.Tests
         public void Dispose()
         {
             NSApplication.Init();
+            // the program's start-up work on the Nano (its copy of NanoConfig) ends before the Nano is unplugged
+            System.Threading.SpinWait.SpinUntil(() => !Form.worker.IsBusy, 10000);
             if (mounted)
                 Exec("umount", "\"" + MountPoint + "\"");
             Directory.Delete(Path.GetDirectoryName(Drive), true);

@@ -73,7 +73,11 @@ namespace NanoConfig
             if (Directory.Exists(path))
                 info = new ProcessStartInfo(Directory.GetFiles(Path.Combine(path, "Contents", "MacOS")).First(), args);
             else if (Type.GetType("Mono.Runtime") != null)
+            {
                 info = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "\"" + path + "\" " + args);
+                // a copy of the program elsewhere loads its libraries from the running program's folder
+                info.EnvironmentVariables["MONO_PATH"] = Path.GetDirectoryName(typeof(UtilAbstract).Assembly.Location);
+            }
             else
                 info = new ProcessStartInfo(path, args);
             info.UseShellExecute = false;
