@@ -60,7 +60,7 @@ namespace NanoConfig.Tests
 
         [Theory]
         [InlineData("tPilot", "Ana Zupan", "Ana Zupan")]
-        [InlineData("tCopilot", "Novak, Janez", "Novak")]
+        [InlineData("tCopilot", "Novak, Janez", "Novak Janez")]
         [InlineData("tRegistration", "S5-Kovač", "S5-Kova")]
         public void PilotFields_AreMadeIgcCompliantAsTyped(string field, string typed, string kept)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using SeeYouStructure;
 using SeeYouStructure.FixImplementation;
@@ -87,6 +88,37 @@ namespace SeeYouStructure.Tests
             Assert.Equal(ObservationZoneStyle.Prev, finish.Style);
             Assert.Equal(3000, finish.R1);
             Assert.Equal(90.5 * Deg, finish.A12, 9);
+        }
+
+        [Fact]
+        public void Load_GivesEveryTaskOfTheFileItsTakeoffLandingZonesAndOptions()
+        {
+            const string cup =
+                "name,code,country,lat,lon,elev,style,rwdir,rwlen,freq,desc\r\n" +
+                "\"Zell am See\",LOWZ,AT,4717.550N,01247.500E,753.0m,5,,,,\r\n" +
+                "\"Mauterndorf\",LOSM,AT,4708.000N,01341.800E,1110.0m,5,,,,\r\n" +
+                "\"Niederoeblarn\",LOGO,AT,4728.700N,01400.500E,640.0m,5,,,,\r\n" +
+                "-----Related Tasks-----\r\n" +
+                "\"Tri A\",\"Zell am See\",\"Zell am See\",\"Mauterndorf\",\"Niederoeblarn\",\"Zell am See\",\"Zell am See\"\r\n" +
+                "Options,NoStart=10:30\r\n" +
+                "ObsZone=1,Style=1,R1=500m\r\n" +
+                "\"Out B\",\"Zell am See\",\"Zell am See\",\"Mauterndorf\",\"Zell am See\",\"Zell am See\"\r\n";
+            var tasks = new List<ITaskLX>();
+            Load(cup, new List<IWaypoint>(), tasks);
+
+            Assert.Equal(2, tasks.Count);
+            foreach (TaskLX task in tasks)
+            {
+                Assert.Equal("Zell am See", task.Takeoff.Name);
+                Assert.Equal("Zell am See", task.Landing.Name);
+                task.Geometry();
+            }
+            Assert.Equal(new[] { "Zell am See", "Mauterndorf", "Niederoeblarn", "Zell am See" }, tasks[0].Select(tp => tp.Name));
+            Assert.Equal(TaskType.BasicTriangle, ((TaskLX)tasks[0]).Description);
+            Assert.Equal(500, tasks[0][1].OZ.R1);
+            Assert.Equal(10 * 3600 + 30 * 60, tasks[0].NoStartBeforeTime);
+            Assert.Equal(3, tasks[1].Count);
+            Assert.Equal(TaskType.OutAndReturn, ((TaskLX)tasks[1]).Description);
         }
 
         [Fact]

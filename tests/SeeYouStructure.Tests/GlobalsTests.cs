@@ -111,6 +111,8 @@ namespace SeeYouStructure.Tests
             bool err = false;
             Assert.Equal(lat, Globals.IgcStrToLat("4630.250S", true, ref err), 9);
             Assert.Equal(-lon, Globals.IgcStrToLon("01415.500W", true, ref err), 9);
+            Assert.Equal(lat, Globals.IgcStrToLat("4630250S", false, ref err), 9);
+            Assert.Equal(-lon, Globals.IgcStrToLon("01415500W", false, ref err), 9);
             Assert.False(err);
             Globals.IgcStrToLat("9530.000N", true, ref err);
             Assert.True(err);
@@ -158,7 +160,7 @@ namespace SeeYouStructure.Tests
         }
 
         [Theory]
-        [InlineData("Jan Novak!", true, "Jan Novak")]
+        [InlineData("Jürgen Müller, Jr*", true, "Jrgen Mller Jr")]
         [InlineData("D-1234~", true, "D-1234")]
         [InlineData("LS8:", true, "LS8")]
         [InlineData("LS8:", false, "LS8:")]

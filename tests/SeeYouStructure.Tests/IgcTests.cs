@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using SeeYouStructure;
 using SeeYouStructure.FixImplementation;
@@ -202,6 +203,19 @@ namespace SeeYouStructure.Tests
             Assert.Equal(25.0, fix.GSP, 6);          // 90 km/h
             Assert.Equal(10.0, fix.WX, 6);           // 36 km/h from the east
             Assert.Equal(0.0, fix.WY, 6);
+        }
+
+        [Fact]
+        public void Parse_SkipsBRecordsShorterThanAFixOrItsExtensions()
+        {
+            var flight = new FlightCU();
+            Assert.Equal(0, Parse(flight,
+                "I023638ENL3941GSP\r\n" +
+                "B1010004621400N01410433EA00500\r\n" +                   // no GPS altitude
+                "B1010104621400N01410433EA0050000510012090\r\n" +
+                "B1010204621400N01410433EA0050000510012\r\n" +           // ends before GSP
+                "B1010304621400N01410433EA0050000510012090\r\n"));
+            Assert.Equal(new[] { 36610, 36630 }, flight.Fixes.Select(f => f.UtcTime));
         }
 
         [Fact]

@@ -129,6 +129,15 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void IsEqual_ComparesPointsZonesAndStarts()
+        {
+            TaskLX task = MakeTask("46,14;46.5,14.5;46,15"), same = MakeTask("46,14;46.5,14.5;46,15");
+            Assert.True(task.IsEqual(same, true));
+            same[1].OZ.R1 = 500;
+            Assert.False(task.IsEqual(same, true));
+        }
+
+        [Fact]
         public void ZoneSchemes_TurnTheZonesAlongTheLegs()
         {
             TaskLX task = MakeTask("0,0;0,1;1,0;0,0");

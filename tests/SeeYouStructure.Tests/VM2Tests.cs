@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using SeeYouStructure.FixImplementation;
+using SeeYouStructure.FlightImplementation;
 using SeeYouStructure.Vm2;
 using Xunit;
 
@@ -67,6 +68,21 @@ namespace SeeYouStructure.Tests
             Assert.Equal(map.OsmScheme.Get("road").ToArgb(), bmp.GetPixel(50, 20).ToArgb());
             Assert.Equal(map.OsmScheme.Get("town").ToArgb(), bmp.GetPixel(78, 70).ToArgb());
             Assert.Equal("Town", Assert.Single(map.Labels).Name);
+        }
+
+        [Fact]
+        public void FlightOnTheMap_IsOffsetToTheGroundOfTheMap()
+        {
+            string at = Globals.LatToIgcStr(RefLa + 1.5e-4, false, false) + Globals.LonToIgcStr(RefLo + 1.25e-4, false, false);
+            var igc = new StringBuilder("HFDTE150718\r\nHFATS:1013\r\n");
+            for (int i = 0; i < 20; i++)
+                igc.AppendFormat("B10{0:00}{1:00}{2}A0030000300\r\n", i / 6, i % 6 * 10, at);
+            var flight = new FlightCU { Vm2ContainerRef = new VM2Container(Vm2File("VM2", 0)) };
+            IgcTests.Parse(flight, igc.ToString());
+            flight.Load();
+            // GPS altitude 300 m on ground of 525 m: the fixes are raised to the ground (2 m more at QNH 1013 hPa)
+            Assert.InRange(flight.Takeoff.Altitude, 525, 528);
+            Assert.Equal(flight.Takeoff.Altitude, flight.Fixes[0].Altitude);
         }
 
         [Theory]

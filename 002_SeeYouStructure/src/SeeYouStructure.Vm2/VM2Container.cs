@@ -28,7 +28,7 @@ namespace SeeYouStructure.Vm2 {
     /// <remarks>The header (as Globals.ReadVM2Header reads it) is followed by HdrItems item records of SizeOfItem bytes;
     /// every Ind* of a record is an absolute offset in the file, every Size* a count of 5 byte points (bytes for names).</remarks>
     /// </summary>
-    public class VM2Container {
+    public class VM2Container : IVm2Container {
         /// <summary>
         /// Stream of the VM2 file, the items load their objects from it
         /// </summary>

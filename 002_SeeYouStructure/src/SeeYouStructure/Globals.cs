@@ -967,6 +967,7 @@ namespace SeeYouStructure
 					hh += (60 * Globals.StrToInt(s.Substring(0, i).Trim(), 0, ref bErr));
 				}
 
+				if (i >= s.Length) return hh;
 				s = s.Substring(i + 1);
 				return hh + Globals.StrToInt(s.Trim(), 0, ref bErr);
 			}
@@ -1069,7 +1070,7 @@ namespace SeeYouStructure
 			double v = (Globals.StrToIntPos(s, 0, 3, ref bErr) * 60000.0
 								   + Globals.StrToIntPos(s, 3, 2, ref bErr) * 1000.0
 								   + Globals.StrToIntPos(s, isDlm ? 6 : 5, 3, ref bErr)) / 60000.0;
-			if ((s.Length > 9) && (s[9] == 'W')) v = -v;
+			if ((s.Length > (isDlm ? 9 : 8)) && (s[isDlm ? 9 : 8] == 'W')) v = -v;
 			if ((v > 180) || (v <= -180)) bErr = true;
 
 			return v * DEG2RAD;
@@ -1085,7 +1086,7 @@ namespace SeeYouStructure
 			double v = (Globals.StrToIntPos(s, 0, 2, ref bErr) * 60000.0
 					   + Globals.StrToIntPos(s, 2, 2, ref bErr) * 1000.0
 					   + Globals.StrToIntPos(s, isDlm ? 5 : 4, 3, ref bErr)) / 60000.0;
-			if ((s.Length > 8) && (s[8] == 'S'))
+			if ((s.Length > (isDlm ? 8 : 7)) && (s[isDlm ? 8 : 7] == 'S'))
 				v = -v;
 			if ((v > 90) || (v < -90)) bErr = true;
 

@@ -137,12 +137,15 @@ public class ObservationZone : IObservationZone, ISettingsClient
 		
 		public override bool Equals(object obj)
 		{
-			throw new Exception("Implementiraj");
+			return Equals(obj as IObservationZone);
 	    }
 
 		public bool Equals(IObservationZone obj)
 		{
-			throw new Exception("Implementiraj");
+			return obj != null && Style == obj.Style && R1 == obj.R1 && R2 == obj.R2 && A1 == obj.A1 && A2 == obj.A2
+			       && A12 == obj.A12 && MaxAlt == obj.MaxAlt && MovePoint == obj.MovePoint && LineOnly == obj.LineOnly
+			       && ReduceDistance == obj.ReduceDistance && IsAAT == obj.IsAAT && IsAutoNext == obj.IsAutoNext
+			       && AATLon == obj.AATLon && AATLat == obj.AATLat;
 		}
 
 		public override int GetHashCode()

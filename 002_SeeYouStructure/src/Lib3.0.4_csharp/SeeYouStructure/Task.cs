@@ -229,13 +229,13 @@ namespace SeeYouStructure
                 }
             }
 
-            if (this.Starts.Count != TaskItem.Count)
+            if (this.Starts.Count != TaskItem.Starts.Count)
                 return false;
 
             for (int i = 0; i < this.Starts.Count; i++)
             {
-                if ((this.Starts[i].Latitude != TaskItem[i].Latitude) || (this.Starts[i].Longitude != TaskItem[i].Longitude)
-                    || !this.Starts[i].OZ.Equals(TaskItem[i].OZ) || (this.Starts[i].Name != TaskItem[i].Name) && CmpNames)
+                if ((this.Starts[i].Latitude != TaskItem.Starts[i].Latitude) || (this.Starts[i].Longitude != TaskItem.Starts[i].Longitude)
+                    || !this.Starts[i].OZ.Equals(TaskItem.Starts[i].OZ) || (this.Starts[i].Name != TaskItem.Starts[i].Name) && CmpNames)
                 {
                     return false;
                 }

@@ -205,7 +205,7 @@ namespace SeeYouStructure
 			{
 				char c = s[i];
 				if (c < 32 || c > 125) // illegal char, also exclamation dollar asterisk comma backslash ^ and optionally colon
-					s = s.Remove(i);
+					s = s.Remove(i--, 1);
 
 				switch (c)
 				{
@@ -215,11 +215,11 @@ namespace SeeYouStructure
 					case ',':
 					case '\\':
 					case '^':
-						s = s.Remove(i);
+						s = s.Remove(i--, 1);
 						break;
 				}
 				if (stripColon && c == ':')
-					s = s.Remove(i);
+					s = s.Remove(i--, 1);
 			}
 			return s;
 		}

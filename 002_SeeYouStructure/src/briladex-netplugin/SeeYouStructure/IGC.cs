@@ -157,7 +157,7 @@ namespace SeeYouStructure
                     tmpCUFix.FXA = FlightItem.FXA;
                     foreach (FixExtension ext in Extensions)
                     {
-                        if (ext.EndByteNumber - ext.StartByteNumber + 1 >= len) return;
+                        if (ext.EndByteNumber > len) return;
                         string value = buffer.Substring(ext.StartByteNumber - 1, ext.EndByteNumber - ext.StartByteNumber + 1);
                         switch (ext.Code)
                         {
@@ -182,8 +182,8 @@ namespace SeeYouStructure
                         tmpCUFix.WY = (double)WVE * Math.Cos(WDI);
                     }
                 }
+                FlightItem.Fixes.Add(tmpUtcFix);
             }
-            FlightItem.Fixes.Add(tmpUtcFix);
         }
 
         public static void DecodeCRecord(ITask TaskItem, string buffer)

@@ -83,6 +83,7 @@ namespace SeeYouStructure
           if ((line != null) && (line[0] == '-') && (line.ToUpper().Contains("RELATED TASKS")))
           {
             ITaskLX task = null;
+            int firstTask = tasks.Count;
 
             while ((line = sr.ReadLine()) != null)
             {
@@ -159,19 +160,23 @@ namespace SeeYouStructure
               }
             }
 
-            if ((task != null) && (task.Count > 0))
+            for (int t = firstTask; t < tasks.Count; t++)
             {
-              // extract take off & landing
-              task.Takeoff = task[0];
-              task.RemoveAt(0);
+              task = tasks[t];
               if (task.Count > 0)
               {
-                int li = task.Count - 1;
-                task.Landing = task[li];
-                task.RemoveAt(li);
+                // extract take off & landing
+                task.Takeoff = task[0];
+                task.RemoveAt(0);
+                if (task.Count > 0)
+                {
+                  int li = task.Count - 1;
+                  task.Landing = task[li];
+                  task.RemoveAt(li);
+                }
+                else
+                  task.Landing.Assign(task.Takeoff);
               }
-              else
-                task.Landing.Assign(task.Takeoff);
             }
           }
         }
