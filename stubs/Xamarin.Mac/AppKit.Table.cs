@@ -67,7 +67,6 @@ namespace AppKit
         public string Title { get; set; } = "";
         public bool Editable { get; set; } = true;
         public NSCell DataCell { get; set; }
-        public NSTableView TableView { get; internal set; }
     }
 
     public class NSTableView : NSControl
@@ -90,7 +89,6 @@ namespace AppKit
         public void AddColumn(NSTableColumn column)
         {
             columns.Add(column);
-            column.TableView = this;
         }
 
         public nint FindColumn(NSString identifier)

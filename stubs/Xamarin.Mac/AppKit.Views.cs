@@ -11,9 +11,9 @@ using Foundation;
 
 namespace AppKit
 {
-    public enum NSCellStateValue { Mixed = -1, Off = 0, On = 1 }
+    public enum NSCellStateValue { Off = 0, On = 1 }
 
-    public enum NSRectEdge { MinXEdge = 0, MinYEdge = 1, MaxXEdge = 2, MaxYEdge = 3 }
+    public enum NSRectEdge { MaxYEdge = 3 }
 
     public class NSEvent : NSObject
     {
@@ -166,12 +166,6 @@ namespace AppKit
         public void Add(NSObject item) { items.Add(item); }
         public NSObject GetItemObject(nint index) { return items[(int)index]; }
 
-        public void RemoveAll()
-        {
-            items.Clear();
-            SelectedIndex = -1;
-        }
-
         public void SelectItem(nint index)
         {
             SelectedIndex = index;
@@ -231,7 +225,6 @@ namespace AppKit
         public string Label { get; set; } = "";
         public NSObject Identifier { get; set; }
         public NSView View { get; set; }
-        public NSTabView TabView { get; internal set; }
     }
 
     public class NSTabView : NSView
@@ -249,7 +242,6 @@ namespace AppKit
         public void Add(NSTabViewItem item)
         {
             items.Add(item);
-            item.TabView = this;
             if (item.View != null)
                 AddSubview(item.View);
             if (Selected == null)
@@ -262,21 +254,17 @@ namespace AppKit
                 throw new ArgumentException("not an item of this tab view");
             Selected = item;
         }
-
-        public void SelectAt(nint index) { Select(items[(int)index]); }
     }
 
     public class NSColor : NSObject
     {
-        NSColor(double r, double g, double b, double a) { RedComponent = r; GreenComponent = g; BlueComponent = b; AlphaComponent = a; }
+        NSColor(double r, double g, double b) { RedComponent = r; GreenComponent = g; BlueComponent = b; }
 
         public double RedComponent { get; }
         public double GreenComponent { get; }
         public double BlueComponent { get; }
-        public double AlphaComponent { get; }
 
-        public static NSColor FromRgba(double red, double green, double blue, double alpha) { return new NSColor(red, green, blue, alpha); }
-        public static NSColor WindowBackground { get; } = new NSColor(236 / 255.0, 236 / 255.0, 236 / 255.0, 1);
+        public static NSColor WindowBackground { get; } = new NSColor(236 / 255.0, 236 / 255.0, 236 / 255.0);
     }
 
     public class NSImage : NSObject
@@ -319,19 +307,16 @@ namespace AppKit
     public class NSPopover : NSResponder
     {
         public NSViewController ContentViewController { get; set; }
-        public bool Shown { get; private set; }
         internal NSView PositioningView;
 
         public void Show(CGRect relativeToRect, NSView positioningView, NSRectEdge preferredEdge)
         {
             PositioningView = positioningView;
-            Shown = true;
             Host.Popovers.Add(this);
         }
 
         public void Close()
         {
-            Shown = false;
             Host.Popovers.Remove(this);
         }
     }

@@ -10,9 +10,9 @@ using Foundation;
 
 namespace AppKit
 {
-    public enum NSWindowButton { CloseButton = 0, MiniaturizeButton = 1, ZoomButton = 2 }
+    public enum NSWindowButton { CloseButton = 0 }
 
-    public enum NSModalResponse { OK = 1, Cancel = 0, Stop = -1000, Abort = -1001, Continue = -1002 }
+    public enum NSModalResponse { OK = 1, Cancel = 0, Stop = -1000, Abort = -1001 }
 
     public enum NSAlertStyle { Warning = 0, Informational = 1, Critical = 2 }
 
@@ -81,11 +81,6 @@ namespace AppKit
             Host.OrderFront(this);
         }
 
-        public void OrderOut(NSObject sender) { IsVisible = false; }
-
-        [Export("performClose:")]
-        public void PerformClose(NSObject sender) { Close(); }
-
         public void Close()
         {
             if (closed) return;
@@ -125,8 +120,6 @@ namespace AppKit
         }
 
         public virtual void WindowDidLoad() { }
-
-        public void ShowWindow(NSObject sender) { Window.MakeKeyAndOrderFront(sender); }
 
         public virtual void Close()
         {

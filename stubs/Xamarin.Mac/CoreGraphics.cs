@@ -1,4 +1,4 @@
-// Stands in for Xamarin.Mac's CoreGraphics geometry (CGPoint, CGSize, CGRect).
+// Stands in for Xamarin.Mac's CoreGraphics geometry (CGSize, CGRect).
 namespace CoreGraphics
 {
     public struct CGSize

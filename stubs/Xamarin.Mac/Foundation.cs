@@ -60,7 +60,6 @@ namespace Foundation
         }
 
         public void InvokeOnMainThread(Action action) { AppKit.Host.Send(action); }
-        public void BeginInvokeOnMainThread(Action action) { AppKit.Host.Post(action); }
 
         public void Dispose()
         {

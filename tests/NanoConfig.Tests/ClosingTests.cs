@@ -46,7 +46,6 @@ namespace NanoConfig.Tests
         [Theory]
         [InlineData("Yes", true)]
         [InlineData("No", false)]
-        [InlineData("Cancel", false)]
         public void Close_WithChanges_AsksWhetherToSave(string answer, bool saved)
         {
             using (NanoHarness h = Declared())

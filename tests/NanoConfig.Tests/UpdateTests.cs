@@ -19,24 +19,20 @@ namespace NanoConfig.Tests
     {
         readonly string drive = Path.Combine(Path.GetTempPath(), "nanoconfig-update-" + Guid.NewGuid().ToString("N")) + "/";
 
+        // the program as the harness starts it, its Nano with bootloader 1.00 and application 1.20
         [Fact]
-        public void OlderNano_IsOfferedTheServersFirmware_AndTheUpdateCopiesItOntoTheNano()
+        public void OlderNano_IsOfferedTheServersFirmware_AndYesCopiesItOntoTheNano()
         {
-            using (new StandInServer())
+            using (new StandInServer(folder => AppZip(folder + "/updates/NanoConfig.app_zip", "1.0.0")))
+            using (NanoHarness h = new NanoHarness())
             {
-                NanoInfo nano = Nano4("Bootloader v1.00\nApplication v1.20\n");
-                LXUpdater updater = new LXUpdater();
-                Events events = new Events(updater);
-                // the New version available prompt answered Yes, for the firmware
-                updater.UpdateAvailable += (s, e) => updater.Update(nano, e.Updates & ~UpdateApps.NanoConfig);
-
-                updater.CheckForUpdate(nano);
-                var found = events.Next();
-                Assert.Equal(("UpdateAvailable", UpdateApps.All, 100, 120), (found.Name, found.Args.Updates, found.Args.BootVer, found.Args.AppVer));
-                var done = events.Next();
-                Assert.Equal(("Updating", UpdateApps.NanoBoot | UpdateApps.NanoApp), (done.Name, done.Args.Updates));
-                Assert.Equal(ServerMd5("boot_nano4.fw"), Md5(drive + "boot_nano4.fw"));
-                Assert.Equal(ServerMd5("nano4.zfw"), Md5(drive + "nano4.zfw"));
+                // the offer answered Yes, the message that the updates are ready OK (an alert up before a wait reads past it)
+                string shown = h.Run("wait 3", "Yes", "wait 3", "OK");
+                Assert.Contains("New version available", shown);
+                Assert.Contains("New updates are available for Nano Bootloader,Nano Application.", shown);
+                Assert.Contains("Updates ready", shown);
+                Assert.Equal(ServerMd5("boot_nano4.fw"), Md5(Path.Combine(h.Drive, "boot_nano4.fw")));
+                Assert.Equal(ServerMd5("nano4.zfw"), Md5(Path.Combine(h.Drive, "nano4.zfw")));
             }
         }
 

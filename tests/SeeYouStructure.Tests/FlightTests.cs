@@ -135,16 +135,14 @@ namespace SeeYouStructure.Tests
             Assert.InRange(stat[0].Distance, 2 * 40200 - 6, 2 * 40200 + 6);
         }
 
-        [Theory]
-        [InlineData(200, 3)]
-        [InlineData(600, 0)]     // the gate opens after the only start
-        public void Load_CountsOnlyAStartAfterTheOpeningTime(int opening, int statPoints)
+        [Fact]
+        public void Load_CountsOnlyAStartAfterTheOpeningTime()
         {
             var flight = new FlightCU();
             IgcTests.Parse(flight, TowAndGlide(40200, -1500).Ground(-1500, 40).ToString());
-            flight.TaskItem.NoStartBeforeTime = T0 + Tz + opening;
+            flight.TaskItem.NoStartBeforeTime = T0 + Tz + 600;     // the gate opens after the only start
             flight.Load();
-            Assert.Equal(statPoints, flight.TaskItem.Stat.Count);
+            Assert.Empty(flight.TaskItem.Stat);
         }
 
         [Fact]

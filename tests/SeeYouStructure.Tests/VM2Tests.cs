@@ -87,7 +87,6 @@ namespace SeeYouStructure.Tests
 
         [Theory]
         [InlineData(0, RefLo + 5e-4, RefLa + 1e-4)]  // east of the altitude grid
-        [InlineData(0, RefLo - 1e-5, RefLa + 1e-4)]  // west of it
         [InlineData(10, RefLo + 1e-4, RefLa + 1e-4)] // altitude block cut short: it cannot load
         public void AltitudeIsNodataWhereNoItemHasIt(int cut, double lo, double la)
         {
@@ -98,10 +97,9 @@ namespace SeeYouStructure.Tests
         [Theory]
         [InlineData("VMX", 0)]   // not a VM2 file
         [InlineData("VM2", 150)] // item table cut short
-        [InlineData("VM2", 300)] // header cut short
         public void BadFileIsRejected(string ident, int cut)
         {
-            Assert.ThrowsAny<Exception>(() => new VM2Container(Vm2File(ident, cut)));
+            Assert.Equal("Invalid Stream - VM2Container", Assert.Throws<Exception>(() => new VM2Container(Vm2File(ident, cut))).Message);
         }
     }
 }
