@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Mac's AppKit views and controls: NSResponder, NSView, NSControl (target/action), NSButton
 // (push button or check box), NSTextField, NSComboBox, NSStepper, NSBox, NSTabView/NSTabViewItem, NSImageView/NSImage,
-// NSColor, NSPopover/NSViewController. Nothing is drawn; what a user would see is printed by the host's `show`.
+// NSColor/NSColorSpace, NSPopover/NSViewController. Nothing is drawn; what a user would see is printed by the host's `show`.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -256,15 +256,32 @@ namespace AppKit
         }
     }
 
+    // the window background is a catalog colour: it has no components until it is converted to an RGB colour space
     public class NSColor : NSObject
     {
-        NSColor(double r, double g, double b) { RedComponent = r; GreenComponent = g; BlueComponent = b; }
+        readonly double red, green, blue;
+        readonly bool catalog;
 
-        public double RedComponent { get; }
-        public double GreenComponent { get; }
-        public double BlueComponent { get; }
+        NSColor(double r, double g, double b, bool catalog) { red = r; green = g; blue = b; this.catalog = catalog; }
 
-        public static NSColor WindowBackground { get; } = new NSColor(236 / 255.0, 236 / 255.0, 236 / 255.0);
+        public double RedComponent { get { return Component(red); } }
+        public double GreenComponent { get { return Component(green); } }
+        public double BlueComponent { get { return Component(blue); } }
+
+        double Component(double value)
+        {
+            if (catalog) throw new InvalidOperationException("component not valid for a catalog colour: convert its colour space first");
+            return value;
+        }
+
+        public NSColor UsingColorSpace(NSColorSpace space) { return new NSColor(red, green, blue, false); }
+
+        public static NSColor WindowBackground { get; } = new NSColor(236 / 255.0, 236 / 255.0, 236 / 255.0, true);
+    }
+
+    public class NSColorSpace : NSObject
+    {
+        public static NSColorSpace DeviceRGBColorSpace { get; } = new NSColorSpace();
     }
 
     public class NSImage : NSObject

@@ -1,7 +1,7 @@
-// Stands in for Xamarin.Mac's AppKit windows and application: NSWindow (close button, WillClose), NSWindowController
-// (loads its .xib when its window is first asked for, then WindowDidLoad), NSApplication (Main runs the delegate from
-// MainMenu.xib and the run loop, modal windows, Terminate), NSAlert and NSOpenPanel (print their text and read the
-// user's answer on the host's input, see Host.cs).
+// Stands in for Xamarin.Mac's AppKit windows and application: NSWindow (close button, WillClose, WindowShouldClose,
+// PerformClose), NSWindowController (loads its .xib when its window is first asked for, then WindowDidLoad),
+// NSApplication (Main runs the delegate from MainMenu.xib and the run loop, modal windows, Terminate), NSAlert and
+// NSOpenPanel (print their text and read the user's answer on the host's input, see Host.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +15,8 @@ namespace AppKit
     public enum NSModalResponse { OK = 1, Cancel = 0, Stop = -1000, Abort = -1001 }
 
     public enum NSAlertStyle { Warning = 0, Informational = 1, Critical = 2 }
+
+    public delegate bool NSObjectPredicate(NSObject sender);
 
     public class NSWindow : NSResponder
     {
@@ -51,6 +53,9 @@ namespace AppKit
 
         public event EventHandler WillClose;
 
+        // asked by PerformClose; false keeps the window open
+        public NSObjectPredicate WindowShouldClose { private get; set; }
+
         public bool MakeFirstResponder(NSResponder responder)
         {
             FirstResponder = responder;
@@ -79,6 +84,13 @@ namespace AppKit
             closed = false;
             IsVisible = true;
             Host.OrderFront(this);
+        }
+
+        [Export("performClose:")]
+        public void PerformClose(NSObject sender)
+        {
+            if (WindowShouldClose == null || WindowShouldClose(this))
+                Close();
         }
 
         public void Close()

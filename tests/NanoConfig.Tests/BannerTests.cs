@@ -24,7 +24,14 @@ namespace NanoConfig.Tests
                 using (NanoHarness h = new NanoHarness())
                 {
                     // the server holds no updates: the program's own update check asks nothing
-                    using (StandInServer server = new StandInServer(folder => Directory.Delete(Path.Combine(folder, "updates"), true)))
+                    using (StandInServer server = new StandInServer(folder =>
+                    {
+                        Directory.Delete(Path.Combine(folder, "updates"), true);
+                        // a file named out of the cache is not fetched
+                        string list = Path.Combine(folder, "banners/NanoConfig/banners.xml");
+                        File.WriteAllText(list, File.ReadAllText(list).Replace("</nanoconfig_win>", "<banner src=\"\">../out.png</banner></nanoconfig_win>"));
+                        File.Copy(Path.Combine(folder, "banners/NanoConfig/win/banner1.png"), Path.Combine(folder, "banners/NanoConfig/out.png"));
+                    }))
                     {
                         // the cache is in the current folder; a fetch begun when AdManager was first used ends first
                         Environment.CurrentDirectory = cache;
@@ -38,6 +45,7 @@ namespace NanoConfig.Tests
                         string site = Path.Combine(server.Folder, "banners/NanoConfig");
                         Assert.Equal(File.ReadAllText(Path.Combine(site, "banners.xml")), File.ReadAllText(Path.Combine(cache, "NanoConfig/img.xml")));
                         Assert.Equal(File.ReadAllBytes(Path.Combine(site, "win/banner1.png")), File.ReadAllBytes(Path.Combine(cache, "NanoConfig/banner1.png")));
+                        Assert.False(File.Exists(Path.Combine(cache, "out.png")));
                         using (System.Drawing.Image png = System.Drawing.Image.FromFile(Path.Combine(site, "win/banner1.png")))
                             Assert.Equal((png.Width, png.Height), ((int)view.Image.Size.Width, (int)view.Image.Size.Height));
 

@@ -46,13 +46,14 @@ namespace NanoConfig.Tests
         [Theory]
         [InlineData("Yes", true)]
         [InlineData("No", false)]
+        [InlineData("Cancel", false)]
         public void Close_WithChanges_AsksWhetherToSave(string answer, bool saved)
         {
             using (NanoHarness h = Declared())
             {
                 string asked = h.Run("type cbGliderType ASW 27", "close", answer);
                 Assert.Contains("Do you wish to save changes?", asked);
-                Assert.True(h.Terminated);
+                Assert.Equal(answer != "Cancel", h.Terminated);
                 Assert.Equal(saved, File.ReadAllText(Path.Combine(h.Drive, "system/decl")).Contains("ASW 27"));
             }
         }

@@ -36,11 +36,24 @@ namespace NanoConfig.Tests
         [Fact]
         public void Start_WithABrokenDeclaration_SaysSo_AndStartsANewOne()
         {
-            using (NanoHarness h = new NanoHarness(NanoHarness.Files("system/decl", "C1012\r\n")))
+            // the new declaration is dated in UTC, whatever the local time zone
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
             {
-                Assert.Contains("Error loading declaration.", h.StartOutput);
-                Assert.Equal(new[] { "", "", "", "", "", "", "", "" }, h.Names);
-                Assert.True(h.Form.hasChanged);
+                using (NanoHarness h = new NanoHarness(NanoHarness.Files("system/decl", "C1012\r\n")))
+                {
+                    Assert.Contains("Error loading declaration.", h.StartOutput);
+                    Assert.Equal(new[] { "", "", "", "", "", "", "", "" }, h.Names);
+                    Assert.True(h.Form.hasChanged);
+                    Assert.InRange(h.Form.declarationDate, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
             }
         }
 
@@ -117,6 +130,9 @@ namespace NanoConfig.Tests
             using (NanoHarness h = new NanoHarness())
             {
                 Directory.CreateDirectory(Path.Combine(h.Drive, "system/decl"));
+                h.Run("click bOK", "OK", "Cancel");
+                Assert.False(h.Terminated);
+
                 string shown = h.Run("click bOK", "OK", "Yes", "OK", "No");
                 Assert.Equal(2, shown.Split(new[] { "IGC write failed. Do you wish to try again?" }, StringSplitOptions.None).Length - 1);
                 Assert.True(h.Terminated);

@@ -107,5 +107,15 @@ namespace NanoConfig.Tests
                 Assert.True(h.Form.SortCompare(second, first) > 0);
             }
         }
+
+        [Fact]
+        public void Rows_SortedWithoutTheTasksOrder_KeepTheEmptyRowLast()
+        {
+            LXTableViewDataSource rows = new LXTableViewDataSource(null);
+            rows.RowsAdd(new[] { "b" });
+            rows.RowsAdd(new[] { "a" });
+            rows.Sort(0, System.ComponentModel.ListSortDirection.Ascending);
+            Assert.Equal(new[] { "a", "b", "" }, rows.Rows.Select(r => r[0]));
+        }
     }
 }

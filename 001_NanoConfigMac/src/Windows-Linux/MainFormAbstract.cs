@@ -397,14 +397,14 @@ namespace NanoConfig
 
                 else
                 {
-                    this.UpdateDeclarationDate(DateTime.Now);
+                    this.UpdateDeclarationDate(DateTime.UtcNow);
                     setTime = true;
                 }
             }
 
             catch (FileNotFoundException)
             {
-                this.UpdateDeclarationDate(DateTime.Now);
+                this.UpdateDeclarationDate(DateTime.UtcNow);
                 setTime = true;
             }
 
@@ -412,7 +412,7 @@ namespace NanoConfig
             {
                 ShowMessage("Error loading declaration.\r\nException info: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-                this.UpdateDeclarationDate(DateTime.Now);
+                this.UpdateDeclarationDate(DateTime.UtcNow);
                 setTime = true;
             }
 
@@ -916,21 +916,26 @@ namespace NanoConfig
             return res;
         }
 
-        public void MainForm_FormClosing(Object sender, Object args)
+        public bool MainForm_FormClosing(Object sender, Object args)
         {
             if (!this.skipClosingDialog && this.hasChanged)
             {
                 DialogResult result = ShowMessage("Do you wish to save changes?", "Exiting NanoConfig", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
                 if (result == DialogResult.Yes)
-                    this.SaveData();
+                    return this.SaveData();
+                if (result == DialogResult.Cancel)
+                    return false;
             }
+            return true;
         }
 
         public void bOK_Click(Object sender, EventArgs e)
         {
             this.skipClosingDialog = true;
-            this.SaveData();
-            UtilAbstract.ExitApplication();
+            if (this.SaveData())
+                UtilAbstract.ExitApplication();
+            else
+                this.skipClosingDialog = false;
         }
 
         public void bCancel_Click(Object sender, EventArgs e)

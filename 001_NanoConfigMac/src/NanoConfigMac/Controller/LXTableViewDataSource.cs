@@ -86,6 +86,7 @@ namespace NanoConfig
                     String s1 = r1[Column];
                     String s2 = r2[Column];
                     if (SortDelegate != null) return SortDelegate.Invoke(s1, s2);
+                    if (s1 == "" || s2 == "") return s2.Length.CompareTo(s1.Length);
                     return s1.CompareTo(s2);
                 });
         }

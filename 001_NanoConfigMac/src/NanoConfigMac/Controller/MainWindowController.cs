@@ -42,7 +42,7 @@ namespace NanoConfig
 
             this.openFileDlg = new NSOpenPanel();
 
-            Window.WillClose += delegate(object sender, EventArgs e) { Abstract.MainForm_FormClosing(sender, e); };
+            Window.WindowShouldClose = sender => Abstract.MainForm_FormClosing(sender, EventArgs.Empty);
             this.Window.StandardWindowButton(NSWindowButton.CloseButton).Activated += delegate
             {
                 NSApplication.SharedApplication.StopModalWithCode(0);

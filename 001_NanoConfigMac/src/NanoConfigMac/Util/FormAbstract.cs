@@ -231,7 +231,7 @@ namespace NanoConfig
         // the control's background (its window's) as 0xRRGGBB
         public int GetColor(Object control)
         {
-            NSColor c = ((NSView)control).Window.BackgroundColor;
+            NSColor c = ((NSView)control).Window.BackgroundColor.UsingColorSpace(NSColorSpace.DeviceRGBColorSpace);
             return ((int)Math.Round(c.RedComponent * 255) << 16) + ((int)Math.Round(c.GreenComponent * 255) << 8) + (int)Math.Round(c.BlueComponent * 255);
         }
 

@@ -17,11 +17,14 @@ namespace NanoConfig
             return typeof(UtilAbstract).Assembly.GetName().Version;
         }
 
-        // closes the windows (each asks what its closing asks) and ends the application
+        // closes the windows (each asks what its closing asks) and ends the application; a window kept open keeps it running
         public static void ExitApplication()
         {
             foreach (NSWindow window in NSApplication.SharedApplication.Windows)
-                window.Close();
+            {
+                window.PerformClose(window);
+                if (window.IsVisible) return;
+            }
             NSApplication.SharedApplication.Terminate(NSApplication.SharedApplication);
         }
 

@@ -146,6 +146,17 @@ namespace NanoConfig.GUI.Ads
         }
 
         /// <summary>
+        /// Check that a path stays inside the output directory
+        /// </summary>
+        /// <param name="path">Path of a file in the output directory</param>
+        /// <returns>True if the path is inside the output directory</returns>
+        private static bool InOutputDir(String path)
+        {
+            String dir = Path.GetFullPath(Environment.CurrentDirectory + ouputDir);
+            return Path.GetFullPath(path).StartsWith(dir);
+        }
+
+        /// <summary>
         /// Get size of file on server
         /// </summary>
         /// <param name="url">url path to file</param>
@@ -263,6 +274,11 @@ namespace NanoConfig.GUI.Ads
                 foreach (XmlNode node in newRoot.ChildNodes)
                 {
                     String path = node.InnerText;
+                    if (!InOutputDir(currentDir + ouputDir + path))
+                    {
+                        //file name leads out of the output directory
+                        continue;
+                    }
                     if (File.Exists(currentDir+ouputDir+path))
                     {
                         //compare file sizes
@@ -313,7 +329,7 @@ namespace NanoConfig.GUI.Ads
                                         break;
                                     }
                                 }
-                                if (!found)
+                                if (!found && InOutputDir(currentDir + ouputDir + oldNode.InnerText))
                                 {
                                     try
                                     {
