@@ -88,6 +88,12 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void BaseSettings_ChangeWithoutClientsIsQuiet()
+        {
+            new UnitSettings().Changed();
+        }
+
+        [Fact]
         public void BaseSettings_MemberFallsBackToTheTargetAndClientsRejectStrangers()
         {
             var units = new UnitSettings { Name = null };

@@ -195,6 +195,21 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void Save_DefinesATaskPointMissingFromTheWaypoints()
+        {
+            var points = new List<IWaypoint>();
+            var tasks = new List<ITaskLX>();
+            Load(Cup, points, tasks);
+            points.RemoveAt(2);     // Kranj
+            var ms = new MemoryStream();
+            CupParser.Save(ms, points, tasks, null, Encoding.ASCII, true);
+
+            var tasks2 = new List<ITaskLX>();
+            Load(Encoding.ASCII.GetString(ms.ToArray()), new List<IWaypoint>(), tasks2);
+            Assert.Equal(tasks[0][1].Latitude, tasks2[0][1].Latitude, 9);
+        }
+
+        [Fact]
         public void Load_WithoutTaskSectionGivesOnlyWaypoints()
         {
             var points = new List<IWaypoint>();

@@ -147,6 +147,28 @@ namespace SeeYouStructure.Tests
             Assert.Equal(-1, Globals.Sunrise(80 * Deg, 0, new DateTime(2018, 12, 21)));
         }
 
+        [Fact]
+        public void LinePointDistance_MeasuresFromASegmentPointingEitherWay()
+        {
+            var a = new Vm2.IsoData { x = 0, y = 0 };
+            var b = new Vm2.IsoData { x = 10, y = 0 };
+            var c = new Vm2.IsoData { x = 5, y = 5 };
+            Assert.Equal(5, Globals.LinePointDistance(a, b, c, true), 9);
+        }
+
+        [Fact]
+        public void Cycle_RampsUpAndDownOncePerPeriod()
+        {
+            Assert.Equal(153, Globals.Cycle(0.1));
+            Assert.Equal(102, Globals.Cycle(1.6));
+        }
+
+        [Fact]
+        public void StrSmartShort_FirstDropsTheSpaces()
+        {
+            Assert.Equal("abcdef", Globals.StrSmartShort("a b c d e f", 8));
+        }
+
         [Theory]
         [InlineData(LatLonFormat.DecimalDegrees, "N46.5042°", "W014.2583°")]
         [InlineData(LatLonFormat.DegreesDecimalMinutes, "N46°30.250'", "W014°15.500'")]
@@ -167,6 +189,12 @@ namespace SeeYouStructure.Tests
             string text = Tools.MakeIgcCompliant(typed, stripColon);
             Assert.Equal(kept, text);
             Assert.True(IGCParser.IsStringIgcCompliant(text));
+        }
+
+        [Fact]
+        public void Tools_CountryAbbrevOfANameTwiceInTheTable()
+        {
+            Assert.Equal("GE", Tools.GetCountryAbbrev("Georgia"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -212,10 +213,27 @@ namespace SeeYouStructure.Tests
             Assert.Equal(0, Parse(flight,
                 "I023638ENL3941GSP\r\n" +
                 "B1010004621400N01410433EA00500\r\n" +                   // no GPS altitude
+                "B1010054621400N01410433EA0050000\r\n" +                // short GPS altitude
                 "B1010104621400N01410433EA0050000510012090\r\n" +
                 "B1010204621400N01410433EA0050000510012\r\n" +           // ends before GSP
                 "B1010304621400N01410433EA0050000510012090\r\n"));
             Assert.Equal(new[] { 36610, 36630 }, flight.Fixes.Select(f => f.UtcTime));
+        }
+
+        [Fact]
+        public void IsFlightSigned_LooksForTheClosingGRecord()
+        {
+            Assert.True(Globals.IsFlightSigned(new List<string> { "AXXX001", "B1010004621400N01410433EA0050000510", "GA1B2C3", "" }));
+        }
+
+        [Fact]
+        public void TypeOfFlight_IgnoresTheCaseOfTheExtension()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "flight.IGC");
+            File.WriteAllText(path, "");
+            using (var f = File.OpenRead(path))
+                Assert.Equal(FlightType.IGC, Globals.TypeOfFlight(f));
+            File.Delete(path);
         }
 
         [Fact]

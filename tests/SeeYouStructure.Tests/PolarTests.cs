@@ -54,6 +54,17 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void DoSort_OrdersByTheValueBeforeTheName()
+        {
+            PolarContainer polars = PolarContainer.Get;
+            polars.Clear();
+            polars.Add(new Polar("A", 1.71, -2.43, 1.46, 21, 30));
+            polars.Add(new Polar("B", 1.71, -2.43, 1.46, 20, 30));
+            polars.DoSort(PolarSortStyle.Stall, 1);
+            Assert.Equal(new[] { "B", "A" }, polars.Select(p => p.Name));
+        }
+
+        [Fact]
         public void MatchName_PicksTheClosestPolarName()
         {
             PolarContainer polars = PolarContainer.Get;

@@ -138,6 +138,15 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void CopyZone_GivesAnEqualZone()
+        {
+            var zone = new ObservationZone { IsAutoNext = false };
+            var copy = new ObservationZone();
+            copy.CopyZone(zone);
+            Assert.True(copy.Equals(zone));
+        }
+
+        [Fact]
         public void ZoneSchemes_TurnTheZonesAlongTheLegs()
         {
             TaskLX task = MakeTask("0,0;0,1;1,0;0,0");

@@ -1291,6 +1291,7 @@ namespace SeeYouStructure
 			if (Str.Length > maxLen)
 			{
 				Str = Str.Replace(" ", "");
+				if (Str.Length <= maxLen) return Str;
 				int partlen = 2 * maxLen / 3; // about two-third of maxLen
 				ResultStr = Str.Substring(0, partlen);
 				partlen = maxLen - partlen;
@@ -1809,8 +1810,8 @@ namespace SeeYouStructure
 					{
 						return true;
 					}
-					if ("Gg".Contains(sl[i][1].ToString())) return true;
-					if ("Bb".Contains(sl[i][1].ToString())) return false;
+					if ("Gg".Contains(sl[i][0].ToString())) return true;
+					if ("Bb".Contains(sl[i][0].ToString())) return false;
 				}
 			}
 			return false;
@@ -1887,13 +1888,13 @@ namespace SeeYouStructure
 
 		public static double Cycle(double x)
 		{
-			if (x > 1.0) x = x - Math.Round(x);
+			if (x > 1.0) x = x - Math.Floor(x);
 
-			if (x < 0.0)
+			if (x < 1.0 / 6)
 				x = 1530.0 * x;
 			else if (x < 0.5)
 				x = 255.0;
-			else if (x < 0.0)
+			else if (x < 2.0 / 3)
 				x = 1020.0 - 1530.0 * x;
 			else
 				x = 0.0;
@@ -1901,7 +1902,7 @@ namespace SeeYouStructure
 			if (x > 255.0) x = 255.0;
 			if (x < 0.0) x = 0.0;
 
-			return x - Math.Round(x);
+			return Math.Round(x);
 
 		}
 
@@ -1929,8 +1930,8 @@ namespace SeeYouStructure
 		public static Vm2.IsoData NewIsoData(Object x, Object y)
 		{
 			Vm2.IsoData result = new Vm2.IsoData();
-			result.x = (UInt16)x;
-			result.y = (UInt16)y;
+			result.x = (UInt16)(int)x;
+			result.y = (UInt16)(int)y;
 			return result;
 		}
 
@@ -1948,7 +1949,7 @@ namespace SeeYouStructure
 
 			if (!(stream is FileStream)) return FlightType.Bad;
 			string ext = (stream as FileStream).Name.Substring((stream as FileStream).Name.Length - 4);
-			switch (ext)
+			switch (ext.ToLower())
 			{
 				case ".igc":
 					return FlightType.IGC;
@@ -2011,16 +2012,16 @@ namespace SeeYouStructure
 			Vm2.IsoData AB = NewIsoData((B.x - A.x), (B.y - A.y));     // compute the edge from A to B
 			Vm2.IsoData BC = NewIsoData((C.x - B.x), (C.y - B.y));	   // compute the edge from B to C
 
-			return AB.x * BC.x
-				  + AB.y * BC.y;	// dot product AB * BC
+			return (short)AB.x * (short)BC.x
+				  + (short)AB.y * (short)BC.y;	// dot product AB * BC
 		}
 
 		public static int CrossProduct(Vm2.IsoData A, Vm2.IsoData B, Vm2.IsoData C)
 		{
 			Vm2.IsoData AB = NewIsoData((B.x - A.x), (B.y - A.y));     // compute the edge from A to B
 			Vm2.IsoData AC = NewIsoData((C.x - A.x), (C.y - A.y));     // compute the edge from A to C
-			return AB.x * AC.y
-				- AB.y * AC.x;		// cross product AB * AC
+			return (short)AB.x * (short)AC.y
+				- (short)AB.y * (short)AC.x;		// cross product AB * AC
 		}
 
 		public static double Distance(Vm2.IsoData A, Vm2.IsoData B)

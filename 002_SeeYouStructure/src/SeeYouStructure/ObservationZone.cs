@@ -130,6 +130,7 @@ public class ObservationZone : IObservationZone, ISettingsClient
 		    LineOnly = AZone.LineOnly;
 		    Style = AZone.Style;
 		    ReduceDistance = AZone.ReduceDistance;
+		    IsAutoNext = AZone.IsAutoNext;
 		    IsAAT = AZone.IsAAT;
 		    AATLon = AZone.AATLon;
 		    AATLat = AZone.AATLat;

@@ -137,20 +137,20 @@ namespace SeeYouStructure
 
 				    case PolarSortStyle.Stall:
 					    base.Sort( (p1,p2) => 
-							PolarSortDir * ((int)Math.Round(p1.Vmin - p2.Vmin)) + 
-							PolarSortDir * p1.Name.CompareTo(p2.Name));
+							PolarSortDir * (p1.Vmin != p2.Vmin ? p1.Vmin.CompareTo(p2.Vmin) :
+							p1.Name.CompareTo(p2.Name)));
 				    break;
 
 				    case PolarSortStyle.LoadMin:
 					    base.Sort((p1,p2) => 
-							PolarSortDir * ((int)Math.Round(p1.LoadMin - p2.LoadMin)) + 
-							PolarSortDir * p1.Name.CompareTo(p2.Name));
+							PolarSortDir * (p1.LoadMin != p2.LoadMin ? p1.LoadMin.CompareTo(p2.LoadMin) :
+							p1.Name.CompareTo(p2.Name)));
 				    break;
 
 				    case PolarSortStyle.Emax:
 					    base.Sort((p1,p2) =>
-							PolarSortDir * ((int)Math.Round(p1.EMax - p2.EMax)) + 
-							PolarSortDir * p1.Name.CompareTo(p2.Name));
+							PolarSortDir * (p1.EMax != p2.EMax ? p1.EMax.CompareTo(p2.EMax) :
+							p1.Name.CompareTo(p2.Name)));
 				    break;
 			    }
 		    }

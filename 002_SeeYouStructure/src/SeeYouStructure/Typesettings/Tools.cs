@@ -644,7 +644,7 @@ namespace SeeYouStructure
 
 		public static string GetCountryAbbrev(string fullName)
 		{
-			Country country = countries.SingleOrDefault(c => c.FullName != null && c.FullName.ToUpper().Equals(fullName.ToUpper()));
+			Country country = countries.FirstOrDefault(c => c.FullName != null && c.FullName.ToUpper().Equals(fullName.ToUpper()));
 			if (country != null)
 				return country.Code;
 			return "";

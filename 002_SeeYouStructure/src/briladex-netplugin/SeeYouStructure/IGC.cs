@@ -149,6 +149,7 @@ namespace SeeYouStructure
                     tmpCUFix = tmpUtcFix as IFixCU;
 
                     // Read Gsp Alt
+                    if (len < 35) return;
                     if (!int.TryParse(buffer.Substring(30, 5), out lat)) { result = -1; return; }
                     tmpCUFix.GA = lat;
 

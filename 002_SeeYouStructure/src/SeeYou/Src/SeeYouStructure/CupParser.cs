@@ -115,7 +115,7 @@ namespace SeeYouStructure
                   if ((n >= 0) && (n < task.Count))
                   {
                     IWaypoint wp = task[n];
-                    LoadWaypoint(ref wp, wpFields, line);
+                    LoadWaypoint(ref wp, wpFields, line.Substring(line.IndexOf(',') + 1));
                   }
                 }
               }
@@ -279,7 +279,7 @@ namespace SeeYouStructure
 
             // waypoint is not in main list, save it
             if (!save)
-              sw.WriteLine("Point=" + SaveWaypoint(tp, wpFields));
+              sw.WriteLine("Point=" + (i + 1) + "," + SaveWaypoint(tp, wpFields));
           }
 
           // save task point observation zone

@@ -6,7 +6,7 @@ namespace SeeYouStructure
 	{
 		public void Changed()
 		{
-			this.Change(this);
+			this.Change?.Invoke(this);
 		}
 
 		public event ChangingHandler Change;
