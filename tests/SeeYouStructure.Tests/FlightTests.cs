@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using SeeYouStructure;
@@ -55,9 +56,9 @@ namespace SeeYouStructure.Tests
 
         // ground roll at x = -6000, straight tow east to 1300 m at x = -3900, then a glide
         // at 30 m/s through the start gate (t = 250 s) to 'end' and back to 'land'
-        static Track TowAndGlide(double end, double land)
+        static Track TowAndGlide(double end, double land, string task = null)
         {
-            var t = new Track(Head + Task).Ground(-6000, 6);
+            var t = new Track(Head + (task ?? Task)).Ground(-6000, 6);
             for (int i = 1; i <= 7; i++) t.Fix(-6000 + 300 * i, 0, 300 + 1000 * i / 7.0);
             double x = -3900, dir = 1, s = 0, length = (end + 3900) + (end - land);
             while (dir > 0 || x > land)
@@ -143,6 +144,69 @@ namespace SeeYouStructure.Tests
             flight.TaskItem.NoStartBeforeTime = T0 + Tz + 600;     // the gate opens after the only start
             flight.Load();
             Assert.Empty(flight.TaskItem.Stat);
+        }
+
+        [Fact]
+        public void Load_ScoresARandomOrderTaskWhoseFinishWasCrossedEarly()
+        {
+            // start at x = 0, turn point at 20 km, finish at 10 km: crossed on the way out and on the way back
+            string task = "C150718080000150718000101\r\n" + string.Concat(new[] { -6000, 0, 20000, 10000, -6000 }
+                .Select((x, i) => "C" + Track.Lat(0) + Track.Lon(x) + "P" + i + "\r\n"));
+            var flight = new FlightCU();
+            IgcTests.Parse(flight, TowAndGlide(20100, 9000, task).Ground(9000, 40).ToString());
+            flight.TaskItem.IsRandomOrder = true;
+            flight.Load();
+            Assert.Equal(new[] { "P1", "P2", "P3" }, flight.TaskItem.Stat.Select(s => s.taskpoint.Name));
+        }
+
+        sealed class Leg : IEtap
+        {
+            public int StartIndex { get; set; }
+            public int EndIndex { get; set; }
+            public int Time { get; set; }
+            public string dt { get; set; }
+            public string dh { get; set; }
+            public string w { get; set; }
+            public string e { get; set; }
+            public string v { get; set; }
+            public string d { get; set; }
+            public string netto { get; set; }
+            public string ias { get; set; }
+            public FixMode Mode { get; set; }
+            public void Empty() { }
+        }
+
+        // takeoff at fix 4 and a short tow to fix 5, a glide east from fix 6, a thermal at 9 km (circling from fix 39),
+        // a glide on and the landing
+        static FlightCU GlideAndThermal()
+        {
+            var t = new Track(Head).Ground(0, 6);
+            for (int i = 1; i <= 30; i++) t.Fix(300 * i, 0, 1000);
+            for (int i = 1; i <= 30; i++) t.Fix(9000 + 100 * Math.Sin(i * 0.5), 100 * Math.Cos(i * 0.5) - 100, 1000, 4);
+            for (int i = 1; i <= 30; i++) t.Fix(9000 + 300 * i, 0, 1000 - 23 * i);
+            FlightCU flight = Load(t.Ground(18000, 20));
+            flight.EtapItem = new Leg { Mode = FixMode.Straight };
+            return flight;
+        }
+
+        [Fact]
+        public void Etap_MeasuresTheGlideAroundAFixFromTheReleaseToTheThermal()
+        {
+            FlightCU flight = GlideAndThermal();
+            flight.Etap(20);
+            Assert.Equal(5, flight.EtapItem.StartIndex);
+            Assert.Equal(39, flight.EtapItem.EndIndex);
+            Assert.Equal(flight.Fixes[39].UtcTime - flight.Fixes[6].UtcTime, int.Parse(flight.EtapItem.dt));
+            Assert.InRange(double.Parse(flight.EtapItem.d, CultureInfo.InvariantCulture), 8700 + 150, 8700 + 250);
+        }
+
+        [Fact]
+        public void Etap_OfTheTakeoffEndsWithTheTow()
+        {
+            FlightCU flight = GlideAndThermal();
+            flight.Etap(flight.Takeoff.Index);
+            Assert.Equal(4, flight.EtapItem.StartIndex);
+            Assert.Equal(6, flight.EtapItem.EndIndex);
         }
 
         [Fact]

@@ -116,6 +116,19 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void Geometry_MeasuresTheShortestAreaDistanceThroughTheCornerOfASector()
+        {
+            // a 90 degree sector of 10 km opening away from the start: its corner, the turn point, is nearest
+            TaskLX area = MakeTask("0,0;0,1;0,0");
+            area.IsWpDist = false;
+            area[1].OZ.Style = ObservationZoneStyle.Symmetric;
+            area[1].OZ.R1 = 10000;
+            area[1].OZ.A1 = Math.PI / 4;
+            area.Geometry();
+            Assert.InRange(area.MinDis, 2 * Dist(area[0], area[1]) - 50, 2 * Dist(area[0], area[1]) + 50);
+        }
+
+        [Fact]
         public void Geometry_ReducesLegsByTheCylinderOfAReducedZone()
         {
             TaskLX task = MakeTask("0,0;0,1;0,0");
@@ -135,6 +148,15 @@ namespace SeeYouStructure.Tests
             Assert.True(task.IsEqual(same, true));
             same[1].OZ.R1 = 500;
             Assert.False(task.IsEqual(same, true));
+        }
+
+        [Fact]
+        public void Assign_CopiesTheStartAndFinishRules()
+        {
+            TaskLX task = new TaskLX(), source = new TaskLX { StartOnEntry = true, MultiStart = true, MinFinishAlt = 500 };
+            task.Assign(source);
+            Assert.True(task.StartOnEntry && task.MultiStart);
+            Assert.Equal(500, task.MinFinishAlt);
         }
 
         [Fact]

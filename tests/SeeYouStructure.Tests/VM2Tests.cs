@@ -14,7 +14,7 @@ namespace SeeYouStructure.Tests
         const double RefLo = 0.25, RefLa = 0.8;
 
         // One item at RefLo/RefLa: 4x4 altitude grid (100 + 100*column + 200*row m, 1e-4 rad cells),
-        // a full contour at 300 m, a lake, a road, a town point and its label; points of 1e-5 rad.
+        // a full contour at 300 m, a lake, a road, a two-point town outline, a town point and its label; points of 1e-5 rad.
         static MemoryStream Vm2File(string ident, int cut)
         {
             var body = new MemoryStream();
@@ -25,7 +25,7 @@ namespace SeeYouStructure.Tests
             int water = start + (int)body.Position;
             pt(31, 10, 10); pt(31, 60, 10); pt(31, 60, 60); pt(31, 10, 60); pt(192, 0, 0);
             int road = start + (int)body.Position; pt(31, 0, 80); pt(31, 100, 80); pt(160, 0, 0);
-            int town = start + (int)body.Position; pt(31, 80, 30); pt(160, 0, 0);
+            int town = start + (int)body.Position; pt(31, 20, 90); pt(31, 30, 90); pt(192, 0, 0); pt(31, 80, 30); pt(160, 0, 0);
             int names = start + (int)body.Position; pt(1, 80, 30); b.Write((byte)4); b.Write(Encoding.UTF8.GetBytes("Town"));
             int alt = start + (int)body.Position;
             for (int i = 0; i < 16; i++)
@@ -41,7 +41,7 @@ namespace SeeYouStructure.Tests
             w.Write(1e-5); w.Write(65535d); w.Write(32767d); w.Write((byte)0);
             w.Write(1e-4); w.Write(1e-4); w.Write(4); w.Write(16);          // dx, dy, RowSize, AltSize
             w.Write(RefLo); w.Write(RefLa);
-            foreach (int v in new[] { iso, 1, -1, 0, -1, 0, water, 5, road, 3, -1, 0, town, 2, names, 10, alt, 16 }) w.Write(v);
+            foreach (int v in new[] { iso, 1, -1, 0, -1, 0, water, 5, road, 3, -1, 0, town, 5, names, 10, alt, 16 }) w.Write(v);
             body.WriteTo(file);
             file.SetLength(file.Length - cut);
             file.Position = 0;
@@ -66,7 +66,7 @@ namespace SeeYouStructure.Tests
             Assert.Equal(map.GetAltRGB(300).ToArgb(), bmp.GetPixel(2, 2).ToArgb());
             Assert.Equal(map.OsmScheme.Get("water").ToArgb(), bmp.GetPixel(35, 65).ToArgb());
             Assert.Equal(map.OsmScheme.Get("road").ToArgb(), bmp.GetPixel(50, 20).ToArgb());
-            Assert.Equal(map.OsmScheme.Get("town").ToArgb(), bmp.GetPixel(78, 70).ToArgb());
+            Assert.Equal(map.OsmScheme.Get("town").ToArgb(), bmp.GetPixel(78, 70).ToArgb());   // not joined to the outline
             Assert.Equal("Town", Assert.Single(map.Labels).Name);
         }
 

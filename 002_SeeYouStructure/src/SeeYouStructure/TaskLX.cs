@@ -333,6 +333,9 @@ namespace SeeYouStructure
                 BeforePts = aLX.BeforePts;
                 AfterPts = aLX.AfterPts;
                 Bonus = aLX.Bonus;
+                StartOnEntry = aLX.StartOnEntry;
+                MultiStart = aLX.MultiStart;
+                MinFinishAlt = aLX.MinFinishAlt;
                 StartMaxGsp = aLX.StartMaxGsp;
                 StartMaxAlt = aLX.StartMaxAlt;
                 StartBelowAlt = aLX.StartBelowAlt;
@@ -586,7 +589,7 @@ namespace SeeYouStructure
             p0.Latitude = this[Count - 1].CalculateLatitude(TaskPointDir.End);
 
             pl[Count - 1].Add(p0);
-            lstart = Globals.DegreeToRadian(Math.PI - 0.5);
+            lstart = Math.PI - Globals.DegreeToRadian(0.5);
             for (i = 0; i <= Count - 2; i++)
             {
                 this[i].OZ.A12 = Globals.ModCrs(this[i].OZ.A12);

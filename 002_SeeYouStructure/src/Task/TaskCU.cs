@@ -716,7 +716,7 @@ namespace SeeYouStructure
 
                             if (j < this.Count - this.AfterPts)
                             {
-                                ZoneTable.Table[i].RemoveRange(k + this.AfterPts - 1, ZoneTable.Table[i].Count - k - this.AfterPts + 1);
+                                ZoneTable.Table[i].RemoveRange(k + this.AfterPts, ZoneTable.Table[i].Count - k - this.AfterPts);
                                 p = k - 1;
                                 break;
                             }
@@ -726,10 +726,11 @@ namespace SeeYouStructure
                         {
                             if (ZoneTable.Table[i][k].Ind >= this.Count - this.AfterPts)
                             {
-                                for (j = k; j < ZoneTable.Table[i].Count; j++)
+                                for (j = k; j < ZoneTable.Table[i].Count - 1; j++)
                                 {
                                     ZoneTable.Table[i][j] = ZoneTable.Table[i][j + 1];
                                 }
+                                ZoneTable.Table[i].RemoveAt(ZoneTable.Table[i].Count - 1);
                             }
                         }
                     }

@@ -532,7 +532,7 @@ namespace SeeYouStructure.FlightImplementation
 			IFixCU fix = null;
 			IFixCU last = null;
 			IFixCU next = null;
-			fix = (IFixCU)Fixes[si];
+			last = fix = (IFixCU)Fixes[si];
 			isOnGround = fix.Status.Contains(FixMode.NoSoaring);
 			while (fix.Status.Contains(EtapItem.Mode) && isOnGround == fix.Status.Contains(FixMode.NoSoaring) && si > Takeoff.Index)
 			{
@@ -547,6 +547,7 @@ namespace SeeYouStructure.FlightImplementation
 					cnt++;
 				}
 				si--;
+				fix = (IFixCU)Fixes[si];
 			}
 			if (isOnGround != last.Status.Contains(FixMode.NoSoaring))
 			{
@@ -558,7 +559,7 @@ namespace SeeYouStructure.FlightImplementation
 				ei = Landing.Index;
 			}
 			next = (IFixCU)Fixes[ei];
-			while (next.Status.Contains(EtapItem.Mode) && isOnGround == last.Status.Contains(FixMode.NoSoaring) && ei < Landing.Index)
+			while (next.Status.Contains(EtapItem.Mode) && isOnGround == next.Status.Contains(FixMode.NoSoaring) && ei < Landing.Index)
 			{
 				if (next.D.HasValue())
 				{
@@ -570,6 +571,7 @@ namespace SeeYouStructure.FlightImplementation
 					cnt++;
 				}
 				ei++;
+				next = (IFixCU)Fixes[ei];
 			}
 			EtapItem.Empty();
 			EtapItem.StartIndex = si;

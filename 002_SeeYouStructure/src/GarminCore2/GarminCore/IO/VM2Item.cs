@@ -1055,7 +1055,7 @@ namespace SeeYouStructure.Vm2
                         if (h == 0 || (Parent.Pts[h].X != Parent.Pts[h - 1].X || Parent.Pts[h].Y != Parent.Pts[h - 1].Y))
                             h++;
                     }
-                    if ((Item.Town[i].flag & Flags.FLAG_ENDPOLYGON) == Flags.FLAG_ENDPOLYGON && h > 2)
+                    if ((Item.Town[i].flag & Flags.FLAG_ENDPOLYGON) == Flags.FLAG_ENDPOLYGON)
                     {
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
