@@ -210,6 +210,16 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void Load_ReadsTheZoneOfAPointPastTheNinth()
+        {
+            var tasks = new List<ITaskLX>();
+            Load(Cup.Substring(0, Cup.IndexOf("\"Out")) + "\"Long\",\"Lesce\"" + string.Concat(Enumerable.Repeat(",\"Bled\",\"Lesce\"", 6)) +
+                ",\"Lesce\"\r\nObsZone=10,Style=1,R1=500m\r\n", new List<IWaypoint>(), tasks);
+            Assert.Equal(500, tasks[0][10].OZ.R1);
+            Assert.NotEqual(500, tasks[0][1].OZ.R1);
+        }
+
+        [Fact]
         public void Load_WithoutTaskSectionGivesOnlyWaypoints()
         {
             var points = new List<IWaypoint>();

@@ -96,7 +96,7 @@ namespace SeeYouStructure
 
                 if ((idx >= 0) && (task != null))
                 {
-                  int n = Globals.StrToIntDef(line.Substring(idx + 1, 1), -2) + 1;
+                  int n = Globals.StrToIntDef(line.Substring(idx + 1).Split(',')[0], -2) + 1;
                   if ((n >= 0) && (n < task.Count))
                   {
                     IObservationZone zone = new ObservationZone();
@@ -111,7 +111,7 @@ namespace SeeYouStructure
 
                 if ((idx >= 0) && (task != null))
                 {
-                  int n = Globals.StrToIntDef(line.Substring(idx + 1, 1), -1);
+                  int n = Globals.StrToIntDef(line.Substring(idx + 1).Split(',')[0], -1);
                   if ((n >= 0) && (n < task.Count))
                   {
                     IWaypoint wp = task[n];
