@@ -654,15 +654,15 @@ namespace SeeYouStructure
 			s = s.ToUpper();
 			if ((i = s.IndexOf(Globals.UNIT_KM)) >= 0)
 			{
-				k = 1000.0;
+				k = Globals.KM2M;
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_NM)) >= 0)
 			{
-				k = 1852.0;
+				k = Globals.NM2M;
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_MI)) >= 0)
 			{
-				k = 1609.343;
+				k = Globals.MI2M;
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_M)) >= 0)
 			{
@@ -670,47 +670,47 @@ namespace SeeYouStructure
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_FT)) >= 0)
 			{
-				k = 0.3048;
+				k = Globals.FT2M;
 			}
 			else if ((i = s.IndexOf("KM")) >= 0)
 			{
-				k = 1000.0;
+				k = Globals.KM2M;
 			}
 			else if ((i = s.IndexOf("ML")) >= 0)
 			{
-				k = 1609.343;
+				k = Globals.MI2M;
 			}
 			else if ((i = s.IndexOf("MI")) >= 0)
 			{
-				k = 1609.343;
+				k = Globals.MI2M;
 			}
 			else if ((i = s.IndexOf("NM")) >= 0)
 			{
-				k = 1852.0;
+				k = Globals.NM2M;
 			}
 			else if ((i = s.IndexOf("F")) >= 0)
 			{
-				k = 0.3048;
+				k = Globals.FT2M;
 			}
 			else if ((i = s.IndexOf("PIED")) >= 0)
 			{
-				k = 0.3048;
+				k = Globals.FT2M;
 			}
 			else if ((i = s.IndexOf("IN")) >= 0) //  inch
 			{
-				k = 0.0254;
+				k = Globals.INCH2M;
 			}
 			else if ((i = s.IndexOf("\"")) >= 0) //  inch
 			{
-				k = 0.0254;
+				k = Globals.INCH2M;
 			}
 			else if ((i = s.IndexOf("MM")) >= 0)
 			{
-				k = 0.001;
+				k = Globals.MM2M;
 			}
 			else if ((i = s.IndexOf("CM")) >= 0)
 			{
-				k = 0.01;
+				k = Globals.CM2M;
 			}
 			else if ((i = s.IndexOf("M")) >= 0)
 			{
@@ -859,7 +859,7 @@ namespace SeeYouStructure
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_LBFT2)) >= 0)
 			{
-				k = 4.8824276;
+				k = Globals.LBPFT22KGPM2;
 			}
 			else if ((i = s.IndexOf("KG/M2")) >= 0)
 			{
@@ -867,7 +867,7 @@ namespace SeeYouStructure
 			}
 			else if ((i = s.IndexOf("LB/FT2")) >= 0)
 			{
-				k = 4.8824276;
+				k = Globals.LBPFT22KGPM2;
 			}
 			else
 			{
@@ -899,11 +899,11 @@ namespace SeeYouStructure
 			s = s.ToUpper();
 			if ((i = s.IndexOf(Globals.UNIT_MBAR)) >= 0)
 			{
-				k = 100.0; //MBAR2PA;
+				k = Globals.MBAR2PA;
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_HPA)) >= 0)
 			{
-				k = 100.0; //HPA2PA;
+				k = Globals.HPA2PA;
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_MMHG)) >= 0)
 			{
@@ -915,11 +915,11 @@ namespace SeeYouStructure
 			}
 			else if ((i = s.IndexOf("MBAR")) >= 0)
 			{
-				k = 100.0; //MBAR2PA;
+				k = Globals.MBAR2PA;
 			}
 			else if ((i = s.IndexOf("HPA")) >= 0)
 			{
-				k = 100.0; //HPA2PA
+				k = Globals.HPA2PA;
 			}
 			else if ((i = s.IndexOf("MMHG")) >= 0)
 			{
@@ -927,7 +927,7 @@ namespace SeeYouStructure
 			}
 			else if ((i = s.IndexOf("INHG")) >= 0)
 			{
-				k = Globals.INHG2PA; // INHG2PA
+				k = Globals.INHG2PA;
 			}
 			else if ((i = s.IndexOf("PA")) >= 0)
 			{
@@ -1013,11 +1013,11 @@ namespace SeeYouStructure
 			s.ToUpper();
 			if ((i = s.IndexOf('°')) >= 0)
 			{
-				k = (Math.PI) / 180.0;
+				k = Globals.DEG2RAD;
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_DEG)) >= 0)
 			{
-				k = (Math.PI) / 180.0;
+				k = Globals.DEG2RAD;
 			}
 			else
 			{
@@ -1057,7 +1057,7 @@ namespace SeeYouStructure
 			if (ic > 0)
 				hh += Globals.StrToDouble(s.Substring(0, ic), 0.0, ref bErr);
 
-			return ((Math.PI / 180.0) * sgn * hh / 3600.0);
+			return (Globals.DEG2RAD * sgn * hh / 3600.0);
 		}
 
 		public static double IgcStrToLon(string s, ref bool bErr)
@@ -1066,7 +1066,7 @@ namespace SeeYouStructure
 		}
 		public static double IgcStrToLon(string s, bool isDlm, ref bool bErr)
 		{
-			if (s.StartsWith(NA)) return -16384;
+			if (s.StartsWith(NA)) return Globals.NODATA;
 			double v = (Globals.StrToIntPos(s, 0, 3, ref bErr) * 60000.0
 								   + Globals.StrToIntPos(s, 3, 2, ref bErr) * 1000.0
 								   + Globals.StrToIntPos(s, isDlm ? 6 : 5, 3, ref bErr)) / 60000.0;
@@ -1253,7 +1253,7 @@ namespace SeeYouStructure
 			}
 			else if ((i = s.IndexOf(Globals.UNIT_LBS)) >= 0)
 			{
-				k = 0.45359237;
+				k = Globals.LBS2KG;
 			}
 			else if ((i = s.IndexOf("KG")) >= 0)
 			{
@@ -1261,7 +1261,7 @@ namespace SeeYouStructure
 			}
 			else if ((i = s.IndexOf("LB")) >= 0)
 			{
-				k = 0.45359237; // LBS2KG';
+				k = Globals.LBS2KG;
 			}
 			else
 			{
