@@ -310,7 +310,7 @@ namespace SeeYouStructure
 						L = ((cos2Z * cosX * C + cosZ) * sinX * C + sigma) * sinY;
 						L = (1.0 - C) * L * f + lo2 - lo1;
 					}
-					while (!((Math.Abs(oldL - L) < Globals.EPS) || (i > Globals.crWptCross)));
+					while (!((Math.Abs(oldL - L) < Globals.EPS) || (i > 100)));
 
 					azimut = Math.Atan2(X, Y);
 
@@ -325,7 +325,7 @@ namespace SeeYouStructure
 					oldL = (0.375 * L * L - 1.0) * L;
 					L = cos2Z * cosX;
 					dist = ((((sinX * sinX * 4.0 - 3.0) * (1.0 - cos2Z - cos2Z) * cosZ * oldL / 6.0 - L) * oldL / 4.0 + cosZ) * sinX * oldL + sigma) * C * a * r;
-					if (i > Globals.crWptCross)
+					if (i > 100)
 					{
 						result = false;
 						return result;
