@@ -18,8 +18,8 @@ namespace SeeYouStructure
         public static bool Contains(this PaintItems status, PaintItems flag) => Contains((Int32)status, (Int32)flag);
         public static bool Contains(this IsoStyle status, IsoStyle flag) => Contains((Int32)status, (Int32)flag);
 
-        public static bool HasValue(this int value) => value == -16384 ? false : true;
-        public static bool HasValue(this double value) => value == -16384d ? false : true;        
+        public static bool HasValue(this int value) => value == Globals.NODATA ? false : true;
+        public static bool HasValue(this double value) => value == Globals.NODATA ? false : true;        
 
         public static bool IsSupersetOf(this Int32 status, Int32 set) => status == set ? true : set == 0 ? false : ((status & set) < set) ? false : true;
         public static bool IsSubsetOf(this Int32 status, Int32 set) => set == status ? true : status == 0 ? false : ((set & status) < status) ? false : true;

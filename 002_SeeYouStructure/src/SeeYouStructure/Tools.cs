@@ -51,7 +51,7 @@ namespace SeeYouStructure
 				NS = "N";
 
 			// latitude is in rad, convert to 1/1000 minutes (from 0 - 90 degrees)
-			int deg_min = (int)(Math.Abs(Math.Round(latitude * (180.0 / Math.PI) * (60.0 * 1000.0))));
+			int deg_min = (int)(Math.Abs(Math.Round(latitude * Globals.RAD2DEG * (60.0 * 1000.0))));
 
 			switch (format)
 			{
@@ -81,7 +81,7 @@ namespace SeeYouStructure
 				NS = "E";
 
 			// longitude is in rad, convert to 1/1000 minutes (from 0 - 180 degrees)
-			int deg_min = (int)(Math.Abs(Math.Round(longitude * (180.0 / Math.PI) * (60.0 * 1000))));
+			int deg_min = (int)(Math.Abs(Math.Round(longitude * Globals.RAD2DEG * (60.0 * 1000))));
 
 			switch (format)
 			{

@@ -417,7 +417,7 @@ namespace SeeYouStructure.FixImplementation
         /// </summary>
         public FixUtc()
         {
-            UtcTime = -16384;
+            UtcTime = Globals.NODATA;
         }
 
         /// <summary>
@@ -819,7 +819,7 @@ namespace SeeYouStructure.FixImplementation
                  + Tools.LongitudeToString(Longitude, LatLonFormat.DegreesMinutesSeconds) + ","
                  + Math.Round(Elevation) + "m,"
                  + Tools.GetEnumDescription(WpStyle) + ","
-                 + RunwayDirection * 57.29577951308232 + ","
+                 + RunwayDirection * Globals.RAD2DEG + ","
                  + Math.Round(RunwayLength) + "m,"
                  + Math.Round(RunwayWidth) + "m,"
                  + AirportFrequency + ","
@@ -841,15 +841,15 @@ namespace SeeYouStructure.FixImplementation
                  + Tools.LatitudeToString(Latitude, latLonFormat) + ","
                  + Tools.LongitudeToString(Longitude, latLonFormat) + ","
                  + (unit == MeasurmentUnit.ft
-                    ? Math.Round(Elevation * 3.2808399) + "ft,"
+                    ? Math.Round(Elevation * Globals.M2FT) + "ft,"
                     : Math.Round(Elevation) + "m,")
                  + Tools.GetEnumDescription(WpStyle) + ","
-                 + RunwayDirection * 57.29577951308232 + ","
+                 + RunwayDirection * Globals.RAD2DEG + ","
                  + (unit == MeasurmentUnit.ft
-                    ? Math.Round(RunwayLength * 3.2808399) + "ft,"
+                    ? Math.Round(RunwayLength * Globals.M2FT) + "ft,"
                     : Math.Round(RunwayLength) + "m,")
                  + (unit == MeasurmentUnit.ft 
-                    ? Math.Round(RunwayWidth * 3.2808399) + "ft,"
+                    ? Math.Round(RunwayWidth * Globals.M2FT) + "ft,"
                     : Math.Round(RunwayWidth) + "m,")
                  + AirportFrequency + ","
                  + Description + ","
