@@ -503,7 +503,7 @@ namespace SeeYouStructure
 		}
 		public static int TimeDif(int s, int f)
 		{
-			return (int)((f - s + Globals.SecsPerDay) % Globals.SecsPerDay);
+			return (f - s + Globals.SecsPerDay) % Globals.SecsPerDay;
 		}
 
 		public static double AngleDif(double a, double b)
@@ -1653,7 +1653,7 @@ namespace SeeYouStructure
 			{
 				if (h != 0.0)
 				{
-					double e = -((double)d / h);
+					double e = -(d / h);
 					if (Math.Abs(e) < 20.0)
 					{
 						return e.ToString("00.0", NumberFormatInfo.InvariantInfo);
@@ -2050,7 +2050,7 @@ namespace SeeYouStructure
 					if (cross2)
 						return Distance(A, C);
 				}
-				return Math.Abs((double)distance);
+				return Math.Abs(distance);
 
 			}
 			return Distance(A, C);

@@ -238,7 +238,7 @@ namespace SeeYouStructure.FixImplementation
             this.VAR = Globals.NODATA;
             WX = Globals.NODATA;
             WY = Globals.NODATA;
-            Index = (int)Globals.NODATA;
+            Index = Globals.NODATA;
             D = Globals.NODATA;
             DoT = Globals.NODATA;
             SoT = Globals.NODATA;
@@ -306,8 +306,8 @@ namespace SeeYouStructure.FixImplementation
         public FixExt()
         {
             GA = Globals.NODATA;
-            FXA = (int)Globals.NODATA;
-            ENL = (int)Globals.NODATA;
+            FXA = Globals.NODATA;
+            ENL = Globals.NODATA;
             Status = FixMode.None;
         }
 

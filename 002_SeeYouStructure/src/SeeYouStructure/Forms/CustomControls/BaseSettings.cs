@@ -17,7 +17,7 @@ namespace SeeYouStructure
 
 		public virtual object Member(string member)
 		{
-			return this.GetType().GetProperty(member).GetValue(this, (object[])null);
+			return this.GetType().GetProperty(member).GetValue(this, null);
 		}
 
 		public virtual object Member(string member, object target)
