@@ -729,9 +729,9 @@ namespace SeeYouStructure
 		public static double StrToDistDef(string s, double defVal, double k)
 		{
 			var bErr = false;
-			var ressult = Globals.StrToDist(s, k, ref bErr);
-			if (bErr) ressult = defVal;
-			return ressult;
+			var result = Globals.StrToDist(s, k, ref bErr);
+			if (bErr) result = defVal;
+			return result;
 		}
 
 		public static double StrToSpeed(string s, ref bool bErr)
@@ -1375,14 +1375,14 @@ namespace SeeYouStructure
 			return ret;
 		}
 
-		private static int StrMatchLev_Minimum(int p, int p_2, int p_3)
+		private static int StrMatchLev_Minimum(int a, int b, int c)
 		{
-			int mini = p;
-			if (p_2 < mini)
-				mini = p_2;
+			int mini = a;
+			if (b < mini)
+				mini = b;
 
-			if (p_3 < mini)
-				mini = p_3;
+			if (c < mini)
+				mini = c;
 
 			return mini;
 		}
@@ -1439,18 +1439,18 @@ namespace SeeYouStructure
 				Globals.StrMatchSim_Analyse(ref s1, ref s2);
 				Globals.StrMatchSim_Analyse(ref s2, ref s1);
 
-				int rargh = 0;
-				StrMatchSim_LikeRec(0, 0, 0, s1, s2, ref rargh);
+				int longestCommon = 0;
+				StrMatchSim_LikeRec(0, 0, 0, s1, s2, ref longestCommon);
 
 				if (string1.Length * string2.Length != 0)
 				{
 					if (string1.Length > string2.Length)
 					{
-						ret = (double)rargh / (double)string1.Length;
+						ret = (double)longestCommon / (double)string1.Length;
 					}
 					else
 					{
-						ret = (double)rargh / (double)string2.Length;
+						ret = (double)longestCommon / (double)string2.Length;
 					}
 				}
 				else
@@ -1468,13 +1468,13 @@ namespace SeeYouStructure
 		private static List<string> StrMatchTri_BuildTrigramms(string Value)
 		{
 			Value = ("  " + Value + "  ");
-			List<string> matchTri_BuildTrigramms = new List<string>();
+			List<string> trigramms = new List<string>();
 
 			for (int i = 1; i <= (Value.Length - 2); i++)
 			{
-				matchTri_BuildTrigramms.Add(Value.Substring((i - 1), 3));
+				trigramms.Add(Value.Substring((i - 1), 3));
 			}
-			return matchTri_BuildTrigramms;
+			return trigramms;
 		}
 		public static double StrMatchTri(string string1, string string2)
 		{
@@ -1484,20 +1484,20 @@ namespace SeeYouStructure
 				result = 0.0;
 				return result;
 			}
-			List<string> list = StrMatchTri_BuildTrigramms(string1);
-			List<string> list2 = StrMatchTri_BuildTrigramms(string2);
-			int num = 0;
-			for (int i = 0; i < list.Count; i++)
+			List<string> trigramms1 = StrMatchTri_BuildTrigramms(string1);
+			List<string> trigramms2 = StrMatchTri_BuildTrigramms(string2);
+			int matches = 0;
+			for (int i = 0; i < trigramms1.Count; i++)
 			{
-				for (int j = 0; j < list2.Count; j++)
+				for (int j = 0; j < trigramms2.Count; j++)
 				{
-					if (list[i] == list2[j])
+					if (trigramms1[i] == trigramms2[j])
 					{
-						num++;
+						matches++;
 					}
 				}
 			}
-			result = (2.0 * (double)num / (double)(string1.Length + string2.Length + 4));
+			result = (2.0 * (double)matches / (double)(string1.Length + string2.Length + 4));
 			return result;
 		}
 

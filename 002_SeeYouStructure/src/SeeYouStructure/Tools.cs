@@ -74,11 +74,11 @@ namespace SeeYouStructure
 
 		public static string LongitudeToString(double longitude, LatLonFormat format)
 		{
-			String NS;
+			String EW;
 			if (longitude < 0)  // E/W
-				NS = "W";
+				EW = "W";
 			else
-				NS = "E";
+				EW = "E";
 
 			// longitude is in rad, convert to 1/1000 minutes (from 0 - 180 degrees)
 			int deg_min = (int)(Math.Abs(Math.Round(longitude * Globals.RAD2DEG * (60.0 * 1000))));
@@ -86,18 +86,18 @@ namespace SeeYouStructure
 			switch (format)
 			{
 				case LatLonFormat.DecimalDegrees:
-					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000.0000}°", NS, (double)deg_min / (60 * 1000));
+					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000.0000}°", EW, (double)deg_min / (60 * 1000));
 				case LatLonFormat.DegreesDecimalMinutes:
 					int deg = deg_min / (60 * 1000);
-					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000}°{2:00.000}'", NS, deg, (double)(deg_min - deg * (60 * 1000)) / 1000.0);
+					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000}°{2:00.000}'", EW, deg, (double)(deg_min - deg * (60 * 1000)) / 1000.0);
 				case LatLonFormat.DegreesMinutesSeconds:
 					deg = deg_min / (60 * 1000);
 					int minutes = (deg_min - (deg * 60 * 1000)) / 1000;
 					int seconds = (deg_min - (deg * 60 * 1000) - (minutes * 1000)) * 6 / 100;
-					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000}°{2:00}'{3:00}\"", NS, deg, minutes, seconds);
+					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000}°{2:00}'{3:00}\"", EW, deg, minutes, seconds);
 				default:
 					deg = deg_min / (60 * 1000);
-					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000}°{2:00.000}'", NS, deg, (double)(deg_min - deg * (60 * 1000)) / 1000.0);
+					return string.Format(CultureInfo.InvariantCulture.NumberFormat, "{0}{1:000}°{2:00.000}'", EW, deg, (double)(deg_min - deg * (60 * 1000)) / 1000.0);
 			}
 		}
 

@@ -567,7 +567,7 @@ namespace SeeYouStructure.FixImplementation
         {
             double R;
 
-            double Math_Result1 = 0.0;
+            double result = 0.0;
 
             double TempLat = 0.0;
 
@@ -582,7 +582,7 @@ namespace SeeYouStructure.FixImplementation
                 else
                     TempLat = Latitude;
 
-                Math_Result1 = TempLat;
+                result = TempLat;
             }
             else if (OZ.MovePoint)
             {
@@ -593,14 +593,14 @@ namespace SeeYouStructure.FixImplementation
 
                 Globals.DcLaLo(ref TempLat, ref TempLon, Latitude, Longitude, R, OZ.A12 + Math.PI);
 
-                Math_Result1 = TempLat;
+                result = TempLat;
             }
             else
             {
-                Math_Result1 = Latitude;
+                result = Latitude;
             }
 
-            return Math_Result1;
+            return result;
 
         }
 
@@ -614,7 +614,7 @@ namespace SeeYouStructure.FixImplementation
         {
             double R;
 
-            double Math_Result1 = 0.0;
+            double result = 0.0;
 
             double TempLat = 0.0;
 
@@ -629,7 +629,7 @@ namespace SeeYouStructure.FixImplementation
                 else
                     TempLon = Longitude;
 
-                Math_Result1 = TempLon;
+                result = TempLon;
             }
             else if (OZ.MovePoint)
             {
@@ -640,14 +640,14 @@ namespace SeeYouStructure.FixImplementation
 
                 Globals.DcLaLo(ref TempLat, ref TempLon, Latitude, Longitude, R, OZ.A12 + Math.PI);
 
-                Math_Result1 = TempLon;
+                result = TempLon;
             }
             else
             {
-                Math_Result1 = Longitude;
+                result = Longitude;
             }
 
-            return Math_Result1;
+            return result;
 
         }
 

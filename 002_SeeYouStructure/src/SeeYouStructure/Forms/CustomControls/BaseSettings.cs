@@ -22,10 +22,10 @@ namespace SeeYouStructure
 
 		public virtual object Member(string member, object target)
 		{
-			object member2;
-			if ((member2 = this.Member(member)) != null)
+			object value;
+			if ((value = this.Member(member)) != null)
 			{
-				return member2;
+				return value;
 			}
 			return target;
 		}
