@@ -327,8 +327,7 @@ namespace SeeYouStructure
 					dist = ((((sinX * sinX * 4.0 - 3.0) * (1.0 - cos2Z - cos2Z) * cosZ * oldL / 6.0 - L) * oldL / 4.0 + cosZ) * sinX * oldL + sigma) * C * a * r;
 					if (i > 100)
 					{
-						result = false;
-						return result;
+						return false;
 					}
 
 					dis = dist;
@@ -1478,11 +1477,9 @@ namespace SeeYouStructure
 		}
 		public static double StrMatchTri(string string1, string string2)
 		{
-			double result;
 			if (string1.Length == 0 || string2.Length == 0)
 			{
-				result = 0.0;
-				return result;
+				return 0.0;
 			}
 			List<string> trigramms1 = StrMatchTri_BuildTrigramms(string1);
 			List<string> trigramms2 = StrMatchTri_BuildTrigramms(string2);
@@ -1497,8 +1494,7 @@ namespace SeeYouStructure
 					}
 				}
 			}
-			result = (2.0 * (double)matches / (double)(string1.Length + string2.Length + 4));
-			return result;
+			return (2.0 * (double)matches / (double)(string1.Length + string2.Length + 4));
 		}
 
 		private static String StrMatchSex_SoundEx(string Source)

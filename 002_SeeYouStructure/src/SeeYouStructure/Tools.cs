@@ -127,8 +127,7 @@ namespace SeeYouStructure
 				case LatLonFormat.DecimalDegrees:
 					break;
 			}
-			str = LatLonFormatToDegreesMinutesSeconds(detectedLatLonFormat, 'N' + str).Remove(0, 1).Replace('°', ':').Replace('\'', ':').Replace("\"", String.Empty);
-			return str;
+			return LatLonFormatToDegreesMinutesSeconds(detectedLatLonFormat, 'N' + str).Remove(0, 1).Replace('°', ':').Replace('\'', ':').Replace("\"", String.Empty);
 		}
 		/// <summary>
 		/// DegreesDecimalMinutes e.g. N5010.350
