@@ -189,9 +189,9 @@ namespace SeeYouStructure.Vm2
         /// </summary>
         public PaintItems ShowInOverlay;
         //Local value for optimization
-        protected int a0,a1,a2;
-        protected int i0,i1,i2;
-        protected int n0,n1,n2;
+        protected int alt0,alt1,alt2;
+        protected int pos0,pos1,pos2;
+        protected int end0,end1,end2;
 
         /// <summary>
 		/// Create a new VM2Item, do Nothing
@@ -772,13 +772,13 @@ namespace SeeYouStructure.Vm2
         /// <param name="level2"></param>
         public virtual void PaintIso(System.Drawing.Graphics g, System.Drawing.SolidBrush brush, double looffset, double laoffset, double kx, double ky, bool level1, bool level2)
 		{
-			a0=a1=a2=0;
-            i0 = i1 = i2 = 0;
-            n0 = Data.SizeIso300;
-            n1 = Data.SizeIso100;
-            n2 = Data.SizeIso50;
+			alt0=alt1=alt2=0;
+            pos0 = pos1 = pos2 = 0;
+            end0 = Data.SizeIso300;
+            end1 = Data.SizeIso100;
+            end2 = Data.SizeIso50;
 			LoadIso(Parent.DataStream,level1,level2);
-            RecursivePaintIso(g, brush, IsoLvl0, looffset, laoffset, LoLaScale, kx, ky, Int32.MaxValue, (level1 ? IsoLvl1 : null), (level2 ? IsoLvl2 : null), ref i0, ref a0, ref n0, 0);
+            RecursivePaintIso(g, brush, IsoLvl0, looffset, laoffset, LoLaScale, kx, ky, Int32.MaxValue, (level1 ? IsoLvl1 : null), (level2 ? IsoLvl2 : null), ref pos0, ref alt0, ref end0, 0);
 		}
         /// <summary>
         /// Paint Iso Element
@@ -847,10 +847,10 @@ namespace SeeYouStructure.Vm2
                             switch (level)
                             {
                                 case 0:
-                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a),NextRecursiveItem,null, ref i1, ref a1, ref n1, 1);
+                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a),NextRecursiveItem,null, ref pos1, ref alt1, ref end1, 1);
                                     break;
                                 case 1:
-                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a), NextRecursiveItem, null, ref i2, ref a2, ref n2, 2);
+                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a), NextRecursiveItem, null, ref pos2, ref alt2, ref end2, 2);
                                     break;
                             }
                         }
