@@ -13,7 +13,7 @@ namespace SeeYouStructure
             bw.Write(56); //size of item class
 
             bw.Write(WindContainerRef.Count);//item count
-            bw.Write((int)(28 + 16 * WindContainerRef.HashList.Count));//pos of the first item 
+            bw.Write(28 + 16 * WindContainerRef.HashList.Count);//pos of the first item 
             bw.Write(16); //size of hash
 
             bw.Write(WindContainerRef.HashList.Count);//hash count
@@ -129,15 +129,15 @@ namespace SeeYouStructure
                 }
                 else
                 {
-                    item.Longitude = (double)BitConverter.ToSingle(FileHeaderBuffer, ptr);
+                    item.Longitude = BitConverter.ToSingle(FileHeaderBuffer, ptr);
                     ptr += 4;
-                    item.Latitude = (double)BitConverter.ToSingle(FileHeaderBuffer, ptr);
+                    item.Latitude = BitConverter.ToSingle(FileHeaderBuffer, ptr);
                     ptr += 4;
-                    item.wx = (double)BitConverter.ToInt16(FileHeaderBuffer, ptr) / 100.0d;
+                    item.wx = BitConverter.ToInt16(FileHeaderBuffer, ptr) / 100.0d;
                     ptr += 2;
-                    item.wy = (double)BitConverter.ToInt16(FileHeaderBuffer, ptr) / 100.0d;
+                    item.wy = BitConverter.ToInt16(FileHeaderBuffer, ptr) / 100.0d;
                     ptr += 2;
-                    item.Altitude = (double)BitConverter.ToInt16(FileHeaderBuffer, ptr);
+                    item.Altitude = BitConverter.ToInt16(FileHeaderBuffer, ptr);
 
                     item.Style = (WindStyle)FileHeaderBuffer[ptr + 2];
                     item.Flags = FileHeaderBuffer[ptr + 3];

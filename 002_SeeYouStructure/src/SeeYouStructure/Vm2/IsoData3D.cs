@@ -39,8 +39,8 @@ public struct IsoData3D {
             this.minZ = 0;
             this.maxZ = 0;
             this.length = 0;
-            this.flag = (byte)0;
-            this.meta = (byte)0;
+            this.flag = 0;
+            this.meta = 0;
             this.x = (ushort)x;
             this.y = (ushort)y;
             this.z = (ushort)z;

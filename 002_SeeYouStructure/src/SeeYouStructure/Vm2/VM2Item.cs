@@ -268,8 +268,8 @@ namespace SeeYouStructure.Vm2
             LoadAlt(Parent.DataStream);
             if (AltStatus != VM2Status.isLoaded)
                 return -16384;
-            double dx = ((double)Lo - Data.RefLo) / GridDx;
-            double dy = ((double)La - Data.RefLa) / GridDy;
+            double dx = (Lo - Data.RefLo) / GridDx;
+            double dy = (La - Data.RefLa) / GridDy;
             int idx = (int)dx;
             int idy = (int)dy;
             int i = idx + AltRowSize * idy;
@@ -323,8 +323,8 @@ namespace SeeYouStructure.Vm2
             LoadGradAlt();
             if (GradAltStatus != VM2Status.isLoaded)
                 return 0;
-            double dx = ((double)Lo - Data.RefLo) / GridDx;
-            double dy = ((double)La - Data.RefLa) / GridDy;
+            double dx = (Lo - Data.RefLo) / GridDx;
+            double dy = (La - Data.RefLa) / GridDy;
             int idx = (int)Math.Truncate(dx);
             int idy = (int)Math.Truncate(dy);
             int i = idx + AltRowSize * idy;
@@ -365,19 +365,19 @@ namespace SeeYouStructure.Vm2
                         if (dx > 0)
                             acc_x = AltData[i - 1];
                         else
-                            acc_x = Parent.GetAltAt((double)(dx - 1) * GridDx + Data.RefLo, ((double)dy) * GridDy + Data.RefLa);
+                            acc_x = Parent.GetAltAt((dx - 1) * GridDx + Data.RefLo, dy * GridDy + Data.RefLa);
                         if (dx < AltRowSize - 1)
                             acc_x -= AltData[i + 1];
                         else
-                            acc_x -= Parent.GetAltAt((double)(dx + 1) * GridDx + Data.RefLo, ((double)dy) * GridDy + Data.RefLa);
+                            acc_x -= Parent.GetAltAt((dx + 1) * GridDx + Data.RefLo, dy * GridDy + Data.RefLa);
                         if (dy > 0)
                             acc_y = AltData[i - AltRowSize];
                         else
-                            acc_y = Parent.GetAltAt((double)dx * GridDx + Data.RefLo, ((double)(dy - 1)) * GridDy + Data.RefLa);
+                            acc_y = Parent.GetAltAt(dx * GridDx + Data.RefLo, (dy - 1) * GridDy + Data.RefLa);
                         if (i + AltRowSize < AltDataSize)
                             acc_y -= AltData[i + AltRowSize];
                         else
-                            acc_y -= Parent.GetAltAt((double)dx * GridDx + Data.RefLo, ((double)(dy + 1)) * GridDy + Data.RefLa);
+                            acc_y -= Parent.GetAltAt(dx * GridDx + Data.RefLo, (dy + 1) * GridDy + Data.RefLa);
                         // 2 cm resolution for each point @ 1 m altitude differences
                         acc_x = (128d * acc_x) / (GridDx * 6370775.019839137);
                         acc_y = (128d * acc_y) / (GridDy * 6370775.019839137);
