@@ -17,7 +17,7 @@ namespace SeeYouStructure.PolarImplementation
 
         public double EMax {
             get {
-                double s = (2 * Math.Sqrt(A * C) + B) * 0.036;
+                double s = (2 * Math.Sqrt(A * C) + B) * Globals.MS2PLR;
                 return s > 0 ? 1 / s : 9999;
                 }
         }

@@ -267,7 +267,7 @@ namespace SeeYouStructure.Vm2
         {
             LoadAlt(Parent.DataStream);
             if (AltStatus != VM2Status.isLoaded)
-                return -16384;
+                return Globals.NODATA;
             double dx = (Lo - Data.RefLo) / GridDx;
             double dy = (La - Data.RefLa) / GridDy;
             int idx = (int)dx;
@@ -379,8 +379,8 @@ namespace SeeYouStructure.Vm2
                         else
                             acc_y -= Parent.GetAltAt(dx * GridDx + Data.RefLo, (dy + 1) * GridDy + Data.RefLa);
                         // 2 cm resolution for each point @ 1 m altitude differences
-                        acc_x = (128d * acc_x) / (GridDx * 6370775.019839137);
-                        acc_y = (128d * acc_y) / (GridDy * 6370775.019839137);
+                        acc_x = (128d * acc_x) / (GridDx * Globals.LATRADM);
+                        acc_y = (128d * acc_y) / (GridDy * Globals.LATRADM);
                         if (acc_x > 127)
                             acc_x = 127;
                         if (acc_x < -128)

@@ -58,8 +58,8 @@ namespace SeeYouStructure.Vm2 {
          public short VerGlacier;
          public short VerTrack;
          public VM2ItemRecord(int dummy) {
-            this.RefLo = -16384;
-            this.RefLa = -16384;
+            this.RefLo = Globals.NODATA;
+            this.RefLa = Globals.NODATA;
             this.IndIso300 = -1;
             this.SizeIso300 = 0;
             this.IndIso100 = -1;
