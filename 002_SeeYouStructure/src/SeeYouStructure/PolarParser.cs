@@ -11,8 +11,6 @@ namespace SeeYouStructure
         {
             bool status = false;
             var items = buffer.Split(',');
-            System.Globalization.NumberFormatInfo nfi = new System.Globalization.NumberFormatInfo();
-            nfi.NumberDecimalSeparator = ".";
 
             for (int i = 0; i < items.Length; i++)
             {
