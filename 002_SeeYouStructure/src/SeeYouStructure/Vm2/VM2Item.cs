@@ -189,9 +189,9 @@ namespace SeeYouStructure.Vm2
         /// </summary>
         public PaintItems ShowInOverlay;
         //Local value for optimization
-        protected int a0,a1,a2;
-        protected int i0,i1,i2;
-        protected int n0,n1,n2;
+        protected int alt0,alt1,alt2;
+        protected int pos0,pos1,pos2;
+        protected int end0,end1,end2;
 
         /// <summary>
 		/// Create a new VM2Item, do Nothing
@@ -267,9 +267,9 @@ namespace SeeYouStructure.Vm2
         {
             LoadAlt(Parent.DataStream);
             if (AltStatus != VM2Status.isLoaded)
-                return -16384;
-            double dx = ((double)Lo - Data.RefLo) / GridDx;
-            double dy = ((double)La - Data.RefLa) / GridDy;
+                return Globals.NODATA;
+            double dx = (Lo - Data.RefLo) / GridDx;
+            double dy = (La - Data.RefLa) / GridDy;
             int idx = (int)dx;
             int idy = (int)dy;
             int i = idx + AltRowSize * idy;
@@ -323,8 +323,8 @@ namespace SeeYouStructure.Vm2
             LoadGradAlt();
             if (GradAltStatus != VM2Status.isLoaded)
                 return 0;
-            double dx = ((double)Lo - Data.RefLo) / GridDx;
-            double dy = ((double)La - Data.RefLa) / GridDy;
+            double dx = (Lo - Data.RefLo) / GridDx;
+            double dy = (La - Data.RefLa) / GridDy;
             int idx = (int)Math.Truncate(dx);
             int idy = (int)Math.Truncate(dy);
             int i = idx + AltRowSize * idy;
@@ -365,22 +365,22 @@ namespace SeeYouStructure.Vm2
                         if (dx > 0)
                             acc_x = AltData[i - 1];
                         else
-                            acc_x = Parent.GetAltAt((double)(dx - 1) * GridDx + Data.RefLo, ((double)dy) * GridDy + Data.RefLa);
+                            acc_x = Parent.GetAltAt((dx - 1) * GridDx + Data.RefLo, dy * GridDy + Data.RefLa);
                         if (dx < AltRowSize - 1)
                             acc_x -= AltData[i + 1];
                         else
-                            acc_x -= Parent.GetAltAt((double)(dx + 1) * GridDx + Data.RefLo, ((double)dy) * GridDy + Data.RefLa);
+                            acc_x -= Parent.GetAltAt((dx + 1) * GridDx + Data.RefLo, dy * GridDy + Data.RefLa);
                         if (dy > 0)
                             acc_y = AltData[i - AltRowSize];
                         else
-                            acc_y = Parent.GetAltAt((double)dx * GridDx + Data.RefLo, ((double)(dy - 1)) * GridDy + Data.RefLa);
+                            acc_y = Parent.GetAltAt(dx * GridDx + Data.RefLo, (dy - 1) * GridDy + Data.RefLa);
                         if (i + AltRowSize < AltDataSize)
                             acc_y -= AltData[i + AltRowSize];
                         else
-                            acc_y -= Parent.GetAltAt((double)dx * GridDx + Data.RefLo, ((double)(dy + 1)) * GridDy + Data.RefLa);
+                            acc_y -= Parent.GetAltAt(dx * GridDx + Data.RefLo, (dy + 1) * GridDy + Data.RefLa);
                         // 2 cm resolution for each point @ 1 m altitude differences
-                        acc_x = (128d * acc_x) / (GridDx * 6370775.019839137);
-                        acc_y = (128d * acc_y) / (GridDy * 6370775.019839137);
+                        acc_x = (128d * acc_x) / (GridDx * Globals.LATRADM);
+                        acc_y = (128d * acc_y) / (GridDy * Globals.LATRADM);
                         if (acc_x > 127)
                             acc_x = 127;
                         if (acc_x < -128)
@@ -772,13 +772,13 @@ namespace SeeYouStructure.Vm2
         /// <param name="level2"></param>
         public virtual void PaintIso(System.Drawing.Graphics g, System.Drawing.SolidBrush brush, double looffset, double laoffset, double kx, double ky, bool level1, bool level2)
 		{
-			a0=a1=a2=0;
-            i0 = i1 = i2 = 0;
-            n0 = Data.SizeIso300;
-            n1 = Data.SizeIso100;
-            n2 = Data.SizeIso50;
+			alt0=alt1=alt2=0;
+            pos0 = pos1 = pos2 = 0;
+            end0 = Data.SizeIso300;
+            end1 = Data.SizeIso100;
+            end2 = Data.SizeIso50;
 			LoadIso(Parent.DataStream,level1,level2);
-            RecursivePaintIso(g, brush, IsoLvl0, looffset, laoffset, LoLaScale, kx, ky, Int32.MaxValue, (level1 ? IsoLvl1 : null), (level2 ? IsoLvl2 : null), ref i0, ref a0, ref n0, 0);
+            RecursivePaintIso(g, brush, IsoLvl0, looffset, laoffset, LoLaScale, kx, ky, Int32.MaxValue, (level1 ? IsoLvl1 : null), (level2 ? IsoLvl2 : null), ref pos0, ref alt0, ref end0, 0);
 		}
         /// <summary>
         /// Paint Iso Element
@@ -847,10 +847,10 @@ namespace SeeYouStructure.Vm2
                             switch (level)
                             {
                                 case 0:
-                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a),NextRecursiveItem,null, ref i1, ref a1, ref n1, 1);
+                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a),NextRecursiveItem,null, ref pos1, ref alt1, ref end1, 1);
                                     break;
                                 case 1:
-                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a), NextRecursiveItem, null, ref i2, ref a2, ref n2, 2);
+                                    RecursivePaintIso(g, brush, RecursiveItem, looffset, laoffset, LoLaScale, kx, ky, Math.Min(MaxAlt, a), NextRecursiveItem, null, ref pos2, ref alt2, ref end2, 2);
                                     break;
                             }
                         }
