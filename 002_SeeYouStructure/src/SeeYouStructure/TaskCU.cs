@@ -176,7 +176,7 @@ namespace SeeYouStructure
 
             int i, j;
             int IndSoT;
-            double SoT = -16384, MaxSoT;
+            double SoT = Globals.NODATA, MaxSoT;
             double Alt;
 
             //----------
@@ -256,7 +256,7 @@ namespace SeeYouStructure
 
             for (i = 0; i < this.Stat.Count; i++)
             {
-                Alt = -16384;
+                Alt = Globals.NODATA;
 
                 //----------
 
@@ -780,10 +780,10 @@ namespace SeeYouStructure
             double Lat, Lon;
             double MisLat, MisLon;
 
-            double Length = -16384;
-            double DummyDis = -16384;
-            double LegDis = -16384;
-            double DummyDir = -16384;
+            double Length = Globals.NODATA;
+            double DummyDis = Globals.NODATA;
+            double LegDis = Globals.NODATA;
+            double DummyDir = Globals.NODATA;
 
             int s, e, StepSize;
 
@@ -1084,8 +1084,8 @@ namespace SeeYouStructure
             int i, j;
             int MaxIndex, TestIndex;
             double MaxLength, DelayTime;
-            double Length = -16384;
-            double DummyDir = -16384;
+            double Length = Globals.NODATA;
+            double DummyDir = Globals.NODATA;
 
             int s, e;
 
@@ -1251,8 +1251,8 @@ namespace SeeYouStructure
             double MaxLength;
             double DelayTime;
 
-            double Length = -16384;
-            double DummyDir = -16384;
+            double Length = Globals.NODATA;
+            double DummyDir = Globals.NODATA;
 
             if (ZoneList.Count == 0)
             {
@@ -1516,10 +1516,10 @@ namespace SeeYouStructure
         //---------------------------------------------------------- TaskCU.CheckLine
         private double CheckLine(IFixUtc fix1, IFixUtc fix2, ITaskPoint taskpoint, ref double MisDis)
         {
-            double NaviQdm = -16384;
-            double DZKnm = -16384;
-            double DisnmTakko1 = -16384;
-            double DisnmTakko2 = -16384;
+            double NaviQdm = Globals.NODATA;
+            double DZKnm = Globals.NODATA;
+            double DisnmTakko1 = Globals.NODATA;
+            double DisnmTakko2 = Globals.NODATA;
             double Alt;
 
             Globals.DisCrs(
@@ -1607,8 +1607,8 @@ namespace SeeYouStructure
         {
             double Dis;
 
-            double QDM = -16384;
-            double DistnmTakko = -16384;
+            double QDM = Globals.NODATA;
+            double DistnmTakko = Globals.NODATA;
 
             IObservationZone OZ = taskpoint.OZ;
 
@@ -1655,16 +1655,16 @@ namespace SeeYouStructure
         {
             double Dis;
 
-            double QDM = -16384;
-            double DistnmTakko = -16384;
+            double QDM = Globals.NODATA;
+            double DistnmTakko = Globals.NODATA;
 
             double ARRR, ARRL, LRR;
             double TestDis, TestLen;
             double SOL, so, so2;
             int i, SN;
 
-            double LATOZ = -16384;
-            double LONOZ = -16384;
+            double LATOZ = Globals.NODATA;
+            double LONOZ = Globals.NODATA;
 
             Globals.DisCrs(
                 ref DistnmTakko, ref QDM,
@@ -1728,9 +1728,9 @@ namespace SeeYouStructure
             {
                 QDM = Math.Abs(Globals.AngleDif(QDM, taskpoint.OZ.A12));
 
-                ARRR = 2147483647;
+                ARRR = int.MaxValue;
 
-                LRR = 2147483647;
+                LRR = int.MaxValue;
 
                 i = -1;
                 so2 = 0;
@@ -1898,14 +1898,14 @@ namespace SeeYouStructure
 
             for (var i = 0; i < this.Count; ++i)
             {
-                Lat = this[i].Latitude + this[i].OZ.R1 / 6370775.019839137;
-                Lon = this[i].Longitude + this[i].OZ.R1 / (6370775.019839137 * Math.Cos(Lat));
+                Lat = this[i].Latitude + this[i].OZ.R1 / Globals.LATRADM;
+                Lon = this[i].Longitude + this[i].OZ.R1 / (Globals.LATRADM * Math.Cos(Lat));
 
                 if (i == 0 || Lat > MaxLatitude) MaxLatitude = Lat;
                 if (i == 0 || Lon > MaxLongitude) MaxLongitude = Lon;
 
-                Lat = this[i].Latitude - this[i].OZ.R1 / 6370775.019839137;
-                Lon = this[i].Longitude - this[i].OZ.R1 / (6370775.019839137 * Math.Cos(Lat));
+                Lat = this[i].Latitude - this[i].OZ.R1 / Globals.LATRADM;
+                Lon = this[i].Longitude - this[i].OZ.R1 / (Globals.LATRADM * Math.Cos(Lat));
 
                 if (i == 0 || Lat < MinLatitude) MinLatitude = Lat;
                 if (i == 0 || Lon < MinLongitude) MinLongitude = Lon;

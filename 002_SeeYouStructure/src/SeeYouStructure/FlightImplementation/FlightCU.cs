@@ -146,14 +146,14 @@ namespace SeeYouStructure.FlightImplementation
 				{
 					bundesBegin = -1;
 					bundesEnd = -1;
-					double bestAlt = 2147483647;
+					double bestAlt = int.MaxValue;
 					for (int i = Takeoff.Index; i <= Landing.Index; i++)
 					{
 						if (((IFixCU)Fixes[i]).Status.Contains(FixMode.NoSoaring))
 						{
 							if (bundesEnd > 0)
 								break;
-							bestAlt = 2147483647;
+							bestAlt = int.MaxValue;
 							bundesBegin = -1;
 							continue;
 						}
@@ -253,7 +253,7 @@ namespace SeeYouStructure.FlightImplementation
 
 		public override void Reset()
 		{
-			AptElevation = -16384;
+			AptElevation = Globals.NODATA;
 			BundesEnd = BundesBegin = SoaringEnd = SoaringBegin = -1;
 			Parameters = FixData.Time | FixData.Lat | FixData.Lon | FixData.AirAlt | FixData.GpsAlt;
 		}
@@ -680,7 +680,7 @@ namespace SeeYouStructure.FlightImplementation
 				fix = (IFixCU)Fixes[i];
 				if (fix.UtcTime.HasValue())
 				{
-					fix.UtcTime = ((fix.UtcTime - TimeOffset) + 86400) % 86400;
+					fix.UtcTime = ((fix.UtcTime - TimeOffset) + Globals.SecsPerDay) % Globals.SecsPerDay;
 				}
 				if (fix.UtcTime.HasValue())
 				{
@@ -716,7 +716,7 @@ namespace SeeYouStructure.FlightImplementation
 			while (i < Fixes.Count)
 			{
 				fix = (IFixCU)Fixes[i];
-				if ((fix.UtcTime > 86400) || (fix.UtcTime < 0) || ((fix.Longitude == 0) && (fix.Latitude == 0)))
+				if ((fix.UtcTime > Globals.SecsPerDay) || (fix.UtcTime < 0) || ((fix.Longitude == 0) && (fix.Latitude == 0)))
 				{
 					Fixes.RemoveAt(i);
 				}
@@ -725,13 +725,13 @@ namespace SeeYouStructure.FlightImplementation
 					if (i > 0)
 					{
 						IFixCU LFix = (IFixCU)Fixes[i - 1];
-						if (!overmind && (LFix.UtcTime > (86400 - (15 * 60))) && (fix.UtcTime < 15 * 60))
+						if (!overmind && (LFix.UtcTime > (Globals.SecsPerDay - (15 * 60))) && (fix.UtcTime < 15 * 60))
 						{
 							overmind = true;
 						}
 						if (overmind)
 						{
-							fix.UtcTime += 86400;
+							fix.UtcTime += Globals.SecsPerDay;
 						}
 						if (LFix.UtcTime >= fix.UtcTime)
 						{
@@ -896,7 +896,7 @@ namespace SeeYouStructure.FlightImplementation
 		{
 			if (!W.HasValue() || !TAS.HasValue())
 			{
-				return -16384;
+				return Globals.NODATA;
 			}
 			return W + PolarItem.W(TAS);
 		}
@@ -1228,7 +1228,7 @@ namespace SeeYouStructure.FlightImplementation
 		{
 			MinMax();
 			WindContainerRef.Calculate(this);
-			double wx_, wy_, wx_si = -16384, wy_si = -16384, wx__ = -16384, wy__ = -16384;
+			double wx_, wy_, wx_si = Globals.NODATA, wy_si = Globals.NODATA, wx__ = Globals.NODATA, wy__ = Globals.NODATA;
 			double deltaTime;
 			IWind wind;
 			var windList = WindContainerRef.MakeWindList(MinFix, MaxFix, UtcDate);
@@ -1242,8 +1242,8 @@ namespace SeeYouStructure.FlightImplementation
 				if (!fix.WX.HasValue() || !fix.WY.HasValue())
 				{
 					wind = WindContainerRef.GetWindAt(fix.Longitude, fix.Latitude, (int)Math.Round(fix.Altitude), UtcDate.AddSeconds(fix.UtcTime), windList);
-					fix.WX = -16384;
-					fix.WY = -16384;
+					fix.WX = Globals.NODATA;
+					fix.WY = Globals.NODATA;
 					if (wind != null)
 					{
 						fix.WX = wind.wx;
@@ -1353,7 +1353,7 @@ namespace SeeYouStructure.FlightImplementation
 		{
 			AptPressure = Qnh;
 			AptElevation = elev;
-			double deltaElevation = Globals.PressureToAlt(Globals.AltToPressure(elev) + Qnh - 1013.25) - (Takeoff.Altitude - OldAltOffset);
+			double deltaElevation = Globals.PressureToAlt(Globals.AltToPressure(elev) + Qnh - Globals.QNH_STANDARD) - (Takeoff.Altitude - OldAltOffset);
 			Takeoff.Altitude += deltaElevation;
 			Landing.Altitude += deltaElevation;
 			foreach (IFixCU fix in Fixes)
