@@ -209,15 +209,14 @@ namespace SeeYouStructure.FlightImplementation
 
 		public void ReloadSettings(ISettings sender)
 		{
-			ISettings setting = sender;
 			switch (sender.GetType().Name)
 			{
 				case "StatisticsSettings":
-					StatMinCirc = (int)setting.Member("StatMinCirc", StatMinCirc);
-					StatMinDist = (int)setting.Member("StatMinDist", StatMinDist);
+					StatMinCirc = (int)sender.Member("StatMinCirc", StatMinCirc);
+					StatMinDist = (int)sender.Member("StatMinDist", StatMinDist);
 					break;
 				case "UnitSettings":
-					flightAutoAlt = (AutoAlt)setting.Member("flightAutoAlt", flightAutoAlt);
+					flightAutoAlt = (AutoAlt)sender.Member("flightAutoAlt", flightAutoAlt);
 					break;
 				default:
 					throw new Exception("Unhandled Change Event");
@@ -464,7 +463,7 @@ namespace SeeYouStructure.FlightImplementation
 					}
 					gelmSum = 0;
 					double gel = 0;
-					double distance = (double)((IFixCU)Fixes[startPos]).Altitude;
+					double distance = ((IFixCU)Fixes[startPos]).Altitude;
 
 					for (int index = startPos; index <= end; index++)
 					{
@@ -582,7 +581,7 @@ namespace SeeYouStructure.FlightImplementation
 			EtapItem.dt = dt.ToString(NumberFormatInfo.InvariantInfo);
 			if (cnt > 0)
 			{
-				ias /= (double)cnt;
+				ias /= cnt;
 				EtapItem.ias = ias.ToString(NumberFormatInfo.InvariantInfo) + " ";
 			}
 			tmp = 0;
@@ -601,7 +600,7 @@ namespace SeeYouStructure.FlightImplementation
 				EtapItem.e = Globals.EToStr(d, dh);
 				if (dt > 0)
 				{
-					EtapItem.v = (d / (double)dt).ToString(NumberFormatInfo.InvariantInfo) + " ";
+					EtapItem.v = (d / dt).ToString(NumberFormatInfo.InvariantInfo) + " ";
 				}
 			}
 		}
