@@ -345,31 +345,31 @@ namespace SeeYouStructure.FlightImplementation
 			int stepWidth = 7;
 
 			int[] hist = new int[100];
-			double gSpeed = 0, gelmSum = 0;
+			double enlAvg = 0, enlSum = 0;
 
 			for (int actualFix = 0; actualFix <= 99; actualFix++)
 				hist[actualFix] = 0;
 
-			double negSpan = Math.Max(Math.Round(MaxFix.ENL / (double)100), stepWidth);
+			double binWidth = Math.Max(Math.Round(MaxFix.ENL / (double)100), stepWidth);
 
-			IFixCU fix = (IFixCU)Fixes[0], helpFix = (IFixCU)Fixes[0];
+			IFixCU fix = (IFixCU)Fixes[0], nextFix = (IFixCU)Fixes[0];
 
 			for (int actualFix = Takeoff.Index; actualFix <= Landing.Index; actualFix++)
 			{
 				IFixCU LFix = fix;
-				fix = helpFix;
+				fix = nextFix;
 				if (actualFix < Fixes.Count - 1)
 				{
-					helpFix = (IFixCU)Fixes[actualFix + 1];
+					nextFix = (IFixCU)Fixes[actualFix + 1];
 				}
-				double helpTime = fix.UtcTime - LFix.UtcTime;
-				double nextTime = helpFix.UtcTime - fix.UtcTime;
+				double lastTime = fix.UtcTime - LFix.UtcTime;
+				double nextTime = nextFix.UtcTime - fix.UtcTime;
 
-				gSpeed = (gSpeed + fix.ENL * helpTime / 30) / (helpTime / 30 + 1);
+				enlAvg = (enlAvg + fix.ENL * lastTime / 30) / (lastTime / 30 + 1);
 
-				gelmSum += fix.ENL * (helpTime + nextTime) / 2;
+				enlSum += fix.ENL * (lastTime + nextTime) / 2;
 
-				int index = (int)Math.Round(gSpeed / negSpan);
+				int index = (int)Math.Round(enlAvg / binWidth);
 				if (index > 99)
 				{
 					index = 99;
@@ -379,7 +379,7 @@ namespace SeeYouStructure.FlightImplementation
 			}
 			EngineTime = 0;
 
-			gelmSum /= Fixes[0].UtcTime - Fixes[0].UtcTime;
+			enlSum /= Fixes[0].UtcTime - Fixes[0].UtcTime;
 			int peak = -1;
 			double max = 0;
 			for (int actualFix = 0; actualFix <= 99; actualFix++)
@@ -409,28 +409,28 @@ namespace SeeYouStructure.FlightImplementation
 						break;
 				}
 			}
-			max = peak * negSpan;
-			min = Math.Min(Math.Max(lower * negSpan, 100), 600);
+			max = peak * binWidth;
+			min = Math.Min(Math.Max(lower * binWidth, 100), 600);
 
 			max = (min + max) / 2;
 
 			int startPos = -1;
-			if (gelmSum > 0)
+			if (enlSum > 0)
 			{
 				fix = (IFixCU)Fixes[0];
-				helpFix = fix;
-				gSpeed = fix.ENL;
+				nextFix = fix;
+				enlAvg = fix.ENL;
 				for (int actualFix = Takeoff.Index; actualFix <= Landing.Index; actualFix++)
 				{
 					IFixCU LFix = fix;
-					fix = helpFix;
+					fix = nextFix;
 					if (actualFix < Fixes.Count - 1)
 					{
-						helpFix = (IFixCU)Fixes[actualFix + 1];
+						nextFix = (IFixCU)Fixes[actualFix + 1];
 					}
-					double helpTime = fix.UtcTime - LFix.UtcTime;
+					double lastTime = fix.UtcTime - LFix.UtcTime;
 
-					gSpeed = (gSpeed + fix.ENL * helpTime / 30) / (helpTime / 30 + 1);
+					enlAvg = (enlAvg + fix.ENL * lastTime / 30) / (lastTime / 30 + 1);
 					if (startPos == -1 && fix.ENL > min)
 					{
 						startPos = actualFix;
@@ -438,7 +438,7 @@ namespace SeeYouStructure.FlightImplementation
 					}
 					if (startPos < 0)
 						continue;
-					if (gSpeed >= max && actualFix < Landing.Index)
+					if (enlAvg >= max && actualFix < Landing.Index)
 						continue;
 
 					int end = actualFix;
@@ -461,18 +461,18 @@ namespace SeeYouStructure.FlightImplementation
 						startPos = -1;
 						continue;
 					}
-					gelmSum = 0;
+					enlSum = 0;
 					double gel = 0;
-					double distance = ((IFixCU)Fixes[startPos]).Altitude;
+					double altGain = ((IFixCU)Fixes[startPos]).Altitude;
 
 					for (int index = startPos; index <= end; index++)
 					{
-						if (((IFixCU)Fixes[index]).Altitude > distance)
-							distance = ((IFixCU)Fixes[index]).Altitude;
-						gelmSum = (float)(gelmSum + ((IFixCU)Fixes[index]).ENL);
+						if (((IFixCU)Fixes[index]).Altitude > altGain)
+							altGain = ((IFixCU)Fixes[index]).Altitude;
+						enlSum = (float)(enlSum + ((IFixCU)Fixes[index]).ENL);
 						gel += ((IFixCU)Fixes[index]).D;
 					}
-					distance -= ((IFixCU)Fixes[startPos]).Altitude;
+					altGain -= ((IFixCU)Fixes[startPos]).Altitude;
 					double mnSpeed = gel / (Fixes[end].UtcTime - Fixes[startPos].UtcTime);
 					if (gel != 0)
 					{
@@ -482,8 +482,8 @@ namespace SeeYouStructure.FlightImplementation
 					{
 						gel = 0;
 					}
-					gelmSum /= end - startPos + 1;
-					if (gel < -0.01 || gelmSum > max && mnSpeed < 35 && gel < 0.01 || gelmSum > 0.9 * MaxFix.ENL || distance > 150)
+					enlSum /= end - startPos + 1;
+					if (gel < -0.01 || enlSum > max && mnSpeed < 35 && gel < 0.01 || enlSum > 0.9 * MaxFix.ENL || altGain > 150)
 					{
 						this.SetStatus(startPos, end, FixMode.NoSoaring | FixMode.EngineOn);
 					}
@@ -523,7 +523,7 @@ namespace SeeYouStructure.FlightImplementation
 			int cnt = 0;
 			int si = index;
 			int dt;
-			double tmp;
+			double vario;
 			double ias = 0;
 			double d = 0;
 			double dh;
@@ -584,15 +584,15 @@ namespace SeeYouStructure.FlightImplementation
 				ias /= cnt;
 				EtapItem.ias = ias.ToString(NumberFormatInfo.InvariantInfo) + " ";
 			}
-			tmp = 0;
+			vario = 0;
 			if (dt > 0)
 			{
-				tmp = dh / dt;
-				EtapItem.w = tmp.ToString(NumberFormatInfo.InvariantInfo);
+				vario = dh / dt;
+				EtapItem.w = vario.ToString(NumberFormatInfo.InvariantInfo);
 			}
 			if (cnt > 0 && dt > 0)
 			{
-				EtapItem.netto = (tmp + PolarItem.W(ias)).ToString(NumberFormatInfo.InvariantInfo) + " ";
+				EtapItem.netto = (vario + PolarItem.W(ias)).ToString(NumberFormatInfo.InvariantInfo) + " ";
 			}
 			if (EtapItem.Mode.Equals(FixMode.Straight))
 			{
@@ -611,34 +611,34 @@ namespace SeeYouStructure.FlightImplementation
 		/// </summary>
 		public void GspTrk()
 		{
-			bool firstFix = false;
+			bool okFixSeen = false;
 			int i;
 			double trk = 0;
 			double d = 0;
 			double dt, dt2;
 			IFixCU actualFix = (IFixCU)Fixes[0];
-			IFixCU helpFix = actualFix;
-			firstFix = false;
+			IFixCU nextFix = actualFix;
+			okFixSeen = false;
 			for (i = 0; i < Fixes.Count; i++)
 			{
 				IFixCU LFix = actualFix;
-				actualFix = helpFix;
+				actualFix = nextFix;
 				if (i < Fixes.Count - 1)
 				{
-					helpFix = (IFixCU)Fixes[i + 1];
+					nextFix = (IFixCU)Fixes[i + 1];
 				}
 				dt = actualFix.UtcTime - LFix.UtcTime;
-				dt2 = helpFix.UtcTime - actualFix.UtcTime;
-				Globals.DisCrs(ref d, ref trk, actualFix.Latitude, actualFix.Longitude, helpFix.Latitude, helpFix.Longitude);
+				dt2 = nextFix.UtcTime - actualFix.UtcTime;
+				Globals.DisCrs(ref d, ref trk, actualFix.Latitude, actualFix.Longitude, nextFix.Latitude, nextFix.Longitude);
 				if (actualFix.Status.Contains(FixMode.Ok))
-					firstFix = true;
-				if (d > 200 * dt2 && !helpFix.Status.Contains(FixMode.Ok) || (actualFix.Longitude == 0 && actualFix.Latitude == 0) || d > 3000 * dt2 && d > 100000)
+					okFixSeen = true;
+				if (d > 200 * dt2 && !nextFix.Status.Contains(FixMode.Ok) || (actualFix.Longitude == 0 && actualFix.Latitude == 0) || d > 3000 * dt2 && d > 100000)
 				{
-					if (firstFix)
+					if (okFixSeen)
 					{
-						helpFix.Longitude = actualFix.Longitude;
-						helpFix.Latitude = actualFix.Latitude;
-						Fixes[i + 1] = helpFix;
+						nextFix.Longitude = actualFix.Longitude;
+						nextFix.Latitude = actualFix.Latitude;
+						Fixes[i + 1] = nextFix;
 					}
 					d = 0;
 				}
@@ -655,7 +655,7 @@ namespace SeeYouStructure.FlightImplementation
 				{
 					actualFix.GSP = (actualFix.D * dt / dt2 + LFix.D * dt2 / dt) / (dt + dt2);
 				}
-				if (actualFix.Status.Contains(FixMode.Bad) || LFix.Status.Contains(FixMode.Bad) || helpFix.Status.Contains(FixMode.Bad) || actualFix.GSP > 150)
+				if (actualFix.Status.Contains(FixMode.Bad) || LFix.Status.Contains(FixMode.Bad) || nextFix.Status.Contains(FixMode.Bad) || actualFix.GSP > 150)
 				{
 					actualFix.GSP = LFix.GSP;
 				}
@@ -671,7 +671,7 @@ namespace SeeYouStructure.FlightImplementation
 		public void Init()
 		{
 			int i = 0;
-			bool overmind;
+			bool pastMidnight;
 			double lon, lat;
 			IFixCU fix;
 			for (; i <= Fixes.Count - 1; i++)
@@ -711,7 +711,7 @@ namespace SeeYouStructure.FlightImplementation
 				}
 			}
 			i = 0;
-			overmind = false;
+			pastMidnight = false;
 			while (i < Fixes.Count)
 			{
 				fix = (IFixCU)Fixes[i];
@@ -724,11 +724,11 @@ namespace SeeYouStructure.FlightImplementation
 					if (i > 0)
 					{
 						IFixCU LFix = (IFixCU)Fixes[i - 1];
-						if (!overmind && (LFix.UtcTime > (Globals.SecsPerDay - (15 * 60))) && (fix.UtcTime < 15 * 60))
+						if (!pastMidnight && (LFix.UtcTime > (Globals.SecsPerDay - (15 * 60))) && (fix.UtcTime < 15 * 60))
 						{
-							overmind = true;
+							pastMidnight = true;
 						}
-						if (overmind)
+						if (pastMidnight)
 						{
 							fix.UtcTime += Globals.SecsPerDay;
 						}
@@ -905,15 +905,15 @@ namespace SeeYouStructure.FlightImplementation
 		/// </summary>
 		public void Status()
 		{
-			int si, ei, st;
-			double dif, s = 0;
-			double sec = 0, sesum = 0;
+			int si, ei, straightStart;
+			double dif, straightDis = 0;
+			double turnRate = 0, circlingStart = 0;
 			FixMode laststatus = FixMode.None;
 			FixMode mode;
 			IFixCU nextFix = (IFixCU)Fixes[0];
 			IFixCU LFix;
-			st = nextFix.UtcTime;
-			sesum = nextFix.UtcTime;
+			straightStart = nextFix.UtcTime;
+			circlingStart = nextFix.UtcTime;
 			for (si = 0; si < Fixes.Count; si++)
 			{
 				LFix = nextFix;
@@ -922,14 +922,14 @@ namespace SeeYouStructure.FlightImplementation
 				if (deltaTime > 0)
 				{
 					dif = Globals.AngleDif(nextFix.TRK, LFix.TRK);
-					sec = (sec + ((dif / deltaTime) * deltaTime / 6)) / (deltaTime / 6 + 1);
+					turnRate = (turnRate + ((dif / deltaTime) * deltaTime / 6)) / (deltaTime / 6 + 1);
 				}
 				if (deltaTime < 10)
 				{
-					if (Math.Abs(sec) > Globals.DegreeToRadian(6) || (Math.Abs(sec) > Globals.DegreeToRadian(2) && LFix.Status.IsSupersetOf(FixMode.Circling) && nextFix.VAR > 0))
+					if (Math.Abs(turnRate) > Globals.DegreeToRadian(6) || (Math.Abs(turnRate) > Globals.DegreeToRadian(2) && LFix.Status.IsSupersetOf(FixMode.Circling) && nextFix.VAR > 0))
 					{
 						nextFix.Status |= FixMode.Circling;
-						if (sec < 0)
+						if (turnRate < 0)
 						{
 							nextFix.Status |= FixMode.Right;
 						}
@@ -945,12 +945,12 @@ namespace SeeYouStructure.FlightImplementation
 				}
 				else
 				{
-					if ((Math.Abs(sec) > Globals.DegreeToRadian(3)) || (nextFix.GSP < Globals.KphToMps(80) && LFix.Status.IsSupersetOf(FixMode.Circling) && nextFix.VAR > 0))
+					if ((Math.Abs(turnRate) > Globals.DegreeToRadian(3)) || (nextFix.GSP < Globals.KphToMps(80) && LFix.Status.IsSupersetOf(FixMode.Circling) && nextFix.VAR > 0))
 					{
 						nextFix.Status |= FixMode.Circling;
 						if (LFix.Status.IsSupersetOf(FixMode.Straight))
 						{
-							if (sec < 0)
+							if (turnRate < 0)
 							{
 								nextFix.Status |= FixMode.Right;
 							}
@@ -979,24 +979,24 @@ namespace SeeYouStructure.FlightImplementation
 				if (!nextFix.Status.IsSupersetOf(laststatus))
 				{
 					mode = nextFix.Status & (FixMode.Circling | FixMode.Straight | FixMode.Left | FixMode.Right);
-					if (laststatus.Contains(FixMode.Straight) && s < StatMinDist)
+					if (laststatus.Contains(FixMode.Straight) && straightDis < StatMinDist)
 					{
 						ei = si - 1;
-						for (; (Fixes[ei].UtcTime >= st) && (ei > 0); ei--)
+						for (; (Fixes[ei].UtcTime >= straightStart) && (ei > 0); ei--)
 						{
 							((IFixExt)Fixes[ei]).Status -= laststatus - mode;
 						}
 					}
 					else
 					{
-						s = 0;
-						st = nextFix.UtcTime;
+						straightDis = 0;
+						straightStart = nextFix.UtcTime;
 					}
 					laststatus = mode & (FixMode.Circling | FixMode.Straight);
 				}
 				else
 				{
-					s += nextFix.D;
+					straightDis += nextFix.D;
 				}
 			}
 			laststatus = FixMode.None;
@@ -1006,17 +1006,17 @@ namespace SeeYouStructure.FlightImplementation
 				if (!nextFix.Status.IsSupersetOf(laststatus))
 				{
 					mode = nextFix.Status & (FixMode.Circling | FixMode.Straight | FixMode.Left | FixMode.Right);
-					if (laststatus.Contains(FixMode.Circling) && Math.Abs(nextFix.UtcTime - sesum) < StatMinCirc)
+					if (laststatus.Contains(FixMode.Circling) && Math.Abs(nextFix.UtcTime - circlingStart) < StatMinCirc)
 					{
 						ei = si - 1;
-						for (; (Fixes[ei].UtcTime >= sesum) && (ei > 0); ei--)
+						for (; (Fixes[ei].UtcTime >= circlingStart) && (ei > 0); ei--)
 						{
 							((IFixExt)Fixes[ei]).Status -= (laststatus - mode);
 						}
 					}
 					else
 					{
-						sesum = nextFix.UtcTime;
+						circlingStart = nextFix.UtcTime;
 					}
 					laststatus = mode & (FixMode.Circling | FixMode.Straight);
 				}
@@ -1027,10 +1027,10 @@ namespace SeeYouStructure.FlightImplementation
 		public void TkfLnd()
 		{
 			int c, ctim, j;
-			double eta;
-			double etaminus;
+			double gspAvg;
+			double minGsp;
 			IFixCU fix;
-			IFixCU helpFix = (IFixCU)NewFix();
+			IFixCU startFix = (IFixCU)NewFix();
 			Takeoff = (IFixCU)NewFix(Fixes[0]);
 			Landing = (IFixCU)NewFix(Fixes[0]);
 			AvgGsp = 0;
@@ -1054,57 +1054,57 @@ namespace SeeYouStructure.FlightImplementation
 			{
 				AvgGsp = 30;
 			}
-			eta = 0;
-			etaminus = 0.3 * AvgGsp;
-			helpFix.UtcTime = -1;
+			gspAvg = 0;
+			minGsp = 0.3 * AvgGsp;
+			startFix.UtcTime = -1;
 			j = 0;
 			for (; j < Fixes.Count; j++)
 			{
 				fix = (IFixCU)Fixes[j];
 				if (fix.GSP.HasValue())
 				{
-					if (eta > 0 && j > 0)
+					if (gspAvg > 0 && j > 0)
 					{
-						eta = (fix.GSP * (fix.UtcTime - Fixes[j - 1].UtcTime) + 60 * eta) / (fix.UtcTime - Fixes[j - 1].UtcTime + 60);
+						gspAvg = (fix.GSP * (fix.UtcTime - Fixes[j - 1].UtcTime) + 60 * gspAvg) / (fix.UtcTime - Fixes[j - 1].UtcTime + 60);
 
 					}
 					else
 					{
-						eta = fix.GSP;
+						gspAvg = fix.GSP;
 					}
 				}
-				if (fix.GSP > etaminus || (Math.Abs(fix.VAR) > 1 && fix.VAR.HasValue()))
+				if (fix.GSP > minGsp || (Math.Abs(fix.VAR) > 1 && fix.VAR.HasValue()))
 				{
-					if (helpFix.UtcTime < 0)
+					if (startFix.UtcTime < 0)
 					{
-						helpFix = fix;
+						startFix = fix;
 						if (fix.Index > 0)
 						{
-							helpFix = (IFixCU)Fixes[fix.Index - 1];
+							startFix = (IFixCU)Fixes[fix.Index - 1];
 						}
 						continue;
 					}
 				}
-				if ((eta < 0.5 && (Math.Abs(fix.VAR) < 0.3) && (fix.Altitude < 2000)) || j == Fixes.Count - 1)
+				if ((gspAvg < 0.5 && (Math.Abs(fix.VAR) < 0.3) && (fix.Altitude < 2000)) || j == Fixes.Count - 1)
 				{
-					if (helpFix.UtcTime > 0)
+					if (startFix.UtcTime > 0)
 					{
-						while ((fix.Index > helpFix.Index) && (fix.GSP < etaminus))
+						while ((fix.Index > startFix.Index) && (fix.GSP < minGsp))
 						{
 							fix = (IFixCU)Fixes[fix.Index - 1];
 						}
-						SetStatus(helpFix.Index, fix.Index, FixMode.Flying);
-						if (Globals.TimeDif(Takeoff.UtcTime, Landing.UtcTime) < Globals.TimeDif(helpFix.UtcTime, fix.UtcTime) || (Landing.Index - Takeoff.Index) * 5 < (fix.Index - helpFix.Index))
+						SetStatus(startFix.Index, fix.Index, FixMode.Flying);
+						if (Globals.TimeDif(Takeoff.UtcTime, Landing.UtcTime) < Globals.TimeDif(startFix.UtcTime, fix.UtcTime) || (Landing.Index - Takeoff.Index) * 5 < (fix.Index - startFix.Index))
 						{
-							Takeoff = helpFix;
+							Takeoff = startFix;
 							Landing = fix;
-							helpFix = (IFixCU)NewFix(helpFix);
-							helpFix.UtcTime = -1;
+							startFix = (IFixCU)NewFix(startFix);
+							startFix.UtcTime = -1;
 						}
 						else
 						{
-							helpFix = (IFixCU)NewFix(helpFix);
-							helpFix.UtcTime = -1;
+							startFix = (IFixCU)NewFix(startFix);
+							startFix.UtcTime = -1;
 						}
 					}
 				}
@@ -1130,8 +1130,8 @@ namespace SeeYouStructure.FlightImplementation
 			c = -1;
 			if (!BeginEqualTakeOff)
 			{
-				double etamax = Takeoff.Altitude + 20;
-				int etimax = Takeoff.UtcTime + 30;
+				double altLimit = Takeoff.Altitude + 20;
+				int timeLimit = Takeoff.UtcTime + 30;
 				c = Takeoff.Index;
 				j = Takeoff.Index + 1;
 				for (; j < Fixes.Count; j++)
@@ -1141,7 +1141,7 @@ namespace SeeYouStructure.FlightImplementation
 					{
 						c = j;
 					}
-					if (((fix.Status.Contains(FixMode.Circling) && fix.UtcTime > etimax) || (fix.VAR < -0.9)) && fix.Altitude > etamax)
+					if (((fix.Status.Contains(FixMode.Circling) && fix.UtcTime > timeLimit) || (fix.VAR < -0.9)) && fix.Altitude > altLimit)
 					{
 						break;
 					}
@@ -1152,45 +1152,45 @@ namespace SeeYouStructure.FlightImplementation
 
 		public void Vario()
 		{
-			int ch;
-			double ele, deltaTime, deltaTimeKorr, vspKorr, vspman, navg, varSum, varAbsSum;
+			int i;
+			double ele, deltaTime, nextDeltaTime, lastEnergyHeight, nextEnergyHeight, varSqSum, varSum, varAbsSum;
 			IFixCU fix = (IFixCU)Fixes[0];
-			IFixCU LFix = fix;
+			IFixCU nextFix = fix;
 			VarioAverage = 0;
 			VarioAbsolute = 0;
 			VarioSq2 = 0;
-			navg = 0;
+			varSqSum = 0;
 			varSum = 0;
 			varAbsSum = 0;
-			vspman = 0;
-			vspKorr = 0;
-			for (ch = 0; ch < Fixes.Count - 1; ch++)
+			nextEnergyHeight = 0;
+			lastEnergyHeight = 0;
+			for (i = 0; i < Fixes.Count - 1; i++)
 			{
-				IFixCU LLFix = fix;
-				fix = LFix;
-				if (ch < Fixes.Count)
+				IFixCU LFix = fix;
+				fix = nextFix;
+				if (i < Fixes.Count)
 				{
-					LFix = (IFixCU)Fixes[ch + 1];
+					nextFix = (IFixCU)Fixes[i + 1];
 				}
-				deltaTime = fix.UtcTime - LLFix.UtcTime;
-				deltaTimeKorr = LFix.UtcTime - fix.UtcTime;
-				if (deltaTime > 0 && deltaTimeKorr > 0 && fix.Altitude != 0 && LLFix.Altitude != 0 && LFix.Altitude != 0)
+				deltaTime = fix.UtcTime - LFix.UtcTime;
+				nextDeltaTime = nextFix.UtcTime - fix.UtcTime;
+				if (deltaTime > 0 && nextDeltaTime > 0 && fix.Altitude != 0 && LFix.Altitude != 0 && nextFix.Altitude != 0)
 				{
-					vspman = 0;
-					vspKorr = 0;
+					nextEnergyHeight = 0;
+					lastEnergyHeight = 0;
 					if (fix.TAS.HasValue())
 					{
 						ele = (fix.TAS * fix.TAS);
+						if (nextFix.TAS.HasValue())
+						{
+							nextEnergyHeight = ((nextFix.TAS * nextFix.TAS) - ele) / 19.62;
+						}
 						if (LFix.TAS.HasValue())
 						{
-							vspman = ((LFix.TAS * LFix.TAS) - ele) / 19.62;
-						}
-						if (LLFix.TAS.HasValue())
-						{
-							vspKorr = (ele - (LLFix.TAS * LLFix.TAS)) / 19.62;
+							lastEnergyHeight = (ele - (LFix.TAS * LFix.TAS)) / 19.62;
 						}
 					}
-					ele = ((deltaTime / deltaTimeKorr) * (LFix.Altitude - fix.Altitude + vspman) + ((deltaTimeKorr / deltaTime) * (fix.Altitude - LLFix.Altitude + vspKorr))) / (deltaTime + deltaTimeKorr);
+					ele = ((deltaTime / nextDeltaTime) * (nextFix.Altitude - fix.Altitude + nextEnergyHeight) + ((nextDeltaTime / deltaTime) * (fix.Altitude - LFix.Altitude + lastEnergyHeight))) / (deltaTime + nextDeltaTime);
 					VarioAverage += ele;
 					VarioAbsolute += Math.Abs(ele);
 					VarioSq2 += ele * ele;
@@ -1200,7 +1200,7 @@ namespace SeeYouStructure.FlightImplementation
 					}
 					if (fix.VAR.HasValue())
 					{
-						navg += fix.VAR * fix.VAR;
+						varSqSum += fix.VAR * fix.VAR;
 						varSum += fix.VAR;
 						varAbsSum += Math.Abs(fix.VAR);
 					}
@@ -1227,7 +1227,7 @@ namespace SeeYouStructure.FlightImplementation
 		{
 			MinMax();
 			WindContainerRef.Calculate(this);
-			double wx_, wy_, wx_si = Globals.NODATA, wy_si = Globals.NODATA, wx__ = Globals.NODATA, wy__ = Globals.NODATA;
+			double airX, airY, windX = Globals.NODATA, windY = Globals.NODATA, lastWindX = Globals.NODATA, lastWindY = Globals.NODATA;
 			double deltaTime;
 			IWind wind;
 			var windList = WindContainerRef.MakeWindList(MinFix, MaxFix, UtcDate);
@@ -1250,11 +1250,11 @@ namespace SeeYouStructure.FlightImplementation
 					}
 				}
 
-				if ((fix.WX != wx__ || fix.WY != wy__) && fix.WX.HasValue() && fix.WY.HasValue())
+				if ((fix.WX != lastWindX || fix.WY != lastWindY) && fix.WX.HasValue() && fix.WY.HasValue())
 				{
 					fix.Status |= FixMode.Wind;
-					wx__ = fix.WX;
-					wy__ = fix.WY;
+					lastWindX = fix.WX;
+					lastWindY = fix.WY;
 				}
 				else
 				{
@@ -1262,27 +1262,27 @@ namespace SeeYouStructure.FlightImplementation
 				}
 				if (fix.WX.HasValue() && fix.WY.HasValue())
 				{
-					if (!wx_si.HasValue() || !wy_si.HasValue())
+					if (!windX.HasValue() || !windY.HasValue())
 					{
-						wx_si = fix.WX;
-						wy_si = fix.WY;
+						windX = fix.WX;
+						windY = fix.WY;
 					}
-					wx_si = ((30 * (wx_si)) + deltaTime * fix.WX) / (30 + deltaTime);
-					wy_si = ((30 * (wy_si)) + deltaTime * fix.WY) / (30 + deltaTime);
+					windX = ((30 * (windX)) + deltaTime * fix.WX) / (30 + deltaTime);
+					windY = ((30 * (windY)) + deltaTime * fix.WY) / (30 + deltaTime);
 				}
-				fix.WX = wx_si;
-				fix.WY = wy_si;
+				fix.WX = windX;
+				fix.WY = windY;
 				if (fix.WX.HasValue() && fix.WY.HasValue() && fix.GSP.HasValue() && fix.TRK.HasValue())
 				{
-					wx_ = fix.GSP * Math.Sin(fix.TRK) + fix.WX;
-					wy_ = fix.GSP * Math.Cos(fix.TRK) + fix.WY;
+					airX = fix.GSP * Math.Sin(fix.TRK) + fix.WX;
+					airY = fix.GSP * Math.Cos(fix.TRK) + fix.WY;
 					if (!Parameters.Contains(FixData.TAS))
 					{
-						fix.TAS = Math.Sqrt(wx_ * wx_ + wy_ * wy_);
+						fix.TAS = Math.Sqrt(airX * airX + airY * airY);
 					}
 					if (!Parameters.Contains(FixData.HDM) || !Parameters.Contains(FixData.HDT))
 					{
-						fix.HDG = Globals.RadianToDegree(Math.Atan2(wx_, wy_));
+						fix.HDG = Globals.RadianToDegree(Math.Atan2(airX, airY));
 					}
 				}
 			}
@@ -1397,17 +1397,17 @@ namespace SeeYouStructure.FlightImplementation
 
 		public int FindNearestTime(int Time, FixMode Status)
 		{
-			int find = int.MaxValue, act;
+			int minDif = int.MaxValue, dif;
 			int retindex = -1;
 			foreach (IFixCU fix in Fixes)
 			{
 				if (Status.Equals(FixMode.None) || fix.Status.IsSupersetOf(Status))
 				{
-					act = Math.Abs(Time - fix.UtcTime);
-					if (act < find)
+					dif = Math.Abs(Time - fix.UtcTime);
+					if (dif < minDif)
 					{
 						retindex = fix.Index;
-						find = act;
+						minDif = dif;
 					}
 				}
 			}
