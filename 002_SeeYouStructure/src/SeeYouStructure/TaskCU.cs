@@ -336,10 +336,10 @@ namespace SeeYouStructure
 
                 if (TailInd >= 0)
                 {
-                    var FixCU = flight.Fixes[TailInd] as IFixCU;
+                    var TailFix = flight.Fixes[TailInd] as IFixCU;
                     for (i = TailInd + 1; i < flight.Fixes.Count; i++)
                     {
-                        (flight.Fixes[i] as IFixCU).DoT = FixCU.DoT;
+                        (flight.Fixes[i] as IFixCU).DoT = TailFix.DoT;
                     }
                 }
 
@@ -400,7 +400,7 @@ namespace SeeYouStructure
 
             int i, j, p, FirstPos;
 
-            double DummyDis;
+            double OzDis;
             double MaxZoneDis;
             double Lat, Lon, MisAlt;
 
@@ -476,7 +476,7 @@ namespace SeeYouStructure
 
                         if (MisAlt == 0)
                         {
-                            DummyDis = this.MinOzDis(Lon, Lat, this[i], true);
+                            OzDis = this.MinOzDis(Lon, Lat, this[i], true);
 
                             MisAlt = flight.Fixes[j].Altitude - this[i].OZ.MaxAlt;
 
@@ -487,10 +487,10 @@ namespace SeeYouStructure
                         }
                         else
                         {
-                            DummyDis = -Dis;
+                            OzDis = -Dis;
                         }
 
-                        if (DummyDis <= this.NearDis && MisAlt <= this.NearAlt)
+                        if (OzDis <= this.NearDis && MisAlt <= this.NearAlt)
                         {
                             if (ZoneItem == null)
                             {
@@ -503,16 +503,16 @@ namespace SeeYouStructure
 
                                 ZoneList.Add(ZoneItem);
 
-                                MaxZoneDis = DummyDis;
+                                MaxZoneDis = OzDis;
                             }
                             else if (ZoneItem.IsNear == true)
                             {
-                                if (DummyDis <= MaxZoneDis)
+                                if (OzDis <= MaxZoneDis)
                                 {
                                     ZoneItem.InInd = j;
                                     ZoneItem.OutInd = j;
 
-                                    MaxZoneDis = DummyDis;
+                                    MaxZoneDis = OzDis;
                                 }
                             }
                             else
@@ -775,13 +775,13 @@ namespace SeeYouStructure
             int MaxIndex, TestIndex, LastIndex;
             int PrevPoint, NextPoint;
             double MaxLength;
-            int TestTime;
+            int BestPrevInd;
 
             double Lat, Lon;
             double MisLat, MisLon;
 
             double Length = Globals.NODATA;
-            double DummyDis = Globals.NODATA;
+            double OzDis = Globals.NODATA;
             double LegDis = Globals.NODATA;
             double DummyDir = Globals.NODATA;
 
@@ -810,7 +810,7 @@ namespace SeeYouStructure
             {
                 for (j = ZoneList[i].InInd; j <= ZoneList[i].OutInd; j++)
                 {
-                    TestTime = ZoneList[i - 1].InInd;
+                    BestPrevInd = ZoneList[i - 1].InInd;
 
                     MaxLength = 0;
 
@@ -845,11 +845,11 @@ namespace SeeYouStructure
                         if (Length > MaxLength)
                         {
                             MaxLength = Length;
-                            TestTime = m;
+                            BestPrevInd = m;
                         }
                     }
 
-                    Ind[i][j] = TestTime;
+                    Ind[i][j] = BestPrevInd;
                     Dis[i][j] = MaxLength;
                 }
             }
@@ -916,7 +916,7 @@ namespace SeeYouStructure
                                 {
                                     if (flight.Fixes[m].Altitude >= this.MinFinishAlt || this.MinFinishAlt == 0)
                                     {
-                                        DummyDis = this.MinOzDis(
+                                        OzDis = this.MinOzDis(
                                             flight.Fixes[m].Longitude,
                                             flight.Fixes[m].Latitude,
                                             this[NextPoint], false, TestFix
@@ -943,7 +943,7 @@ namespace SeeYouStructure
                                             );
                                         }
 
-                                        Length = Math.Max(LegDis - DummyDis, 0) + Dis[ZoneList.Count - 1][j];
+                                        Length = Math.Max(LegDis - OzDis, 0) + Dis[ZoneList.Count - 1][j];
 
                                         if (Length > MaxLength)
                                         {
@@ -1082,8 +1082,8 @@ namespace SeeYouStructure
         private void CalculateWaypointDistance(IFlightCU flight, List<Zone> ZoneList)
         {
             int i, j;
-            int MaxIndex, TestIndex;
-            double MaxLength, DelayTime;
+            int MaxIndex, LastIndex;
+            double MaxLength, LegsDis;
             double Length = Globals.NODATA;
             double DummyDir = Globals.NODATA;
 
@@ -1091,7 +1091,7 @@ namespace SeeYouStructure
 
             //----------
 
-            TestIndex = this.GetLastInd(flight, ZoneList[0].InInd);
+            LastIndex = this.GetLastInd(flight, ZoneList[0].InInd);
 
             i = ZoneList[ZoneList.Count - 1].Ind;
 
@@ -1121,41 +1121,41 @@ namespace SeeYouStructure
 
                 //----------
 
-                DelayTime = 0;
+                LegsDis = 0;
 
                 for (j = 1; j <= i; j++)
                 {
-                    DelayTime += this[j].Dis;
+                    LegsDis += this[j].Dis;
                 }
 
-                MaxLength = DelayTime;
-                MaxIndex = TestIndex;
+                MaxLength = LegsDis;
+                MaxIndex = LastIndex;
 
                 Globals.DisCrs(ref Length, ref DummyDir, this[i].CalculateLatitude(TaskPointDir.Mid), this[i].CalculateLongitude(TaskPointDir.Mid), this[s].CalculateLatitude(TaskPointDir.Mid), this[s].CalculateLongitude(TaskPointDir.Mid));
 
-                DelayTime += Length;
+                LegsDis += Length;
 
                 //----------
 
-                for (j = ZoneList[ZoneList.Count - 1].InInd; j <= TestIndex; j++)
+                for (j = ZoneList[ZoneList.Count - 1].InInd; j <= LastIndex; j++)
                 {
                     if (j == ZoneList[ZoneList.Count - 1].OutInd + 1)
                     {
-                        DelayTime = 0;
+                        LegsDis = 0;
 
                         for (e = 1; e <= i; e++)
                         {
-                            DelayTime += this[e].Dis;
+                            LegsDis += this[e].Dis;
                         }
 
                         Globals.DisCrs(ref Length, ref DummyDir, this[i].CalculateLatitude(TaskPointDir.Start), this[i].CalculateLongitude(TaskPointDir.Start), this[s].CalculateLatitude(TaskPointDir.Mid), this[s].CalculateLongitude(TaskPointDir.Mid));
 
-                        DelayTime += Length;
+                        LegsDis += Length;
                     }
 
                     if (flight.Fixes[j].Altitude > this.MinFinishAlt || this.MinFinishAlt == 0)
                     {
-                        Length = DelayTime - this.MinOzDis(flight.Fixes[j].Longitude, flight.Fixes[j].Latitude, this[s]);
+                        Length = LegsDis - this.MinOzDis(flight.Fixes[j].Longitude, flight.Fixes[j].Latitude, this[s]);
 
                         if (Length > MaxLength)
                         {
@@ -1167,19 +1167,19 @@ namespace SeeYouStructure
             }
             else
             {
-                DelayTime = 0;
+                LegsDis = 0;
                 for (j = 1; j <= i; j++)
                 {
-                    DelayTime += this[j].Dis;
+                    LegsDis += this[j].Dis;
                 }
 
-                for (j = ZoneList[ZoneList.Count - 1].InInd + 1; j <= TestIndex; j++)
+                for (j = ZoneList[ZoneList.Count - 1].InInd + 1; j <= LastIndex; j++)
                 {
                     if (flight.Fixes[j].Altitude > this.MinFinishAlt || this.MinFinishAlt == 0)
                     {
                         Globals.DisCrs(ref Length, ref DummyDir, flight.Fixes[j].Latitude, flight.Fixes[j].Longitude, this[i].CalculateLatitude(TaskPointDir.Mid), this[i].CalculateLongitude(TaskPointDir.Mid));
 
-                        Length += DelayTime;
+                        Length += LegsDis;
 
                         if (Length > MaxLength)
                         {
@@ -1228,13 +1228,13 @@ namespace SeeYouStructure
                     StatPoint.Latitude = TestFix.Latitude;
                     StatPoint.Longitude = TestFix.Longitude;
 
-                    DelayTime = 0;
+                    LegsDis = 0;
                     for (j = 1; j <= i; j++)
                     {
-                        DelayTime += this[j].Dis;
+                        LegsDis += this[j].Dis;
                     }
 
-                    StatPoint.Distance = MaxLength - DelayTime;
+                    StatPoint.Distance = MaxLength - LegsDis;
 
                     this.Stat.Add(StatPoint);
                 }
@@ -1247,9 +1247,9 @@ namespace SeeYouStructure
         private void CalculateRandomDistance(IFlightCU flight, List<Zone> ZoneList)
         {
             int i, j, LastZone;
-            int MaxIndex, TestIndex, MinTime;
+            int MaxIndex, LastIndex, FinishZone;
             double MaxLength;
-            double DelayTime;
+            double LegsDis;
 
             double Length = Globals.NODATA;
             double DummyDir = Globals.NODATA;
@@ -1261,11 +1261,11 @@ namespace SeeYouStructure
 
             //----------
 
-            TestIndex = this.GetLastInd(flight, ZoneList[0].InInd);
+            LastIndex = this.GetLastInd(flight, ZoneList[0].InInd);
 
             //----------
 
-            DelayTime = 0;
+            LegsDis = 0;
             MaxLength = 0;
 
             MaxIndex = -1;
@@ -1278,12 +1278,12 @@ namespace SeeYouStructure
             {
                 Globals.DisCrs(ref Length, ref DummyDir, this[ZoneList[j].Ind].CalculateLatitude(TaskPointDir.End), this[ZoneList[j].Ind].CalculateLongitude(TaskPointDir.End), this[ZoneList[j - 1].Ind].CalculateLatitude(TaskPointDir.Start), this[ZoneList[j - 1].Ind].CalculateLongitude(TaskPointDir.Start));
 
-                DelayTime += Length;
+                LegsDis += Length;
             }
 
             //----------
 
-            for (i = ZoneList[LastZone].InInd + 1; i <= TestIndex; i++)
+            for (i = ZoneList[LastZone].InInd + 1; i <= LastIndex; i++)
             {
                 if (i > ZoneList[LastZone].OutInd)
                 {
@@ -1294,7 +1294,7 @@ namespace SeeYouStructure
                     Globals.DisCrs(ref Length, ref DummyDir, flight.Fixes[i].Latitude, flight.Fixes[i].Longitude, this[ZoneList[LastZone].Ind].CalculateLatitude(TaskPointDir.Mid), this[ZoneList[LastZone].Ind].CalculateLongitude(TaskPointDir.Mid));
                 }
 
-                Length += DelayTime;
+                Length += LegsDis;
 
                 if (Length > MaxLength)
                 {
@@ -1305,7 +1305,7 @@ namespace SeeYouStructure
 
             //----------
 
-            MinTime = 0;
+            FinishZone = 0;
 
             j = Count - 1;
 
@@ -1315,7 +1315,7 @@ namespace SeeYouStructure
                 {
                     if (j == Count - 1)
                     {
-                        MinTime = i;
+                        FinishZone = i;
                     }
 
                     j--;
@@ -1331,21 +1331,21 @@ namespace SeeYouStructure
                 }
             }
 
-            DelayTime = 0;
+            LegsDis = 0;
 
-            for (j = 1; j <= MinTime; j++)
+            for (j = 1; j <= FinishZone; j++)
             {
                 Globals.DisCrs(ref Length, ref DummyDir, this[ZoneList[j].Ind].CalculateLatitude(TaskPointDir.End), this[ZoneList[j].Ind].CalculateLongitude(TaskPointDir.End), this[ZoneList[j - 1].Ind].CalculateLatitude(TaskPointDir.Start), this[ZoneList[j - 1].Ind].CalculateLongitude(TaskPointDir.Start));
 
-                DelayTime += Length;
+                LegsDis += Length;
             }
 
             Length = (this.Stat as StatList).TotalDistanceFlown;
 
-            if (MaxLength - DelayTime < this.Bonus * DelayTime && this.AfterPts > 0)
+            if (MaxLength - LegsDis < this.Bonus * LegsDis && this.AfterPts > 0)
             {
-                MaxLength = DelayTime;
-                LastZone = MinTime;
+                MaxLength = LegsDis;
+                LastZone = FinishZone;
                 MaxIndex = -1;
 
                 //----------
@@ -1415,14 +1415,14 @@ namespace SeeYouStructure
                     StatPoint.Altitude = TestFix.Altitude;
                     StatPoint.Latitude = TestFix.Latitude;
                     StatPoint.Longitude = TestFix.Longitude;
-                    DelayTime = 0;
+                    LegsDis = 0;
 
                     for (j = 1; j < this.Stat.Count; j++)
                     {
-                        DelayTime += this.Stat[j].Distance;
+                        LegsDis += this.Stat[j].Distance;
                     }
 
-                    StatPoint.Distance = MaxLength - DelayTime;
+                    StatPoint.Distance = MaxLength - LegsDis;
 
                     this.Stat.Add(StatPoint);
                 }
@@ -1431,82 +1431,82 @@ namespace SeeYouStructure
             }
         }
 
-        private IFixUtc InterpolateFix(IFlightCU flight, int si, int ei)
+        private IFixUtc InterpolateFix(IFlightCU flight, int FixIndex, int PointIndex)
         {
-            IFixUtc NewFix = flight.NewFix(flight.Fixes[si]);
+            IFixUtc NewFix = flight.NewFix(flight.Fixes[FixIndex]);
 
             int FirstInd, SecondInd;
 
-            if (this[ei].Style == TaskPointStyle.Finish && this.InterpolateFinishTime == true)
+            if (this[PointIndex].Style == TaskPointStyle.Finish && this.InterpolateFinishTime == true)
             {
-                FirstInd = si;
-                SecondInd = Math.Max(si - 1, 0);
+                FirstInd = FixIndex;
+                SecondInd = Math.Max(FixIndex - 1, 0);
             }
-            else if (this[ei].Style == TaskPointStyle.Start && this.InterpolateStartTime == true)
+            else if (this[PointIndex].Style == TaskPointStyle.Start && this.InterpolateStartTime == true)
             {
-                FirstInd = si;
-                SecondInd = Math.Min(si + 1, flight.Fixes.Count - 1);
+                FirstInd = FixIndex;
+                SecondInd = Math.Min(FixIndex + 1, flight.Fixes.Count - 1);
             }
             else
             {
                 return NewFix;
             }
 
-            double QDM;
+            double Ratio;
             double Dis = 0;
 
-            if (this[ei].OZ.LineOnly == true)
+            if (this[PointIndex].OZ.LineOnly == true)
             {
-                QDM = this.CheckLine(flight.Fixes[FirstInd], flight.Fixes[SecondInd], this[ei], ref Dis);
+                Ratio = this.CheckLine(flight.Fixes[FirstInd], flight.Fixes[SecondInd], this[PointIndex], ref Dis);
 
-                if (QDM > 0 || Dis != 0)
+                if (Ratio > 0 || Dis != 0)
                 {
-                    QDM = Math.Abs(QDM);
+                    Ratio = Math.Abs(Ratio);
 
-                    NewFix.UtcTime = (int)Math.Floor(flight.Fixes[FirstInd].UtcTime + QDM * (flight.Fixes[SecondInd].UtcTime - flight.Fixes[FirstInd].UtcTime));
+                    NewFix.UtcTime = (int)Math.Floor(flight.Fixes[FirstInd].UtcTime + Ratio * (flight.Fixes[SecondInd].UtcTime - flight.Fixes[FirstInd].UtcTime));
 
-                    if (this[ei].Style == TaskPointStyle.Finish)
+                    if (this[PointIndex].Style == TaskPointStyle.Finish)
                     {
                         ++NewFix.UtcTime;
                     }
 
-                    NewFix.Longitude = flight.Fixes[FirstInd].Longitude + QDM * (flight.Fixes[SecondInd].Longitude - flight.Fixes[FirstInd].Longitude);
-                    NewFix.Latitude = flight.Fixes[FirstInd].Latitude + QDM * (flight.Fixes[SecondInd].Latitude - flight.Fixes[FirstInd].Latitude);
-                    NewFix.Altitude = flight.Fixes[FirstInd].Altitude + QDM * (flight.Fixes[SecondInd].Altitude - flight.Fixes[FirstInd].Altitude);
+                    NewFix.Longitude = flight.Fixes[FirstInd].Longitude + Ratio * (flight.Fixes[SecondInd].Longitude - flight.Fixes[FirstInd].Longitude);
+                    NewFix.Latitude = flight.Fixes[FirstInd].Latitude + Ratio * (flight.Fixes[SecondInd].Latitude - flight.Fixes[FirstInd].Latitude);
+                    NewFix.Altitude = flight.Fixes[FirstInd].Altitude + Ratio * (flight.Fixes[SecondInd].Altitude - flight.Fixes[FirstInd].Altitude);
                 }
             }
             else
             {
-                double Dis1 = this.CheckZone(flight.Fixes[FirstInd], this[ei], ref Dis);
-                double Dis2 = this.CheckZone(flight.Fixes[SecondInd], this[ei], ref Dis);
+                double Dis1 = this.CheckZone(flight.Fixes[FirstInd], this[PointIndex], ref Dis);
+                double Dis2 = this.CheckZone(flight.Fixes[SecondInd], this[PointIndex], ref Dis);
 
                 if (Dis1 * Dis2 < 0)
                 {
-                    Dis1 = CheckObservationZone(flight.Fixes[FirstInd].Longitude, flight.Fixes[FirstInd].Latitude, this[ei]);
-                    Dis2 = CheckObservationZone(flight.Fixes[SecondInd].Longitude, flight.Fixes[SecondInd].Latitude, this[ei]);
+                    Dis1 = CheckObservationZone(flight.Fixes[FirstInd].Longitude, flight.Fixes[FirstInd].Latitude, this[PointIndex]);
+                    Dis2 = CheckObservationZone(flight.Fixes[SecondInd].Longitude, flight.Fixes[SecondInd].Latitude, this[PointIndex]);
 
                     if (Dis1 * Dis2 < 0)
                     {
-                        Dis1 = this.MinOzDis(flight.Fixes[FirstInd].Longitude, flight.Fixes[FirstInd].Latitude, this[ei], true);
-                        Dis2 = this.MinOzDis(flight.Fixes[SecondInd].Longitude, flight.Fixes[SecondInd].Latitude, this[ei], true);
+                        Dis1 = this.MinOzDis(flight.Fixes[FirstInd].Longitude, flight.Fixes[FirstInd].Latitude, this[PointIndex], true);
+                        Dis2 = this.MinOzDis(flight.Fixes[SecondInd].Longitude, flight.Fixes[SecondInd].Latitude, this[PointIndex], true);
 
-                        QDM = Dis1 / (Dis1 + Dis2);
+                        Ratio = Dis1 / (Dis1 + Dis2);
                     }
                     else
                     {
-                        QDM = (this[ei].OZ.MaxAlt - flight.Fixes[FirstInd].Altitude) / (flight.Fixes[SecondInd].Altitude - flight.Fixes[FirstInd].Altitude);
+                        Ratio = (this[PointIndex].OZ.MaxAlt - flight.Fixes[FirstInd].Altitude) / (flight.Fixes[SecondInd].Altitude - flight.Fixes[FirstInd].Altitude);
                     }
 
-                    NewFix.UtcTime = (int)Math.Floor(flight.Fixes[FirstInd].UtcTime + QDM * (flight.Fixes[SecondInd].UtcTime - flight.Fixes[FirstInd].UtcTime));
+                    NewFix.UtcTime = (int)Math.Floor(flight.Fixes[FirstInd].UtcTime + Ratio * (flight.Fixes[SecondInd].UtcTime - flight.Fixes[FirstInd].UtcTime));
 
-                    if (this[ei].Style == TaskPointStyle.Finish)
+                    if (this[PointIndex].Style == TaskPointStyle.Finish)
                     {
                         ++NewFix.UtcTime;
                     }
 
-                    NewFix.Longitude = flight.Fixes[FirstInd].Longitude + QDM * (flight.Fixes[SecondInd].Longitude - flight.Fixes[FirstInd].Longitude);
-                    NewFix.Latitude = flight.Fixes[FirstInd].Latitude + QDM * (flight.Fixes[SecondInd].Latitude - flight.Fixes[FirstInd].Latitude);
-                    NewFix.Altitude = flight.Fixes[FirstInd].Altitude + QDM * (flight.Fixes[SecondInd].Altitude - flight.Fixes[FirstInd].Altitude);
+                    NewFix.Longitude = flight.Fixes[FirstInd].Longitude + Ratio * (flight.Fixes[SecondInd].Longitude - flight.Fixes[FirstInd].Longitude);
+                    NewFix.Latitude = flight.Fixes[FirstInd].Latitude + Ratio * (flight.Fixes[SecondInd].Latitude - flight.Fixes[FirstInd].Latitude);
+                    NewFix.Altitude = flight.Fixes[FirstInd].Altitude + Ratio * (flight.Fixes[SecondInd].Altitude - flight.Fixes[FirstInd].Altitude);
                 }
             }
 
@@ -1516,77 +1516,77 @@ namespace SeeYouStructure
         //---------------------------------------------------------- TaskCU.CheckLine
         private double CheckLine(IFixUtc fix1, IFixUtc fix2, ITaskPoint taskpoint, ref double MisDis)
         {
-            double NaviQdm = Globals.NODATA;
-            double DZKnm = Globals.NODATA;
-            double DisnmTakko1 = Globals.NODATA;
-            double DisnmTakko2 = Globals.NODATA;
+            double Qdm1 = Globals.NODATA;
+            double Qdm2 = Globals.NODATA;
+            double Dis1 = Globals.NODATA;
+            double Dis2 = Globals.NODATA;
             double Alt;
 
             Globals.DisCrs(
-                ref DisnmTakko1, ref NaviQdm,
+                ref Dis1, ref Qdm1,
                 fix1.Latitude, fix1.Longitude,
                 taskpoint.Latitude, taskpoint.Longitude
             );
 
-            if (Math.Abs(DisnmTakko1) < 10)
+            if (Math.Abs(Dis1) < 10)
             {
-                NaviQdm = taskpoint.OZ.A12;
-                DisnmTakko1 = 0.001;
+                Qdm1 = taskpoint.OZ.A12;
+                Dis1 = 0.001;
             }
 
-            NaviQdm = Globals.AngleDif(NaviQdm, taskpoint.OZ.A12);
+            Qdm1 = Globals.AngleDif(Qdm1, taskpoint.OZ.A12);
 
-            var TestValue = Math.Abs(NaviQdm) < Math.PI / 2;
+            var Fix1Side = Math.Abs(Qdm1) < Math.PI / 2;
 
             Globals.DisCrs(
-                ref DisnmTakko2, ref DZKnm,
+                ref Dis2, ref Qdm2,
                 fix2.Latitude, fix2.Longitude,
                 taskpoint.Latitude, taskpoint.Longitude
             );
 
-            if (Math.Abs(DisnmTakko2) < 10)
+            if (Math.Abs(Dis2) < 10)
             {
-                DZKnm = taskpoint.OZ.A12;
-                DisnmTakko2 = 0.001;
+                Qdm2 = taskpoint.OZ.A12;
+                Dis2 = 0.001;
             }
 
-            DZKnm = Globals.AngleDif(DZKnm, taskpoint.OZ.A12);
+            Qdm2 = Globals.AngleDif(Qdm2, taskpoint.OZ.A12);
 
             //----------
-            var TestValue2 = Math.Abs(DZKnm) < Math.PI / 2;
+            var Fix2Side = Math.Abs(Qdm2) < Math.PI / 2;
 
-            double DisnmTakko1_3, DisnmTakko2_3, DisnmTakko4, DisnmTakko3;
+            double Y1, X2, Y2, Ratio;
 
-            if (TestValue == true && TestValue2 == false)
+            if (Fix1Side == true && Fix2Side == false)
             {
-                var Unknown = DisnmTakko1 * Math.Cos(NaviQdm);
-                DisnmTakko1_3 = DisnmTakko1 * Math.Sin(NaviQdm);
-                DisnmTakko2_3 = DisnmTakko2 * Math.Cos(DZKnm);
-                DisnmTakko4 = DisnmTakko2 * Math.Sin(DZKnm);
+                var X1 = Dis1 * Math.Cos(Qdm1);
+                Y1 = Dis1 * Math.Sin(Qdm1);
+                X2 = Dis2 * Math.Cos(Qdm2);
+                Y2 = Dis2 * Math.Sin(Qdm2);
 
-                DisnmTakko3 = Unknown / (Unknown - DisnmTakko2_3);
+                Ratio = X1 / (X1 - X2);
 
-                if (taskpoint.OZ.R1 < Math.Abs(DisnmTakko1_3 + DisnmTakko3 * (DisnmTakko4 - DisnmTakko1_3)))
+                if (taskpoint.OZ.R1 < Math.Abs(Y1 + Ratio * (Y2 - Y1)))
                 {
-                    DisnmTakko3 = -DisnmTakko3;
+                    Ratio = -Ratio;
                 }
                 else if (taskpoint.OZ.MaxAlt != 0)
                 {
-                    Alt = fix1.Altitude + DisnmTakko3 * (fix2.Altitude - fix1.Altitude);
+                    Alt = fix1.Altitude + Ratio * (fix2.Altitude - fix1.Altitude);
 
                     if (Alt > taskpoint.OZ.MaxAlt)
                     {
-                        DisnmTakko3 = -DisnmTakko3;
+                        Ratio = -Ratio;
                         MisDis = Alt - taskpoint.OZ.MaxAlt;
                     }
                 }
             }
             else
             {
-                DisnmTakko3 = -1;
+                Ratio = -1;
             }
 
-            return DisnmTakko3;
+            return Ratio;
         }
 
         //---------------------------------------------------------- TaskCU.CheckZone
@@ -1608,33 +1608,33 @@ namespace SeeYouStructure
             double Dis;
 
             double QDM = Globals.NODATA;
-            double DistnmTakko = Globals.NODATA;
+            double PointDis = Globals.NODATA;
 
             IObservationZone OZ = taskpoint.OZ;
 
             Globals.DisCrs(
-                ref DistnmTakko, ref QDM,
+                ref PointDis, ref QDM,
                 Latitude, Longitude,
                 taskpoint.Latitude, taskpoint.Longitude
             );
 
-            if (Math.Abs(DistnmTakko) < 10)
+            if (Math.Abs(PointDis) < 10)
             {
                 QDM = OZ.A12;
-                DistnmTakko = 0.001;
+                PointDis = 0.001;
             }
 
             QDM = Math.Abs(Globals.AngleDif(QDM, OZ.A12));
 
-            Dis = -DistnmTakko;
+            Dis = -PointDis;
 
-            if (QDM < OZ.A1 && DistnmTakko < OZ.R1 && DistnmTakko >= OZ.R2)
+            if (QDM < OZ.A1 && PointDis < OZ.R1 && PointDis >= OZ.R2)
             {
-                Dis = DistnmTakko;
+                Dis = PointDis;
             }
-            else if (QDM < OZ.A2 && DistnmTakko < OZ.R2)
+            else if (QDM < OZ.A2 && PointDis < OZ.R2)
             {
-                Dis = DistnmTakko;
+                Dis = PointDis;
             }
 
             return Dis;
@@ -1656,10 +1656,10 @@ namespace SeeYouStructure
             double Dis;
 
             double QDM = Globals.NODATA;
-            double DistnmTakko = Globals.NODATA;
+            double PointDis = Globals.NODATA;
 
-            double ARRR, ARRL, LRR;
-            double TestDis, TestLen;
+            double MinDis, Radial, LRR;
+            double TestAngle, TestLen;
             double SOL, so, so2;
             int i, SN;
 
@@ -1667,16 +1667,16 @@ namespace SeeYouStructure
             double LONOZ = Globals.NODATA;
 
             Globals.DisCrs(
-                ref DistnmTakko, ref QDM,
+                ref PointDis, ref QDM,
                 Latitude, Longitude,
                 taskpoint.Latitude, taskpoint.Longitude
             );
 
-            ARRL = QDM + Math.PI;
+            Radial = QDM + Math.PI;
 
             if (this.IsWpDist == true && ForceMinDis == false)
             {
-                Dis = DistnmTakko;
+                Dis = PointDis;
             }
             else if (taskpoint.OZ.LineOnly == true)
             {
@@ -1689,14 +1689,14 @@ namespace SeeYouStructure
 
                 QDM = Math.Abs(Globals.AngleDif(QDM, taskpoint.OZ.A12));
 
-                TestDis = Math.Abs(Globals.AngleDif(QDM, Math.PI / 2));
-                ARRR = Math.Abs(DistnmTakko * Math.Sin(TestDis));
+                TestAngle = Math.Abs(Globals.AngleDif(QDM, Math.PI / 2));
+                MinDis = Math.Abs(PointDis * Math.Sin(TestAngle));
 
-                LRR = Math.Abs(DistnmTakko * Math.Cos(TestDis));
+                LRR = Math.Abs(PointDis * Math.Cos(TestAngle));
 
                 if (LRR > taskpoint.OZ.R1)
                 {
-                    ARRR = Math.Sqrt(DistnmTakko * DistnmTakko + taskpoint.OZ.R1 * (taskpoint.OZ.R1 - 2 * LRR));
+                    MinDis = Math.Sqrt(PointDis * PointDis + taskpoint.OZ.R1 * (taskpoint.OZ.R1 - 2 * LRR));
 
                     if (fix != null)
                     {
@@ -1722,13 +1722,13 @@ namespace SeeYouStructure
                     fix.Longitude = LONOZ;
                 }
 
-                Dis = ARRR;
+                Dis = MinDis;
             }
             else
             {
                 QDM = Math.Abs(Globals.AngleDif(QDM, taskpoint.OZ.A12));
 
-                ARRR = int.MaxValue;
+                MinDis = int.MaxValue;
 
                 LRR = int.MaxValue;
 
@@ -1737,43 +1737,43 @@ namespace SeeYouStructure
 
                 if (QDM < taskpoint.OZ.A1)
                 {
-                    ARRR = Math.Abs(taskpoint.OZ.R1 - DistnmTakko);
+                    MinDis = Math.Abs(taskpoint.OZ.R1 - PointDis);
 
                     i = 1;
 
                     if (taskpoint.OZ.R2 > 0 && taskpoint.OZ.A2 == 0)
                     {
-                        TestLen = Math.Abs(taskpoint.OZ.R2 - DistnmTakko);
+                        TestLen = Math.Abs(taskpoint.OZ.R2 - PointDis);
 
-                        if (TestLen < ARRR)
+                        if (TestLen < MinDis)
                         {
-                            ARRR = TestLen;
+                            MinDis = TestLen;
                             i = 2;
                         }
                     }
                 }
 
-                TestDis = Math.Abs(Globals.AngleDif(QDM, taskpoint.OZ.A1));
-                TestLen = DistnmTakko * Math.Sin(TestDis);
+                TestAngle = Math.Abs(Globals.AngleDif(QDM, taskpoint.OZ.A1));
+                TestLen = PointDis * Math.Sin(TestAngle);
 
-                so = DistnmTakko * Math.Cos(TestDis);
+                so = PointDis * Math.Cos(TestAngle);
 
                 SN = 5;
 
                 if (so < taskpoint.OZ.R2)
                 {
-                    TestLen = Math.Sqrt(DistnmTakko * DistnmTakko + taskpoint.OZ.R2 * (taskpoint.OZ.R2 - 2 * so));
+                    TestLen = Math.Sqrt(PointDis * PointDis + taskpoint.OZ.R2 * (taskpoint.OZ.R2 - 2 * so));
                     SN = 3;
                 }
                 else if (so > taskpoint.OZ.R1)
                 {
-                    TestLen = Math.Sqrt(DistnmTakko * DistnmTakko + taskpoint.OZ.R1 * (taskpoint.OZ.R1 - 2 * so));
+                    TestLen = Math.Sqrt(PointDis * PointDis + taskpoint.OZ.R1 * (taskpoint.OZ.R1 - 2 * so));
                     SN = 4;
                 }
 
-                if (TestLen < ARRR)
+                if (TestLen < MinDis)
                 {
-                    ARRR = TestLen;
+                    MinDis = TestLen;
                     i = SN;
                 }
 
@@ -1781,16 +1781,16 @@ namespace SeeYouStructure
                 {
                     if (QDM < taskpoint.OZ.A2)
                     {
-                        LRR = Math.Abs(taskpoint.OZ.R2 - DistnmTakko);
+                        LRR = Math.Abs(taskpoint.OZ.R2 - PointDis);
                     }
 
-                    TestDis = Math.Abs(Globals.AngleDif(QDM, taskpoint.OZ.A2));
-                    TestLen = DistnmTakko * Math.Sin(TestDis);
-                    so2 = DistnmTakko * Math.Cos(TestDis);
+                    TestAngle = Math.Abs(Globals.AngleDif(QDM, taskpoint.OZ.A2));
+                    TestLen = PointDis * Math.Sin(TestAngle);
+                    so2 = PointDis * Math.Cos(TestAngle);
 
                     if (so2 > taskpoint.OZ.R2)
                     {
-                        TestLen = Math.Sqrt(DistnmTakko * DistnmTakko + taskpoint.OZ.R2 * (taskpoint.OZ.R2 - 2 * so2));
+                        TestLen = Math.Sqrt(PointDis * PointDis + taskpoint.OZ.R2 * (taskpoint.OZ.R2 - 2 * so2));
                         SN = 7;
                     }
                     else
@@ -1808,24 +1808,24 @@ namespace SeeYouStructure
                     }
                 }
 
-                if (LRR < ARRR)
+                if (LRR < MinDis)
                 {
-                    ARRR = LRR;
+                    MinDis = LRR;
                     i = SN;
                 }
 
                 if (fix != null)
                 {
-                    SOL = Math.Sign(Math.Sin(ARRL - Math.PI - taskpoint.OZ.A12));
+                    SOL = Math.Sign(Math.Sin(Radial - Math.PI - taskpoint.OZ.A12));
 
                     switch (i)
                     {
                         case 1:
-                            Globals.DcLaLo(ref LATOZ, ref LONOZ, taskpoint.Latitude, taskpoint.Longitude, taskpoint.OZ.R1, ARRL);
+                            Globals.DcLaLo(ref LATOZ, ref LONOZ, taskpoint.Latitude, taskpoint.Longitude, taskpoint.OZ.R1, Radial);
 
                             break;
                         case 2:
-                            Globals.DcLaLo(ref LATOZ, ref LONOZ, taskpoint.Latitude, taskpoint.Longitude, taskpoint.OZ.R2, ARRL);
+                            Globals.DcLaLo(ref LATOZ, ref LONOZ, taskpoint.Latitude, taskpoint.Longitude, taskpoint.OZ.R2, Radial);
 
                             break;
                         case 3:
@@ -1841,7 +1841,7 @@ namespace SeeYouStructure
 
                             break;
                         case 6:
-                            Globals.DcLaLo(ref LATOZ, ref LONOZ, taskpoint.Latitude, taskpoint.Longitude, taskpoint.OZ.R2, ARRL);
+                            Globals.DcLaLo(ref LATOZ, ref LONOZ, taskpoint.Latitude, taskpoint.Longitude, taskpoint.OZ.R2, Radial);
 
                             break;
                         case 7:
@@ -1858,7 +1858,7 @@ namespace SeeYouStructure
                     fix.Latitude = LATOZ;
                 }
 
-                Dis = ARRR;
+                Dis = MinDis;
             }
 
             return Dis;
@@ -1917,17 +1917,17 @@ namespace SeeYouStructure
         {
             var Index = -1;
 
-            double DummyDis = 0;
+            double PointDis = 0;
             double DummyDir = 0;
 
             for (int i = this.Count - 1; i >= 0; --i)
             {
-                Globals.DisCrs(ref DummyDis, ref DummyDir, Latitude, Longitude, this[i].Latitude, this[i].Longitude);
+                Globals.DisCrs(ref PointDis, ref DummyDir, Latitude, Longitude, this[i].Latitude, this[i].Longitude);
 
-                if (DummyDis < MinDis)
+                if (PointDis < MinDis)
                 {
                     Index = i;
-                    MinDis = DummyDis;
+                    MinDis = PointDis;
                 }
             }
 
@@ -1938,18 +1938,18 @@ namespace SeeYouStructure
         public int FindNearestLeg(double Latitude, double Longitude, double MinDis)
         {
             int Index = -1;
-            double DummyDis = 0;
-            double DummyDir = 0;
+            double PointDis = 0;
+            double PointDir = 0;
             int i;
             double Radial, LatDis;
 
             for (i = 1; i < this.Count; i++)
             {
-                Globals.DisCrs(ref DummyDis, ref DummyDir, Latitude, Longitude, this[i].CalculateLatitude(TaskPointDir.Mid), this[i].CalculateLongitude(TaskPointDir.Mid));
+                Globals.DisCrs(ref PointDis, ref PointDir, Latitude, Longitude, this[i].CalculateLatitude(TaskPointDir.Mid), this[i].CalculateLongitude(TaskPointDir.Mid));
 
-                DummyDir -= this[i].CrsIn;
-                LatDis = Math.Abs(DummyDis * Math.Sin(DummyDir));
-                Radial = DummyDis * Math.Cos(DummyDir);
+                PointDir -= this[i].CrsIn;
+                LatDis = Math.Abs(PointDis * Math.Sin(PointDir));
+                Radial = PointDis * Math.Cos(PointDir);
 
                 if ((Radial > 0) && (Radial < this[i].Dis) && (LatDis < MinDis))
                 {
