@@ -14,9 +14,9 @@ namespace NanoConfig.Modules.DataStructures
         #region methodes
         public void InitWaypoints()
         {
-            foreach (ITaskPoint taskPoint in (IEnumerable<ITaskPoint>)Task)
+            foreach (ITaskPoint taskPoint in Task)
             {
-                Waypoints.Add((IWaypoint)taskPoint);
+                Waypoints.Add(taskPoint);
             }
         }
 

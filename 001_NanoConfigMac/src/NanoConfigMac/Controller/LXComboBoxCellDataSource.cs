@@ -17,7 +17,7 @@ namespace NanoConfig
 
         public override nint ItemCount(NSComboBoxCell comboBox)
         {
-            return (nint)List.Count;
+            return List.Count;
         }
 
         public override NSObject ObjectValueForItem(NSComboBoxCell comboBox, nint index)
@@ -36,8 +36,8 @@ namespace NanoConfig
             {
                 if(List[i].StartsWith(uncompletedString, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    comboBox.SelectItem((nint)i);
-                    comboBox.ScrollItemAtIndexToVisible((nint)i);
+                    comboBox.SelectItem(i);
+                    comboBox.ScrollItemAtIndexToVisible(i);
                     return List[i];
                 }
             }

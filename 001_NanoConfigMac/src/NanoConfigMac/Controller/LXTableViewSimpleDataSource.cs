@@ -23,7 +23,7 @@ namespace NanoConfig
 
         public override nint GetRowCount(NSTableView tableView)
         {
-            return (nint)Rows.Count;
+            return Rows.Count;
         }
         #endregion
 
