@@ -433,8 +433,7 @@ namespace NanoConfig
                     ColClear(this.colName);
                     foreach (IWaypoint wp in this.waypointList)
                     {
-                        SeeYouStructure.FixImplementation.Waypoint w = (SeeYouStructure.FixImplementation.Waypoint)wp;
-                        ColAdd(this.colName, w.Name);
+                        ColAdd(this.colName, wp.Name);
                     }
 
                     this.ValidateRows(true);
@@ -532,8 +531,7 @@ namespace NanoConfig
                     ColClear(this.colName);
                     foreach (IWaypoint wp in this.waypointList)
                     {
-                        SeeYouStructure.FixImplementation.Waypoint w = (SeeYouStructure.FixImplementation.Waypoint)wp;
-                        ColAdd(this.colName, w.Name);
+                        ColAdd(this.colName, wp.Name);
                     }
 
                     this.ValidateRows(true);
