@@ -745,7 +745,7 @@ namespace NanoConfig
                         {
                             totalDistance += distance;
                             GridSetValue(row, 4, Globals.ConvertFromMetres(distance, this.DistanceUnit).ToString("0.0") + unitString);
-                            GridSetValue(row, 5, Math.Round(course * (180 / Math.PI)).ToString() + "°");
+                            GridSetValue(row, 5, Math.Round(course * Globals.RAD2DEG).ToString() + "°");
                         }
 
                         else return;

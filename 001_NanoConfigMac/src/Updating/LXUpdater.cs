@@ -245,7 +245,7 @@ namespace NanoConfig.Updating
             StreamReader sr = null;
             try
             {
-                string infofile = drive + "info.txt";
+                string infofile = drive + Nano.InfoFile;
                 if (File.Exists(infofile))
                 {
                     sr = new StreamReader(infofile);
