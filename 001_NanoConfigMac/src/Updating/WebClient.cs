@@ -25,7 +25,7 @@ namespace NanoConfig.Updating
             #region disposed
             WebResponse resp = null;
             StreamReader sr = null;
-            Stream ss = null, rss = null;
+            Stream fileStream = null, responseStream = null;
             #endregion
 
             // execute maximum 3 times
@@ -62,18 +62,18 @@ namespace NanoConfig.Updating
                         case RequestType.file:
                             if (resp.ContentType.Contains("application"))
                             {
-                                rss = resp.GetResponseStream();
-                                if (rss != null)
+                                responseStream = resp.GetResponseStream();
+                                if (responseStream != null)
                                 {
                                     tempName = Path.GetTempFileName();
-                                    ss = File.Create(tempName);
+                                    fileStream = File.Create(tempName);
                                     // create a temp file and read original file to it. 
                                     byte[] buffer = new byte[4096];
                                     int bytesRead;
                                     do
                                     {
-                                        bytesRead = rss.Read(buffer, 0, buffer.Length);
-                                        ss.Write(buffer, 0, bytesRead);
+                                        bytesRead = responseStream.Read(buffer, 0, buffer.Length);
+                                        fileStream.Write(buffer, 0, bytesRead);
                                     } while (bytesRead > 0);
 
                                     
@@ -106,15 +106,15 @@ namespace NanoConfig.Updating
                         sr.Close();
                         sr = null;
                     }
-                    if (rss != null)
+                    if (responseStream != null)
                     {
-                        rss.Close();
-                        rss = null;
+                        responseStream.Close();
+                        responseStream = null;
                     }
-                    if (ss != null)
+                    if (fileStream != null)
                     {
-                        ss.Close();
-                        ss = null;
+                        fileStream.Close();
+                        fileStream = null;
                     }
                 }
                 #endregion
