@@ -46,20 +46,20 @@ namespace NanoConfig
             if (ColIdx != 1)
                 return;
             String NewValue = theObject.ToString();
-            String OldValue = Rows[(int)row][ColIdx];
+            String AcceptedValue = Rows[(int)row][ColIdx];
 
             // Check if the waypoint name is valid
             for (int i = 0; i < WaypointList.Count; i++)
             {
                 if (WaypointList[i].Equals(NewValue, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    OldValue = WaypointList[i];
+                    AcceptedValue = WaypointList[i];
                     break;
                 }
             }
 
-            Parent.hasChanged |= !Rows[(int)row][ColIdx].Equals(OldValue);
-            Rows[(int)row][ColIdx] = OldValue;
+            Parent.hasChanged |= !Rows[(int)row][ColIdx].Equals(AcceptedValue);
+            Rows[(int)row][ColIdx] = AcceptedValue;
             Parent.ValidateRows(true);
         }
 
