@@ -8,7 +8,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 13: banners
+    // banners
     public class BannerTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 9: Cancel and closing the window
+    // Cancel and closing the window
     public class ClosingTests
     {
         static NanoHarness Declared()

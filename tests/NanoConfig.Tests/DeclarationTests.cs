@@ -8,7 +8,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // jobs 2, 3, 5 and 8: the declaration loaded from the Nano, waypoints from a file, pilot fields, OK
+    // the declaration loaded from the Nano, waypoints from a file, pilot fields, OK
     public class DeclarationTests
     {
         static NanoHarness Declared()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 6: the pilot list
+    // the pilot list
     public class PilotListTests
     {
         const string Janez = "Janez Novak\t\tDiscus 2\tS5-3012\tStandard\tJN";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 7: the logger settings tab
+    // the logger settings tab
     public class SettingsTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 1: start
+    // start
     public class StartTests
     {
         [Fact]
@@ -30,7 +30,7 @@ namespace NanoConfig.Tests
             }
         }
 
-        // job 12: NanoConfig's copy on the Nano
+        // NanoConfig's copy on the Nano
         [Fact]
         public void Start_CopiesNanoConfigOntoTheNano_UnlessItsCopyIsAsNew()
         {

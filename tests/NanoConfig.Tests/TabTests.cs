@@ -2,7 +2,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 10: the Declaration / Logger settings buttons
+    // the Declaration / Logger settings buttons
     public class TabTests
     {
         [Fact]

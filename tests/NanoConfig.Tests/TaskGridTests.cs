@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 4: editing the task
+    // editing the task
     public class TaskGridTests
     {
         static NanoHarness WithWaypoints()

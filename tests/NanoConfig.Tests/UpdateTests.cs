@@ -14,7 +14,7 @@ using Xunit;
 
 namespace NanoConfig.Tests
 {
-    // job 11: updates of the Nano's firmware and of NanoConfig from the update server
+    // updates of the Nano's firmware and of NanoConfig from the update server
     public class UpdateTests : IDisposable
     {
         readonly string drive = Path.Combine(Path.GetTempPath(), "nanoconfig-update-" + Guid.NewGuid().ToString("N")) + "/";
