@@ -433,8 +433,7 @@ namespace NanoConfig
                     ColClear(this.colName);
                     foreach (IWaypoint wp in this.waypointList)
                     {
-                        SeeYouStructure.FixImplementation.Waypoint w = (SeeYouStructure.FixImplementation.Waypoint)wp;
-                        ColAdd(this.colName, w.Name);
+                        ColAdd(this.colName, wp.Name);
                     }
 
                     this.ValidateRows(true);
@@ -532,8 +531,7 @@ namespace NanoConfig
                     ColClear(this.colName);
                     foreach (IWaypoint wp in this.waypointList)
                     {
-                        SeeYouStructure.FixImplementation.Waypoint w = (SeeYouStructure.FixImplementation.Waypoint)wp;
-                        ColAdd(this.colName, w.Name);
+                        ColAdd(this.colName, wp.Name);
                     }
 
                     this.ValidateRows(true);
@@ -747,7 +745,7 @@ namespace NanoConfig
                         {
                             totalDistance += distance;
                             GridSetValue(row, 4, Globals.ConvertFromMetres(distance, this.DistanceUnit).ToString("0.0") + unitString);
-                            GridSetValue(row, 5, Math.Round(course * (180 / Math.PI)).ToString() + "°");
+                            GridSetValue(row, 5, Math.Round(course * Globals.RAD2DEG).ToString() + "°");
                         }
 
                         else return;
