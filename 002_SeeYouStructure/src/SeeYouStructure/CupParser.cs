@@ -439,14 +439,14 @@ namespace SeeYouStructure
             break;
           case WaypointField.RunwayDirection:
             if (((uint) wp.WpStyle >= 2) && ((uint) wp.WpStyle <= 5)
-                && (wp.RunwayDirection != -16384.0))
+                && (wp.RunwayDirection != Globals.NODATA))
               line.Append((int) Math.Round(wp.RunwayDirection*Globals.RAD2DEG)).Append(',');
             else
               line.Append(',');
             break;
           case WaypointField.RunwayLength:
             if (((uint) wp.WpStyle >= 2) && ((uint) wp.WpStyle <= 5)
-                && (wp.RunwayLength != -16384.0))
+                && (wp.RunwayLength != Globals.NODATA))
               line.AppendFormat(CultureInfo.InvariantCulture, "{0:F1}m", wp.RunwayLength).Append(',');
             else
               line.Append(',');
@@ -585,9 +585,9 @@ namespace SeeYouStructure
       if (zone.IsAAT)
       {
         cup.Append(",AAT=").Append(zone.IsAAT ? '1' : '0');
-        if (zone.AATLat != -16384.0)  // ObsZone=0,Lat=Value
+        if (zone.AATLat != Globals.NODATA)  // ObsZone=0,Lat=Value
           cup.Append(",Lat=").Append(Globals.LatToIgcStr(zone.AATLat, true, false));
-        if (zone.AATLon != -16384.0)  // ObsZone=0,Lon=Value
+        if (zone.AATLon != Globals.NODATA)  // ObsZone=0,Lon=Value
           cup.Append(",Lon=").Append(Globals.LonToIgcStr(zone.AATLon, true, false));
       }
 
@@ -640,32 +640,32 @@ namespace SeeYouStructure
           else if (value == "NEARDIS")
           {
             // TaskOptions=,NearDis=Dist[<km | nm | mi | m>]
-            task.NearDis = Globals.StrToDistDef(str, -16384.0);
+            task.NearDis = Globals.StrToDistDef(str, Globals.NODATA);
           }
           else if (value == "NEARALT")
           {
             // TaskOptions=,NearAlt=Dist[<km | nm | mi | m>]
-            task.NearAlt = Globals.StrToDistDef(str, -16384.0);
+            task.NearAlt = Globals.StrToDistDef(str, Globals.NODATA);
           }
           else if (value == "MAXPTS")
           {
             // TaskOptions=,MaxPts=Int
-            task.MaxPts = Globals.StrToIntDef(str, -16384);
+            task.MaxPts = Globals.StrToIntDef(str, Globals.NODATA);
           }
           else if (value == "BEFOREPTS")
           {
             // TaskOptions=,BeforePts=Int
-            task.BeforePts = Globals.StrToIntDef(str, -16384);
+            task.BeforePts = Globals.StrToIntDef(str, Globals.NODATA);
           }
           else if (value == "AFTERPTS")
           {
             // TaskOptions=,AfterPts=Int
-            task.AfterPts = Globals.StrToIntDef(str, -16384);
+            task.AfterPts = Globals.StrToIntDef(str, Globals.NODATA);
           }
           else if (value == "BONUS")
           {
             // TaskOptions=,Bonus=Int
-            task.Bonus = Globals.StrToDoubleDef(str, -16384.0);
+            task.Bonus = Globals.StrToDoubleDef(str, Globals.NODATA);
           }
           else if (value == "STARTONENTRY")
           {
@@ -680,27 +680,27 @@ namespace SeeYouStructure
           else if (value == "MINFINALT")
           {
             // TaskOptions=,MinFinAlt=Alt[<m | ft>]
-            task.MinFinishAlt = Globals.StrToDistDef(str, -16384.0);
+            task.MinFinishAlt = Globals.StrToDistDef(str, Globals.NODATA);
           }
           else if (value == "MAXGSP")
           {
             // TaskOptions=,MaxGsp=Speed[<m/s | km/h | kt>]
-            task.StartMaxGsp = Globals.StrToSpeedDef(str, -16384.0, 1.0);
+            task.StartMaxGsp = Globals.StrToSpeedDef(str, Globals.NODATA, 1.0);
           }
           else if (value == "MAXALT")
           {
             // TaskOptions=,MaxAlt=Alt[<m | ft>]
-            task.StartMaxAlt = Globals.StrToDistDef(str, -16384.0);
+            task.StartMaxAlt = Globals.StrToDistDef(str, Globals.NODATA);
           }
           else if (value == "BELALT")
           {
             // TaskOptions=,BelAlt=Alt[<m | ft>]
-            task.StartBelowAlt = Globals.StrToDistDef(str, -16384.0);
+            task.StartBelowAlt = Globals.StrToDistDef(str, Globals.NODATA);
           }
           else if (value == "BELTIME")
           {
             // TaskOptions=,BelTime=Time[ms]
-            task.StartBelowTimer = Globals.StrToIntDef(str, -16384);
+            task.StartBelowTimer = Globals.StrToIntDef(str, Globals.NODATA);
           }
           else if (value == "1000M")
           {
@@ -730,27 +730,27 @@ namespace SeeYouStructure
         cup.Append(",RandomOrder=").Append(task.IsRandomOrder.ToString(NumberFormatInfo.InvariantInfo));
       if (!task.IsWpDist)   // TaskOptions=,WpDis=Bool
         cup.Append(",WpDis=").Append(task.IsWpDist);
-      if (task.NearDis != -16384.0)    // TaskOptions=,NearDis=Dist[<km | nm | mi | m>]
+      if (task.NearDis != Globals.NODATA)    // TaskOptions=,NearDis=Dist[<km | nm | mi | m>]
         cup.Append(",NearDis=").Append(task.NearDis.ToString(NumberFormatInfo.InvariantInfo)).Append('m');
-      if (task.NearAlt != -16384.0)    // TaskOptions=,NearAlt=Dist[<km | nm | mi | m>]
+      if (task.NearAlt != Globals.NODATA)    // TaskOptions=,NearAlt=Dist[<km | nm | mi | m>]
         cup.Append(",NearAlt=").Append(task.NearAlt.ToString(NumberFormatInfo.InvariantInfo)).Append('m');
       if (!task.IsMinDist)    // TaskOptions=,MinDis=Bool
         cup.Append(",MinDis=").Append(task.IsMinDist);
-      if (task.MaxPts != -16384)   // TaskOptions=,MaxPts=Int
+      if (task.MaxPts != Globals.NODATA)   // TaskOptions=,MaxPts=Int
         cup.Append(",MaxPts=").Append(task.MaxPts.ToString(NumberFormatInfo.InvariantInfo));
-      if (task.BeforePts != -16384)   // TaskOptions=,BeforePts=Int
+      if (task.BeforePts != Globals.NODATA)   // TaskOptions=,BeforePts=Int
         cup.Append(",BeforePts=").Append(task.BeforePts.ToString(NumberFormatInfo.InvariantInfo));
-      if (task.AfterPts != -16384)   // TaskOptions=,AfterPts=Int
+      if (task.AfterPts != Globals.NODATA)   // TaskOptions=,AfterPts=Int
         cup.Append(",AfterPts=").Append(task.AfterPts.ToString(NumberFormatInfo.InvariantInfo));
-      if (task.Bonus != -16384.0)   // TaskOptions=,Bonus=Int
+      if (task.Bonus != Globals.NODATA)   // TaskOptions=,Bonus=Int
         cup.Append(",Bonus=").Append(task.Bonus.ToString(NumberFormatInfo.InvariantInfo));
       if (task.StartOnEntry)  // TaskOptions=,StartOnEntry=Bool
         cup.Append(",StartOnEntry=").Append(task.StartOnEntry);
       if (task.MultiStart)   // TaskOptions=,MultiStart=Bool
         cup.Append(",MultiStart=").Append(task.MultiStart);
-      if (task.MinFinishAlt != -16384.0)  // TaskOptions=,MinFinAlt=Alt[<m | ft>]
+      if (task.MinFinishAlt != Globals.NODATA)  // TaskOptions=,MinFinAlt=Alt[<m | ft>]
         cup.Append(",MinFinAlt=").Append(task.MinFinishAlt.ToString(NumberFormatInfo.InvariantInfo)).Append('m');
-      if (task.StartMaxGsp != -16384.0)   // TaskOptions=,MaxGsp=Speed[<m/s | km/h | kt>]
+      if (task.StartMaxGsp != Globals.NODATA)   // TaskOptions=,MaxGsp=Speed[<m/s | km/h | kt>]
       {
         cup.Append(",MaxGsp=");
         if (Math.Abs(task.StartMaxGsp) < 10)
@@ -759,11 +759,11 @@ namespace SeeYouStructure
           cup.Append(task.StartMaxGsp.ToString("F0", NumberFormatInfo.InvariantInfo));
         cup.Append("m/s");
       }
-      if (task.StartMaxAlt != -16384.0)    // TaskOptions=,MaxAlt=Alt[<m | ft>]
+      if (task.StartMaxAlt != Globals.NODATA)    // TaskOptions=,MaxAlt=Alt[<m | ft>]
         cup.Append(",MaxAlt=").Append(task.StartMaxAlt.ToString("F0", NumberFormatInfo.InvariantInfo)).Append("m");
-      if (task.StartBelowAlt != -16384.0)   // TaskOptions=,BelAlt=Alt[<m | ft>]
+      if (task.StartBelowAlt != Globals.NODATA)   // TaskOptions=,BelAlt=Alt[<m | ft>]
         cup.Append(",BelAlt=").Append(task.StartBelowAlt.ToString("F0", NumberFormatInfo.InvariantInfo)).Append("m");
-      if (task.StartBelowTimer != -16384)    // TaskOptions=,BelTime=Time[ms]
+      if (task.StartBelowTimer != Globals.NODATA)    // TaskOptions=,BelTime=Time[ms]
         cup.Append(",BelTime=").Append(task.StartBelowTimer.ToString(NumberFormatInfo.InvariantInfo));
       if (task.Finish1000m)    // TaskOptions=,1000m=Bool
         cup.Append(",1000m=").Append(task.Finish1000m);

@@ -116,7 +116,7 @@ namespace SeeYouStructure
             // Shorter records must be filtered out.
             if (len > 30)
             {
-                WDI = WVE = -16384d;
+                WDI = WVE = Globals.NODATA;
                 tmpUtcFix = FlightItem.NewFix();
 
                 // Read UTC time
@@ -242,8 +242,8 @@ namespace SeeYouStructure
             ITaskPoint tp = task.Takeoff;
             if (task.Count < 1 || !Tools.IsEqualDouble(task[0].Latitude, tp.Latitude) || !Tools.IsEqualDouble(task[0].Longitude, tp.Longitude))
             {
-                tmpLat = (tp.Latitude != -16384d) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
-                tmpLon = (tp.Longitude != -16384d) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
+                tmpLat = (tp.Latitude != Globals.NODATA) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
+                tmpLon = (tp.Longitude != Globals.NODATA) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
             }
             else { tmpLat = "0000000N"; tmpLon = "00000000E"; }
             writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "C{0}{1}{2}\r\n",
@@ -254,8 +254,8 @@ namespace SeeYouStructure
             for (int i = 0; i < task.Count; i++)
             {
                 tp = task[i];
-                tmpLat = (tp.Latitude != -16384d) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
-                tmpLon = (tp.Longitude != -16384d) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
+                tmpLat = (tp.Latitude != Globals.NODATA) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
+                tmpLon = (tp.Longitude != Globals.NODATA) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
                 writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "C{0}{1}{2}\r\n",
                     tmpLat,
                     tmpLon,
@@ -265,8 +265,8 @@ namespace SeeYouStructure
             tp = task.Landing;
             if (task.Count < 1 || !Tools.IsEqualDouble(task[task.Count - 1].Latitude, tp.Latitude) || !Tools.IsEqualDouble(task[task.Count - 1].Longitude, tp.Longitude))
             {
-                tmpLat = (tp.Latitude != -16384d) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
-                tmpLon = (tp.Longitude != -16384d) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
+                tmpLat = (tp.Latitude != Globals.NODATA) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
+                tmpLon = (tp.Longitude != Globals.NODATA) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
             }
             else { tmpLat = "0000000N"; tmpLon = "00000000E"; }
             writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "C{0}{1}{2}\r\n",
@@ -375,7 +375,7 @@ namespace SeeYouStructure
         public static void EncodeHRecord(StreamWriter writer, IFlight flightInfo)
         {
             if (flightInfo.UtcDate != DateTime.MinValue) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "DTE", flightInfo.UtcDate.ToString(@"ddMMyy", NumberFormatInfo.InvariantInfo)));
-            if (flightInfo.FXA != -16384) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1:000}\r\n", "FXA", Math.Min(flightInfo.FXA, 999)));
+            if (flightInfo.FXA != Globals.NODATA) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1:000}\r\n", "FXA", Math.Min(flightInfo.FXA, 999)));
             if (!String.IsNullOrEmpty(flightInfo.Pilot)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "PLTPILOT:", flightInfo.Pilot), true));
             if (!String.IsNullOrEmpty(flightInfo.CoPilot)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "CM2CREW2:", flightInfo.CoPilot), true));
             if (!String.IsNullOrEmpty(flightInfo.Glider)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "GTYGLIDERTYPE:", flightInfo.Glider), true));
@@ -392,9 +392,9 @@ namespace SeeYouStructure
             if (flightInfo is IFlightCU)
             {
                 IFlightCU flight = (IFlightCU)flightInfo;
-                if (flight.TimeZoneOffset != -16384) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "TZNTIMEZONE:", flight.TimeZoneOffset / 3600), true));
-                if (flight.AptPressure != -16384d) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ATS:", flight.AptPressure), true));
-                if (flight.AptElevation != -16384d) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ELV:", flight.AptElevation), true));
+                if (flight.TimeZoneOffset != Globals.NODATA) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "TZNTIMEZONE:", flight.TimeZoneOffset / 3600), true));
+                if (flight.AptPressure != Globals.NODATA) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ATS:", flight.AptPressure), true));
+                if (flight.AptElevation != Globals.NODATA) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ELV:", flight.AptElevation), true));
             }
             writer.Flush();
         }
@@ -407,7 +407,7 @@ namespace SeeYouStructure
                 {
                     if (FlightItem.Fixes[FlightItem.Fixes.Count - 1] is IFixCU)
                     {
-                        WDI = WVE = -16384d;
+                        WDI = WVE = Globals.NODATA;
                         IFixCU tmpCUFix = FlightItem.Fixes[FlightItem.Fixes.Count - 1] as IFixCU;
                         foreach (var ext in Extensions)
                         {
@@ -526,19 +526,19 @@ namespace SeeYouStructure
                             case "RANDOMORDER": TaskItem.IsRandomOrder = Globals.StrToBoolDef(val, false); break;
                             case "WPDIS": TaskItem.IsWpDist = Globals.StrToBoolDef(val, true); break;
                             case "MINDIS": TaskItem.IsMinDist = Globals.StrToBoolDef(val, true); break;
-                            case "NEARDIS": TaskItem.NearDis = Globals.StrToDistDef(val, -16384d); break;
-                            case "NEARALT": TaskItem.NearAlt = Globals.StrToDistDef(val, -16384d); break;
-                            case "MINFINALT": TaskItem.MinFinishAlt = Globals.StrToDistDef(val, -16384d); break;
-                            case "MAXPTS": TaskItem.MaxPts = Globals.StrToIntDef(val, -16384); break;
-                            case "AFTERPTS": TaskItem.AfterPts = Globals.StrToIntDef(val, -16384); break;
-                            case "BEFOREPTS": TaskItem.BeforePts = Globals.StrToIntDef(val, -16384); break;
-                            case "BONUS": TaskItem.Bonus = Globals.StrToDoubleDef(val, -16384d); break;
+                            case "NEARDIS": TaskItem.NearDis = Globals.StrToDistDef(val, Globals.NODATA); break;
+                            case "NEARALT": TaskItem.NearAlt = Globals.StrToDistDef(val, Globals.NODATA); break;
+                            case "MINFINALT": TaskItem.MinFinishAlt = Globals.StrToDistDef(val, Globals.NODATA); break;
+                            case "MAXPTS": TaskItem.MaxPts = Globals.StrToIntDef(val, Globals.NODATA); break;
+                            case "AFTERPTS": TaskItem.AfterPts = Globals.StrToIntDef(val, Globals.NODATA); break;
+                            case "BEFOREPTS": TaskItem.BeforePts = Globals.StrToIntDef(val, Globals.NODATA); break;
+                            case "BONUS": TaskItem.Bonus = Globals.StrToDoubleDef(val, Globals.NODATA); break;
                             case "MULTISTART": TaskItem.MultiStart = Globals.StrToBoolDef(val, false); break;
                             case "STARTONENTRY": TaskItem.StartOnEntry = Globals.StrToBoolDef(val, false); break;
-                            case "MAXGSP": TaskItem.StartMaxGsp = Globals.StrToDoubleDef(val, -16384d); break;
-                            case "MAXALT": TaskItem.StartMaxAlt = Globals.StrToDoubleDef(val, -16384d); break;
-                            case "BELALT": TaskItem.StartBelowAlt = Globals.StrToDoubleDef(val, -16384d); break;
-                            case "BELTIME": TaskItem.StartBelowTimer = Globals.StrToIntDef(val, -16384); break;
+                            case "MAXGSP": TaskItem.StartMaxGsp = Globals.StrToDoubleDef(val, Globals.NODATA); break;
+                            case "MAXALT": TaskItem.StartMaxAlt = Globals.StrToDoubleDef(val, Globals.NODATA); break;
+                            case "BELALT": TaskItem.StartBelowAlt = Globals.StrToDoubleDef(val, Globals.NODATA); break;
+                            case "BELTIME": TaskItem.StartBelowTimer = Globals.StrToIntDef(val, Globals.NODATA); break;
                             case "1000M": TaskItem.Finish1000m = Globals.StrToBoolDef(val, false); break;
                         }
                     }

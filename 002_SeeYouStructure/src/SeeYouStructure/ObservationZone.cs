@@ -31,7 +31,7 @@ public class ObservationZone : IObservationZone, ISettingsClient
 	    public bool IsDefault => (Style == ObservationZoneStyle.Unknown && R1 == defR1
 		                           && R2 == 0 && A1 == defA1 && A2 == 0 && A12 == 0 
 							       && MaxAlt == 0 && !MovePoint && !LineOnly && !ReduceDistance && !IsAAT 
-		                           && IsAutoNext && AATLon == -16384 && AATLat == -16384);
+		                           && IsAutoNext && AATLon == Globals.NODATA && AATLat == Globals.NODATA);
 
 	    public ObservationZoneStyle Style { get; set; }
 	    public int R1 { get; set; }
@@ -97,7 +97,7 @@ public class ObservationZone : IObservationZone, ISettingsClient
 		    ReduceDistance = defReduceDistance;
 			IsAutoNext = defIsAutoNext;
 			IsAAT = defIsAAT;
-		    AATLon = AATLat = -16384;
+		    AATLon = AATLat = Globals.NODATA;
 		    SetDefaultSettings();
 	    }
 
@@ -114,7 +114,7 @@ public class ObservationZone : IObservationZone, ISettingsClient
 		    MaxAlt = maxAlt[zi];
 		    ReduceDistance = reduceDist[zi];
 		    IsAAT = defIsAAT;
-		    AATLon = AATLat = -16384;
+		    AATLon = AATLat = Globals.NODATA;
 
 	    }
 

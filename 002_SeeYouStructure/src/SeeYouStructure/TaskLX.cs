@@ -104,10 +104,10 @@ namespace SeeYouStructure
                        !StartOnEntry &&
                        !MultiStart &&
                        Tools.IsEqualDouble(MinFinishAlt, 0.0) &&
-                       StartMaxGsp == -16384d &&
-                       StartMaxAlt == -16384d &&
-                       StartBelowAlt == -16384d &&
-                       StartBelowTimer == -16384 &&
+                       StartMaxGsp == Globals.NODATA &&
+                       StartMaxAlt == Globals.NODATA &&
+                       StartBelowAlt == Globals.NODATA &&
+                       StartBelowTimer == Globals.NODATA &&
                        !Finish1000m;
             }
         }
@@ -297,10 +297,10 @@ namespace SeeYouStructure
             StartOnEntry = defStartOnEntry;
             MultiStart = defMultiStart;
             MinFinishAlt = defMinFinishAlt;
-            StartMaxGsp = -16384d;
-            StartMaxAlt = -16384d;
-            StartBelowAlt = -16384d;
-            StartBelowTimer = -16384;
+            StartMaxGsp = Globals.NODATA;
+            StartMaxAlt = Globals.NODATA;
+            StartBelowAlt = Globals.NODATA;
+            StartBelowTimer = Globals.NODATA;
             Finish1000m = defFinish1000m;
         }
 
