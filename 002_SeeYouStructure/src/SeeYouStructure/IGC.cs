@@ -456,13 +456,13 @@ namespace SeeYouStructure
                         case "GSP": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
                         case "TAS": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
                         case "IAS": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
-                        case "TRT": ext.Factor = (Math.PI / 180); break;
-                        case "TRM": ext.Factor = (Math.PI / 180); break;
-                        case "HDT": ext.Factor = (Math.PI / 180); break;
-                        case "HDM": ext.Factor = (Math.PI / 180); break;
+                        case "TRT": ext.Factor = Globals.DEG2RAD; break;
+                        case "TRM": ext.Factor = Globals.DEG2RAD; break;
+                        case "HDT": ext.Factor = Globals.DEG2RAD; break;
+                        case "HDM": ext.Factor = Globals.DEG2RAD; break;
                         case "VAR": ext.Factor = 1; break;
                         case "WVE": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
-                        case "WDI": ext.Factor = (Math.PI / 180); break;
+                        case "WDI": ext.Factor = Globals.DEG2RAD; break;
                         default: ext.Factor = 1; break;
                     }
                     if (buffer[0].Equals('I')) FixExtensions.Add(ext);
@@ -565,9 +565,9 @@ namespace SeeYouStructure
                                 case "MAXALT": TaskItem[i].OZ.MaxAlt = Globals.StrToDistDef(val, 0); break;
                                 case "R1": TaskItem[i].OZ.R1 = (int)Math.Round(Globals.StrToDistDef(val, 10)); break;
                                 case "R2": TaskItem[i].OZ.R2 = (int)Math.Round(Globals.StrToDistDef(val, 0)); break;
-                                case "A1": TaskItem[i].OZ.A1 = (double)Globals.StrToIntDef(val, (int)Math.Round(180.0)) * (Math.PI / 180.0); break; // From Degree
-                                case "A2": TaskItem[i].OZ.A2 = (double)Globals.StrToIntDef(val, (int)Math.Round(0.0)) * (Math.PI / 180.0); break;
-                                case "A12": TaskItem[i].OZ.A12 = (double)Globals.StrToDoubleDef(val, (int)Math.Round(0.0)) * (Math.PI / 180.0); break;
+                                case "A1": TaskItem[i].OZ.A1 = (double)Globals.StrToIntDef(val, (int)Math.Round(180.0)) * Globals.DEG2RAD; break; // From Degree
+                                case "A2": TaskItem[i].OZ.A2 = (double)Globals.StrToIntDef(val, (int)Math.Round(0.0)) * Globals.DEG2RAD; break;
+                                case "A12": TaskItem[i].OZ.A12 = (double)Globals.StrToDoubleDef(val, (int)Math.Round(0.0)) * Globals.DEG2RAD; break;
                                 case "STYLE": TaskItem[i].OZ.Style = (ObservationZoneStyle)Globals.StrToIntDef(val, 5); break;
                                 case "MOVE": TaskItem[i].OZ.MovePoint = Globals.StrToBoolDef(val, false, true); break;
                                 case "REDUCE": TaskItem[i].OZ.ReduceDistance = Globals.StrToBoolDef(val, false, true); break;
@@ -605,7 +605,7 @@ namespace SeeYouStructure
             int degs = int.Parse(buffer.Substring(offset, 2));
             int mins = int.Parse(buffer.Substring(offset + 2, 2));
             int thou = int.Parse(buffer.Substring(offset + 4, 3));
-            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * (Math.PI / 180.0) * (buffer[offset + 7] == 'S' ? -1 : 1));
+            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * Globals.DEG2RAD * (buffer[offset + 7] == 'S' ? -1 : 1));
         }
 
         private static double LongitudeFromString(string buffer, int offset)
@@ -613,7 +613,7 @@ namespace SeeYouStructure
             int degs = int.Parse(buffer.Substring(offset, 3));
             int mins = int.Parse(buffer.Substring(offset + 3, 2));
             int thou = int.Parse(buffer.Substring(offset + 5, 3));
-            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * (Math.PI / 180.0) * (buffer[offset + 8] == 'W' ? -1 : 1));
+            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * Globals.DEG2RAD * (buffer[offset + 8] == 'W' ? -1 : 1));
         }
     }
 }
