@@ -375,7 +375,7 @@ namespace SeeYouStructure
             wp.Elevation = Globals.StrToDistDef(fields[i], 1.0);
             break;
           case WaypointField.Style:
-            wp.WpStyle = (WaypointStyle) (uint) Globals.StrToIntDef(fields[i], 0);
+            wp.WpStyle = (WaypointStyle) Globals.StrToIntDef(fields[i], 0);
             break;
           case WaypointField.RunwayDirection:
             wp.RunwayDirection = Globals.StrToIntDef(fields[i], 0) * Globals.DEG2RAD;
@@ -526,7 +526,7 @@ namespace SeeYouStructure
           else if (value == "A1")  // ObsZone=0,A1=Ang[degrees]
             zone.A1 = Globals.StrToIntDef(str, (int) Math.Round(Math.PI * Globals.RAD2DEG)) * Globals.DEG2RAD;
           else if (value == "A2")  // ObsZone=0,A2=Ang[degrees]
-            zone.A2 = Globals.StrToIntDef(str, (int) Math.Round(0.0)) * Globals.DEG2RAD;
+            zone.A2 = Globals.StrToIntDef(str, 0) * Globals.DEG2RAD;
           else if (value == "A12")  // ObsZone=0,A12=Ang[degrees]
             zone.A12 = Globals.StrToDouble(str, 0, ref ok) * Globals.DEG2RAD;
           else if (value == "STYLE")  // ObsZone=0,Style=StyleCode

@@ -179,8 +179,8 @@ namespace SeeYouStructure
                     }
                     if (SeeYouStructure.Extensions.HasValue(WDI) && SeeYouStructure.Extensions.HasValue(WVE))
                     {
-                        tmpCUFix.WX = (double)WVE * Math.Sin(WDI);
-                        tmpCUFix.WY = (double)WVE * Math.Cos(WDI);
+                        tmpCUFix.WX = WVE * Math.Sin(WDI);
+                        tmpCUFix.WY = WVE * Math.Cos(WDI);
                     }
                 }
                 FlightItem.Fixes.Add(tmpUtcFix);
@@ -431,8 +431,8 @@ namespace SeeYouStructure
                         }
                         if (SeeYouStructure.Extensions.HasValue(WDI) && SeeYouStructure.Extensions.HasValue(WVE))
                         {
-                            tmpCUFix.WX = (double)WVE * Math.Sin(WDI);
-                            tmpCUFix.WY = (double)WVE * Math.Cos(WDI);
+                            tmpCUFix.WX = WVE * Math.Sin(WDI);
+                            tmpCUFix.WY = WVE * Math.Cos(WDI);
                         }
                     }
                 }
@@ -565,9 +565,9 @@ namespace SeeYouStructure
                                 case "MAXALT": TaskItem[i].OZ.MaxAlt = Globals.StrToDistDef(val, 0); break;
                                 case "R1": TaskItem[i].OZ.R1 = (int)Math.Round(Globals.StrToDistDef(val, 10)); break;
                                 case "R2": TaskItem[i].OZ.R2 = (int)Math.Round(Globals.StrToDistDef(val, 0)); break;
-                                case "A1": TaskItem[i].OZ.A1 = (double)Globals.StrToIntDef(val, (int)Math.Round(180.0)) * Globals.DEG2RAD; break; // From Degree
-                                case "A2": TaskItem[i].OZ.A2 = (double)Globals.StrToIntDef(val, (int)Math.Round(0.0)) * Globals.DEG2RAD; break;
-                                case "A12": TaskItem[i].OZ.A12 = (double)Globals.StrToDoubleDef(val, (int)Math.Round(0.0)) * Globals.DEG2RAD; break;
+                                case "A1": TaskItem[i].OZ.A1 = Globals.StrToIntDef(val, 180) * Globals.DEG2RAD; break; // From Degree
+                                case "A2": TaskItem[i].OZ.A2 = Globals.StrToIntDef(val, 0) * Globals.DEG2RAD; break;
+                                case "A12": TaskItem[i].OZ.A12 = Globals.StrToDoubleDef(val, 0) * Globals.DEG2RAD; break;
                                 case "STYLE": TaskItem[i].OZ.Style = (ObservationZoneStyle)Globals.StrToIntDef(val, 5); break;
                                 case "MOVE": TaskItem[i].OZ.MovePoint = Globals.StrToBoolDef(val, false, true); break;
                                 case "REDUCE": TaskItem[i].OZ.ReduceDistance = Globals.StrToBoolDef(val, false, true); break;

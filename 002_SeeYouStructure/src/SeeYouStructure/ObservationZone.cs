@@ -50,7 +50,7 @@ public class ObservationZone : IObservationZone, ISettingsClient
 	    
 		public void ReloadSettings(ISettings sender)
 	    {
-		    var set = (ISettings)sender;
+		    var set = sender;
 		    switch (set.GetType().Name)
 		    {
 			    case "ObservationZoneShemeSettings":
