@@ -438,14 +438,14 @@ namespace SeeYouStructure
             line.Append(((int) wp.WpStyle).ToString(NumberFormatInfo.InvariantInfo)).Append(',');
             break;
           case WaypointField.RunwayDirection:
-            if (((uint) wp.WpStyle >= 2) && ((uint) wp.WpStyle <= 5)
+            if ((wp.WpStyle >= WaypointStyle.AirfieldGrass) && (wp.WpStyle <= WaypointStyle.AirfieldSolid)
                 && (wp.RunwayDirection != Globals.NODATA))
               line.Append((int) Math.Round(wp.RunwayDirection*Globals.RAD2DEG)).Append(',');
             else
               line.Append(',');
             break;
           case WaypointField.RunwayLength:
-            if (((uint) wp.WpStyle >= 2) && ((uint) wp.WpStyle <= 5)
+            if ((wp.WpStyle >= WaypointStyle.AirfieldGrass) && (wp.WpStyle <= WaypointStyle.AirfieldSolid)
                 && (wp.RunwayLength != Globals.NODATA))
               line.AppendFormat(CultureInfo.InvariantCulture, "{0:F1}m", wp.RunwayLength).Append(',');
             else
@@ -520,7 +520,7 @@ namespace SeeYouStructure
             zone.MaxAlt = Globals.StrToDistDef(str, 0);
           }
           else if (value == "R1")  // ObsZone=0,R1=Rad[<km | nm | mi | m>]
-            zone.R1 = (int) Math.Round(Globals.StrToDistDef(str, 10));
+            zone.R1 = (int) Math.Round(Globals.StrToDistDef(str, ObservationZone.defR1));
           else if (value == "R2")  // ObsZone=0,R2=Rad[<km | nm | mi | m>]
             zone.R2 = (int) Math.Round(Globals.StrToDistDef(str, 0));
           else if (value == "A1")  // ObsZone=0,A1=Ang[degrees]
@@ -562,7 +562,7 @@ namespace SeeYouStructure
       cup.Append("ObsZone=").Append(index);
 
       cup.Append(",Style=").Append((int) zone.Style);
-      if (zone.R1 != 10)        // ObsZone=0,R1=Rad[<km | nm | mi | m>]
+      if (zone.R1 != ObservationZone.defR1)        // ObsZone=0,R1=Rad[<km | nm | mi | m>]
         cup.Append(",R1=").Append(zone.R1).Append('m');
       if (zone.A1 != Math.PI)  // ObsZone=0,A1=Ang[degrees]
         cup.Append(",A1=").Append((int) Math.Round(zone.A1*Globals.RAD2DEG));

@@ -563,7 +563,7 @@ namespace SeeYouStructure
                             {
                                 case "MAXA":
                                 case "MAXALT": TaskItem[i].OZ.MaxAlt = Globals.StrToDistDef(val, 0); break;
-                                case "R1": TaskItem[i].OZ.R1 = (int)Math.Round(Globals.StrToDistDef(val, 10)); break;
+                                case "R1": TaskItem[i].OZ.R1 = (int)Math.Round(Globals.StrToDistDef(val, ObservationZone.defR1)); break;
                                 case "R2": TaskItem[i].OZ.R2 = (int)Math.Round(Globals.StrToDistDef(val, 0)); break;
                                 case "A1": TaskItem[i].OZ.A1 = Globals.StrToIntDef(val, 180) * Globals.DEG2RAD; break; // From Degree
                                 case "A2": TaskItem[i].OZ.A2 = Globals.StrToIntDef(val, 0) * Globals.DEG2RAD; break;
