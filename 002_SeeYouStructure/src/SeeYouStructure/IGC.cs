@@ -190,8 +190,7 @@ namespace SeeYouStructure
         public static void DecodeCRecord(ITask TaskItem, string buffer)
         {
             int tmp;
-            string tmpstr = "NnSs";
-            if (!tmpstr.Contains(buffer[8].ToString()))
+            if (!"NnSs".Contains(buffer[8].ToString()))
             {
                 TaskItem.Takeoff = null;
                 TaskItem.Landing = null;
@@ -425,8 +424,8 @@ namespace SeeYouStructure
                                 case "TRT": tmpCUFix.TRK = int.Parse(value) * ext.Factor; break;
                                 case "VAR": tmpCUFix.VAR = int.Parse(value) * ext.Factor; break;
                                 case "VAT": tmpCUFix.VAR = int.Parse(value) * ext.Factor; break;
-                                case "WDI": WDI = int.Parse(value); WDI = WDI * ext.Factor; break;
-                                case "WVE": WVE = int.Parse(value); WVE = WVE * ext.Factor; break;
+                                case "WDI": WDI = int.Parse(value) * ext.Factor; break;
+                                case "WVE": WVE = int.Parse(value) * ext.Factor; break;
                             }
                         }
                         if (SeeYouStructure.Extensions.HasValue(WDI) && SeeYouStructure.Extensions.HasValue(WVE))

@@ -543,7 +543,6 @@ namespace SeeYouStructure
             {
                 pp = 0;
             }
-            Boolean result = true;
             if (td < FaiDist)
             {
                 if ((pp < Fac28)) // short distances - no max. length of tp
@@ -559,7 +558,7 @@ namespace SeeYouStructure
                     return false;
                 }
             }
-            return result;
+            return true;
         }
 
         private void MinMaxDistance()

@@ -36,8 +36,7 @@ namespace SeeYouStructure
 
         public void ReloadSettings(ISettings sender)
         {
-            ISettings settings = sender;
-            MaxComb = (int)settings.Member("MaxComb");
+            MaxComb = (int)sender.Member("MaxComb");
         }
 
         public void SetDefaultSettings()
