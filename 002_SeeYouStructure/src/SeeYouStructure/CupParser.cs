@@ -89,8 +89,8 @@ namespace SeeYouStructure
             {
               if (line == "")
                 continue;
-              string line2 = line.ToUpper();
-              if (line2.StartsWith("OBSZONE="))
+              string upperLine = line.ToUpper();
+              if (upperLine.StartsWith("OBSZONE="))
               {
                 int idx = line.IndexOf('=');
 
@@ -100,12 +100,12 @@ namespace SeeYouStructure
                   if ((n >= 0) && (n < task.Count))
                   {
                     IObservationZone zone = new ObservationZone();
-                    LoadObservationZone(ref zone, line2);
+                    LoadObservationZone(ref zone, upperLine);
                     task[n].OZ = zone;
                   }
                 }
               }
-              else if (line2.StartsWith("POINT="))
+              else if (upperLine.StartsWith("POINT="))
               {
                 int idx = line.IndexOf('=');
 
@@ -119,7 +119,7 @@ namespace SeeYouStructure
                   }
                 }
               }
-              else if (line2.StartsWith("OPTIONS"))
+              else if (upperLine.StartsWith("OPTIONS"))
               {
                 if (task != null)
                   LoadTaskOptions(ref task, line);
@@ -265,20 +265,20 @@ namespace SeeYouStructure
         {
           if (tp.Name != "???")   // '???' - waypoint is not defined
           {
-            bool save = false;
+            bool listed = false;
 
             // is waypoint already in main list?
             foreach (IWaypoint wp in points)
             {
               if (String.Compare(wp.Name, tp.Name, true) == 0)
               {
-                save = true;
+                listed = true;
                 break;
               }
             }
 
             // waypoint is not in main list, save it
-            if (!save)
+            if (!listed)
               sw.WriteLine("Point=" + (i + 1) + "," + SaveWaypoint(tp, wpFields));
           }
 
@@ -345,7 +345,7 @@ namespace SeeYouStructure
 
     public static bool LoadWaypoint(ref IWaypoint wp, List<WaypointFieldPair> wpFields, string line)
     {
-      bool ok = false;
+      bool err = false;
 
       string[] fields = Tools.SplitEnvelopedString(line);
       if (fields.Length != wpFields.Count)
@@ -366,10 +366,10 @@ namespace SeeYouStructure
             wp.Country = fields[i];
             break;
           case WaypointField.Latitude:
-            wp.Latitude = Globals.IgcStrToLat(fields[i], true, ref ok);
+            wp.Latitude = Globals.IgcStrToLat(fields[i], true, ref err);
             break;
           case WaypointField.Longitude:
-            wp.Longitude = Globals.IgcStrToLon(fields[i], true, ref ok);
+            wp.Longitude = Globals.IgcStrToLon(fields[i], true, ref err);
             break;
           case WaypointField.Elevation:
             wp.Elevation = Globals.StrToDistDef(fields[i], 1.0);
@@ -403,7 +403,7 @@ namespace SeeYouStructure
             break;
         }
       }
-      return !ok;
+      return !err;
     }
 
     public static string SaveWaypoint(IWaypoint wp, List<WaypointField> wpFields)
@@ -505,49 +505,49 @@ namespace SeeYouStructure
     /// <returns>FALSE is loading is successful.</returns>
     public static bool LoadObservationZone(ref IObservationZone zone, string line)
     {
-      bool ok = false;
+      bool err = false;
       string[] vals = Tools.SplitEnvelopedString(line);
       for (int i = 1; i < vals.Length; i++)
       {
         int idx = vals[i].IndexOf('=');
         if (idx >= 0)
         {
-          string value = vals[i].Substring(0, idx).ToUpper();
-          string str = vals[i].Substring(idx + 1);
-          if ((value == "MAXALT") || (value == "MAXA"))
+          string key = vals[i].Substring(0, idx).ToUpper();
+          string value = vals[i].Substring(idx + 1);
+          if ((key == "MAXALT") || (key == "MAXA"))
           {
             // MaxAltitude=Alt[<m | ft>]
-            zone.MaxAlt = Globals.StrToDistDef(str, 0);
+            zone.MaxAlt = Globals.StrToDistDef(value, 0);
           }
-          else if (value == "R1")  // ObsZone=0,R1=Rad[<km | nm | mi | m>]
-            zone.R1 = (int) Math.Round(Globals.StrToDistDef(str, ObservationZone.defR1));
-          else if (value == "R2")  // ObsZone=0,R2=Rad[<km | nm | mi | m>]
-            zone.R2 = (int) Math.Round(Globals.StrToDistDef(str, 0));
-          else if (value == "A1")  // ObsZone=0,A1=Ang[degrees]
-            zone.A1 = Globals.StrToIntDef(str, (int) Math.Round(Math.PI * Globals.RAD2DEG)) * Globals.DEG2RAD;
-          else if (value == "A2")  // ObsZone=0,A2=Ang[degrees]
-            zone.A2 = Globals.StrToIntDef(str, 0) * Globals.DEG2RAD;
-          else if (value == "A12")  // ObsZone=0,A12=Ang[degrees]
-            zone.A12 = Globals.StrToDouble(str, 0, ref ok) * Globals.DEG2RAD;
-          else if (value == "STYLE")  // ObsZone=0,Style=StyleCode
-            zone.Style = (ObservationZoneStyle) Globals.StrToIntDef(str, 5);
-          else if (value == "MOVE")  // ObsZone=0,Move=Bool
-            zone.MovePoint = Globals.StrToBoolDef(str, false, true);
-          else if (value == "REDUCE")  // ObsZone=0,Reduce=Bool
-            zone.ReduceDistance = Globals.StrToBoolDef(str, false, true);
-          else if (value == "LINE")  // ObsZone=0,Line=Bool
-            zone.LineOnly = Globals.StrToBoolDef(str, false, true);
-          else if (value == "LAT")  // ObsZone=0,Lat=Value
-            zone.AATLat = Globals.IgcStrToLat(str, true, ref ok);
-          else if (value == "LON")  // ObsZone=0,Lon=Value
-            zone.AATLon = Globals.IgcStrToLon(str, true, ref ok);
-          else if (value == "AAT")  // ObsZone=0,AAT=Bool
+          else if (key == "R1")  // ObsZone=0,R1=Rad[<km | nm | mi | m>]
+            zone.R1 = (int) Math.Round(Globals.StrToDistDef(value, ObservationZone.defR1));
+          else if (key == "R2")  // ObsZone=0,R2=Rad[<km | nm | mi | m>]
+            zone.R2 = (int) Math.Round(Globals.StrToDistDef(value, 0));
+          else if (key == "A1")  // ObsZone=0,A1=Ang[degrees]
+            zone.A1 = Globals.StrToIntDef(value, (int) Math.Round(Math.PI * Globals.RAD2DEG)) * Globals.DEG2RAD;
+          else if (key == "A2")  // ObsZone=0,A2=Ang[degrees]
+            zone.A2 = Globals.StrToIntDef(value, 0) * Globals.DEG2RAD;
+          else if (key == "A12")  // ObsZone=0,A12=Ang[degrees]
+            zone.A12 = Globals.StrToDouble(value, 0, ref err) * Globals.DEG2RAD;
+          else if (key == "STYLE")  // ObsZone=0,Style=StyleCode
+            zone.Style = (ObservationZoneStyle) Globals.StrToIntDef(value, 5);
+          else if (key == "MOVE")  // ObsZone=0,Move=Bool
+            zone.MovePoint = Globals.StrToBoolDef(value, false, true);
+          else if (key == "REDUCE")  // ObsZone=0,Reduce=Bool
+            zone.ReduceDistance = Globals.StrToBoolDef(value, false, true);
+          else if (key == "LINE")  // ObsZone=0,Line=Bool
+            zone.LineOnly = Globals.StrToBoolDef(value, false, true);
+          else if (key == "LAT")  // ObsZone=0,Lat=Value
+            zone.AATLat = Globals.IgcStrToLat(value, true, ref err);
+          else if (key == "LON")  // ObsZone=0,Lon=Value
+            zone.AATLon = Globals.IgcStrToLon(value, true, ref err);
+          else if (key == "AAT")  // ObsZone=0,AAT=Bool
             zone.IsAAT = true;
-          else if (value == "AUTONEXT")  // ObsZone=0,Autonext=Bool
-            zone.IsAutoNext = Globals.StrToBoolDef(str, true, true);
+          else if (key == "AUTONEXT")  // ObsZone=0,Autonext=Bool
+            zone.IsAutoNext = Globals.StrToBoolDef(value, true, true);
         }
       }
-      return !ok;
+      return !err;
     }
 
     /// <summary>
@@ -603,113 +603,113 @@ namespace SeeYouStructure
     /// <returns>FALSE is loading is successful.</returns>
     public static bool LoadTaskOptions(ref ITaskLX task, string line)
     {
-      bool ok = false;
+      bool err = false;
       string[] vals = Tools.SplitEnvelopedString(line);
       for (int i = 1; i < vals.Length; i++)
       {
         int idx = vals[i].IndexOf('=');
         if (idx >= 0)
         {
-          string value = vals[i].Substring(0, idx).ToUpper();
-          string str = vals[i].Substring(idx + 1);
-          if (value == "NOSTART")
+          string key = vals[i].Substring(0, idx).ToUpper();
+          string value = vals[i].Substring(idx + 1);
+          if (key == "NOSTART")
           {
             // TaskOptions===,NoStart=Time[s | m]
-            task.NoStartBeforeTime = Globals.StrToSecDef(str, 0);
+            task.NoStartBeforeTime = Globals.StrToSecDef(value, 0);
           }
-          else if (value == "TASKTIME")
+          else if (key == "TASKTIME")
           {
             // TaskOptions===,TaskTime=Time[s]
-            task.TaskTime = Globals.StrToSecDef(str, 0);
+            task.TaskTime = Globals.StrToSecDef(value, 0);
           }
-          else if (value == "RANDOMORDER")
+          else if (key == "RANDOMORDER")
           {
             // TaskOptions===,RandomOrder=Bool
-            task.IsRandomOrder = Globals.StrToBoolDef(str, false);
+            task.IsRandomOrder = Globals.StrToBoolDef(value, false);
           }
-          else if (value == "WPDIS")
+          else if (key == "WPDIS")
           {
             // TaskOptions=,WpDis=Bool
-            task.IsWpDist = Globals.StrToBoolDef(str, true);
+            task.IsWpDist = Globals.StrToBoolDef(value, true);
           }
-          else if (value == "MINDIS")
+          else if (key == "MINDIS")
           {
             // TaskOptions=,MinDis=Bool
-            task.IsMinDist = Globals.StrToBoolDef(str, true);
+            task.IsMinDist = Globals.StrToBoolDef(value, true);
           }
-          else if (value == "NEARDIS")
+          else if (key == "NEARDIS")
           {
             // TaskOptions=,NearDis=Dist[<km | nm | mi | m>]
-            task.NearDis = Globals.StrToDistDef(str, Globals.NODATA);
+            task.NearDis = Globals.StrToDistDef(value, Globals.NODATA);
           }
-          else if (value == "NEARALT")
+          else if (key == "NEARALT")
           {
             // TaskOptions=,NearAlt=Dist[<km | nm | mi | m>]
-            task.NearAlt = Globals.StrToDistDef(str, Globals.NODATA);
+            task.NearAlt = Globals.StrToDistDef(value, Globals.NODATA);
           }
-          else if (value == "MAXPTS")
+          else if (key == "MAXPTS")
           {
             // TaskOptions=,MaxPts=Int
-            task.MaxPts = Globals.StrToIntDef(str, Globals.NODATA);
+            task.MaxPts = Globals.StrToIntDef(value, Globals.NODATA);
           }
-          else if (value == "BEFOREPTS")
+          else if (key == "BEFOREPTS")
           {
             // TaskOptions=,BeforePts=Int
-            task.BeforePts = Globals.StrToIntDef(str, Globals.NODATA);
+            task.BeforePts = Globals.StrToIntDef(value, Globals.NODATA);
           }
-          else if (value == "AFTERPTS")
+          else if (key == "AFTERPTS")
           {
             // TaskOptions=,AfterPts=Int
-            task.AfterPts = Globals.StrToIntDef(str, Globals.NODATA);
+            task.AfterPts = Globals.StrToIntDef(value, Globals.NODATA);
           }
-          else if (value == "BONUS")
+          else if (key == "BONUS")
           {
             // TaskOptions=,Bonus=Int
-            task.Bonus = Globals.StrToDoubleDef(str, Globals.NODATA);
+            task.Bonus = Globals.StrToDoubleDef(value, Globals.NODATA);
           }
-          else if (value == "STARTONENTRY")
+          else if (key == "STARTONENTRY")
           {
             // TaskOptions=,StartOnEntry=Bool
-            task.StartOnEntry = Globals.StrToBoolDef(str, false);
+            task.StartOnEntry = Globals.StrToBoolDef(value, false);
           }
-          else if (value == "MULTISTART")
+          else if (key == "MULTISTART")
           {
             // TaskOptions=,MultiStart=Bool
-            task.MultiStart = Globals.StrToBoolDef(str, false);
+            task.MultiStart = Globals.StrToBoolDef(value, false);
           }
-          else if (value == "MINFINALT")
+          else if (key == "MINFINALT")
           {
             // TaskOptions=,MinFinAlt=Alt[<m | ft>]
-            task.MinFinishAlt = Globals.StrToDistDef(str, Globals.NODATA);
+            task.MinFinishAlt = Globals.StrToDistDef(value, Globals.NODATA);
           }
-          else if (value == "MAXGSP")
+          else if (key == "MAXGSP")
           {
             // TaskOptions=,MaxGsp=Speed[<m/s | km/h | kt>]
-            task.StartMaxGsp = Globals.StrToSpeedDef(str, Globals.NODATA, 1.0);
+            task.StartMaxGsp = Globals.StrToSpeedDef(value, Globals.NODATA, 1.0);
           }
-          else if (value == "MAXALT")
+          else if (key == "MAXALT")
           {
             // TaskOptions=,MaxAlt=Alt[<m | ft>]
-            task.StartMaxAlt = Globals.StrToDistDef(str, Globals.NODATA);
+            task.StartMaxAlt = Globals.StrToDistDef(value, Globals.NODATA);
           }
-          else if (value == "BELALT")
+          else if (key == "BELALT")
           {
             // TaskOptions=,BelAlt=Alt[<m | ft>]
-            task.StartBelowAlt = Globals.StrToDistDef(str, Globals.NODATA);
+            task.StartBelowAlt = Globals.StrToDistDef(value, Globals.NODATA);
           }
-          else if (value == "BELTIME")
+          else if (key == "BELTIME")
           {
             // TaskOptions=,BelTime=Time[ms]
-            task.StartBelowTimer = Globals.StrToIntDef(str, Globals.NODATA);
+            task.StartBelowTimer = Globals.StrToIntDef(value, Globals.NODATA);
           }
-          else if (value == "1000M")
+          else if (key == "1000M")
           {
             // TaskOptions=,1000m=Bool
-            task.Finish1000m = Globals.StrToBoolDef(str, false);
+            task.Finish1000m = Globals.StrToBoolDef(value, false);
           }
         }
       }
-      return !ok;
+      return !err;
     }
 
 
