@@ -8,7 +8,7 @@ namespace SeeYouStructure
 {
     public static class IGCParser
     {
-        private static int hour, minute, second, lat, lon, tmpi;
+        private static int hour, minute, second, lat, lon, hhmmss;
         private static int i, j, result;
         private static double WDI, WVE;
         private static IFixUtc tmpUtcFix;
@@ -120,8 +120,8 @@ namespace SeeYouStructure
                 tmpUtcFix = FlightItem.NewFix();
 
                 // Read UTC time
-                if (!int.TryParse(buffer.Substring(1, 6), out tmpi)) { result = -1; return; }
-                hour = tmpi / 10000; minute = (tmpi - hour * 10000) / 100; second = tmpi - hour * 10000 - minute * 100;
+                if (!int.TryParse(buffer.Substring(1, 6), out hhmmss)) { result = -1; return; }
+                hour = hhmmss / 10000; minute = (hhmmss - hour * 10000) / 100; second = hhmmss - hour * 10000 - minute * 100;
                 tmpUtcFix.UtcTime = hour * 3600 + minute * 60 + second;
 
                 // Read latitude and longitude
@@ -189,18 +189,18 @@ namespace SeeYouStructure
 
         public static void DecodeCRecord(ITask TaskItem, string buffer)
         {
-            int tmp;
+            int century;
             if (!"NnSs".Contains(buffer[8].ToString()))
             {
                 TaskItem.Takeoff = null;
                 TaskItem.Landing = null;
                 TaskItem.Clear();
-                if (int.Parse(buffer.Substring(5, 2)) > 32) { tmp = 1900; } else { tmp = 2000; }
-                try { TaskItem.DeclarationDate = new DateTime(tmp + int.Parse(buffer.Substring(5, 2)), int.Parse(buffer.Substring(3, 2)), int.Parse(buffer.Substring(1, 2)), int.Parse(buffer.Substring(7, 2)), int.Parse(buffer.Substring(9, 2)), int.Parse(buffer.Substring(11, 2)), DateTimeKind.Utc); }
+                if (int.Parse(buffer.Substring(5, 2)) > 32) { century = 1900; } else { century = 2000; }
+                try { TaskItem.DeclarationDate = new DateTime(century + int.Parse(buffer.Substring(5, 2)), int.Parse(buffer.Substring(3, 2)), int.Parse(buffer.Substring(1, 2)), int.Parse(buffer.Substring(7, 2)), int.Parse(buffer.Substring(9, 2)), int.Parse(buffer.Substring(11, 2)), DateTimeKind.Utc); }
                 catch (Exception) { TaskItem.DeclarationDate = DateTime.MinValue; }
                 if (buffer.Substring(17, 2) != "00")
                 {
-                    try { TaskItem.FlightDate = new DateTime(tmp + int.Parse(buffer.Substring(17, 2)), int.Parse(buffer.Substring(15, 2)), int.Parse(buffer.Substring(13, 2))); }
+                    try { TaskItem.FlightDate = new DateTime(century + int.Parse(buffer.Substring(17, 2)), int.Parse(buffer.Substring(15, 2)), int.Parse(buffer.Substring(13, 2))); }
                     catch (Exception) { TaskItem.FlightDate = DateTime.MinValue; }
                 }
                 else TaskItem.FlightDate = TaskItem.DeclarationDate; // For GPSDump
@@ -290,7 +290,7 @@ namespace SeeYouStructure
 
         public static void DecodeHRecord(IFlight FlightItem, string buffer)
         {
-            int tmp, ep;
+            int century, ep;
             if (buffer[0].Equals('H'))
             {
                 if (buffer[1].Equals('F') || buffer[1].Equals('O') || buffer[1].Equals('P') || buffer[1].Equals('S'))
@@ -304,8 +304,8 @@ namespace SeeYouStructure
                         case "DTE":
                             j = 5;
                             while (!char.IsNumber(buffer[j])) j++;
-                            if (int.Parse(buffer.Substring(j + 4, 2)) > 32) { tmp = 1900; } else { tmp = 2000; }
-                            try { FlightItem.UtcDate = new DateTime(tmp + int.Parse(buffer.Substring(j + 4, 2)), int.Parse(buffer.Substring(j + 2, 2)), int.Parse(buffer.Substring(j, 2))); }
+                            if (int.Parse(buffer.Substring(j + 4, 2)) > 32) { century = 1900; } else { century = 2000; }
+                            try { FlightItem.UtcDate = new DateTime(century + int.Parse(buffer.Substring(j + 4, 2)), int.Parse(buffer.Substring(j + 2, 2)), int.Parse(buffer.Substring(j, 2))); }
                             catch (Exception) { FlightItem.UtcDate = DateTime.MinValue; result = -1; }
                             break;
                         case "FXA":
@@ -510,15 +510,15 @@ namespace SeeYouStructure
             {
                 case 'T':
                     int ep = 4, vp = 0, vl = 0;
-                    string @var, val;
+                    string key, val;
                     while (ep > 0)
                     {
                         vp = buffer.IndexOf('=', ep) + 1;
-                        @var = buffer.Substring(ep, vp - ep - 1);
+                        key = buffer.Substring(ep, vp - ep - 1);
                         vl = buffer.IndexOf(',', ep) - vp;
                         val = vl > 0 ? buffer.Substring(vp, vl) : buffer.Substring(vp);
                         ep = vp + vl + 1;
-                        switch (@var.ToUpper())
+                        switch (key.ToUpper())
                         {
                             case "NOSTART": TaskItem.NoStartBeforeTime = Globals.StrToSecDef(val, 0); break;
                             case "TASKTIME": TaskItem.TaskTime = Globals.StrToSecDef(val, 0); break;
@@ -551,14 +551,14 @@ namespace SeeYouStructure
                     while (ep > 0)
                     {
                         vp = buffer.IndexOf('=', ep) + 1;
-                        @var = buffer.Substring(ep, vp - ep - 1);
+                        key = buffer.Substring(ep, vp - ep - 1);
                         vl = buffer.IndexOf(',', ep) - vp;
                         val = vl > 0 ? buffer.Substring(vp, vl) : buffer.Substring(vp);
                         ep = vp + vl + 1;
-                        if (@var.Equals("Z")) i = int.Parse(val) + 1;
+                        if (key.Equals("Z")) i = int.Parse(val) + 1;
                         if (i >= 0 && i < TaskItem.Count)
                         {
-                            switch (@var.ToUpper())
+                            switch (key.ToUpper())
                             {
                                 case "MAXA":
                                 case "MAXALT": TaskItem[i].OZ.MaxAlt = Globals.StrToDistDef(val, 0); break;
@@ -591,11 +591,11 @@ namespace SeeYouStructure
 
         private static void PointFromString(string buffer, int offset, IFix fix)
         {
-            int tmp0 = int.Parse(buffer.Substring(offset, 7));
-            int tmp1 = int.Parse(buffer.Substring(offset + 8, 8));
-            hour = tmp0 / 100000; minute = (tmp0 - hour * 100000) / 1000; second = tmp0 - hour * 100000 - minute * 1000;
+            int latValue = int.Parse(buffer.Substring(offset, 7));
+            int lonValue = int.Parse(buffer.Substring(offset + 8, 8));
+            hour = latValue / 100000; minute = (latValue - hour * 100000) / 1000; second = latValue - hour * 100000 - minute * 1000;
             fix.Latitude = ((hour + ((double)minute) / 60 + ((double)second) / 60000) * Math.PI / 180) * (buffer[offset + 7] == 'S' ? -1 : 1);
-            hour = tmp1 / 100000; minute = (tmp1 - hour * 100000) / 1000; second = tmp1 - hour * 100000 - minute * 1000;
+            hour = lonValue / 100000; minute = (lonValue - hour * 100000) / 1000; second = lonValue - hour * 100000 - minute * 1000;
             fix.Longitude = ((hour + ((double)minute) / 60 + ((double)second) / 60000) * Math.PI / 180) * (buffer[offset + 16] == 'W' ? -1 : 1);
         }
 
