@@ -452,7 +452,7 @@ namespace SeeYouStructure
         {
             bool Result = false;
             double dis = 0;
-            double crs = 0;
+            double closingDis = 0;
 
             if (Count == 4)
             {
@@ -460,8 +460,8 @@ namespace SeeYouStructure
             }
             else if (Count == 5)
             {
-                Globals.DisCrs(ref crs, ref dis, this[1].Latitude, this[1].Longitude, this[Count - 2].Latitude, this[Count - 2].Longitude);
-                dis = TotDis - this[1].Dis - this[Count - 1].Dis + crs;
+                Globals.DisCrs(ref closingDis, ref dis, this[1].Latitude, this[1].Longitude, this[Count - 2].Latitude, this[Count - 2].Longitude);
+                dis = TotDis - this[1].Dis - this[Count - 1].Dis + closingDis;
                 Result = dis * 1.75 >= TotDis * 1.5;
             }
             Triangle = Result;
