@@ -8,7 +8,7 @@ namespace SeeYouStructure
 {
     public static class IGCParser
     {
-        private static int hour, minute, second, lat, lon, tmpi;
+        private static int hour, minute, second, lat, lon, hhmmss;
         private static int i, j, result;
         private static double WDI, WVE;
         private static IFixUtc tmpUtcFix;
@@ -116,12 +116,12 @@ namespace SeeYouStructure
             // Shorter records must be filtered out.
             if (len > 30)
             {
-                WDI = WVE = -16384d;
+                WDI = WVE = Globals.NODATA;
                 tmpUtcFix = FlightItem.NewFix();
 
                 // Read UTC time
-                if (!int.TryParse(buffer.Substring(1, 6), out tmpi)) { result = -1; return; }
-                hour = tmpi / 10000; minute = (tmpi - hour * 10000) / 100; second = tmpi - hour * 10000 - minute * 100;
+                if (!int.TryParse(buffer.Substring(1, 6), out hhmmss)) { result = -1; return; }
+                hour = hhmmss / 10000; minute = (hhmmss - hour * 10000) / 100; second = hhmmss - hour * 10000 - minute * 100;
                 tmpUtcFix.UtcTime = hour * 3600 + minute * 60 + second;
 
                 // Read latitude and longitude
@@ -179,8 +179,8 @@ namespace SeeYouStructure
                     }
                     if (SeeYouStructure.Extensions.HasValue(WDI) && SeeYouStructure.Extensions.HasValue(WVE))
                     {
-                        tmpCUFix.WX = (double)WVE * Math.Sin(WDI);
-                        tmpCUFix.WY = (double)WVE * Math.Cos(WDI);
+                        tmpCUFix.WX = WVE * Math.Sin(WDI);
+                        tmpCUFix.WY = WVE * Math.Cos(WDI);
                     }
                 }
                 FlightItem.Fixes.Add(tmpUtcFix);
@@ -189,19 +189,18 @@ namespace SeeYouStructure
 
         public static void DecodeCRecord(ITask TaskItem, string buffer)
         {
-            int tmp;
-            string tmpstr = "NnSs";
-            if (!tmpstr.Contains(buffer[8].ToString()))
+            int century;
+            if (!"NnSs".Contains(buffer[8].ToString()))
             {
                 TaskItem.Takeoff = null;
                 TaskItem.Landing = null;
                 TaskItem.Clear();
-                if (int.Parse(buffer.Substring(5, 2)) > 32) { tmp = 1900; } else { tmp = 2000; }
-                try { TaskItem.DeclarationDate = new DateTime(tmp + int.Parse(buffer.Substring(5, 2)), int.Parse(buffer.Substring(3, 2)), int.Parse(buffer.Substring(1, 2)), int.Parse(buffer.Substring(7, 2)), int.Parse(buffer.Substring(9, 2)), int.Parse(buffer.Substring(11, 2)), DateTimeKind.Utc); }
+                if (int.Parse(buffer.Substring(5, 2)) > 32) { century = 1900; } else { century = 2000; }
+                try { TaskItem.DeclarationDate = new DateTime(century + int.Parse(buffer.Substring(5, 2)), int.Parse(buffer.Substring(3, 2)), int.Parse(buffer.Substring(1, 2)), int.Parse(buffer.Substring(7, 2)), int.Parse(buffer.Substring(9, 2)), int.Parse(buffer.Substring(11, 2)), DateTimeKind.Utc); }
                 catch (Exception) { TaskItem.DeclarationDate = DateTime.MinValue; }
                 if (buffer.Substring(17, 2) != "00")
                 {
-                    try { TaskItem.FlightDate = new DateTime(tmp + int.Parse(buffer.Substring(17, 2)), int.Parse(buffer.Substring(15, 2)), int.Parse(buffer.Substring(13, 2))); }
+                    try { TaskItem.FlightDate = new DateTime(century + int.Parse(buffer.Substring(17, 2)), int.Parse(buffer.Substring(15, 2)), int.Parse(buffer.Substring(13, 2))); }
                     catch (Exception) { TaskItem.FlightDate = DateTime.MinValue; }
                 }
                 else TaskItem.FlightDate = TaskItem.DeclarationDate; // For GPSDump
@@ -242,8 +241,8 @@ namespace SeeYouStructure
             ITaskPoint tp = task.Takeoff;
             if (task.Count < 1 || !Tools.IsEqualDouble(task[0].Latitude, tp.Latitude) || !Tools.IsEqualDouble(task[0].Longitude, tp.Longitude))
             {
-                tmpLat = (tp.Latitude != -16384d) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
-                tmpLon = (tp.Longitude != -16384d) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
+                tmpLat = (tp.Latitude != Globals.NODATA) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
+                tmpLon = (tp.Longitude != Globals.NODATA) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
             }
             else { tmpLat = "0000000N"; tmpLon = "00000000E"; }
             writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "C{0}{1}{2}\r\n",
@@ -254,8 +253,8 @@ namespace SeeYouStructure
             for (int i = 0; i < task.Count; i++)
             {
                 tp = task[i];
-                tmpLat = (tp.Latitude != -16384d) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
-                tmpLon = (tp.Longitude != -16384d) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
+                tmpLat = (tp.Latitude != Globals.NODATA) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
+                tmpLon = (tp.Longitude != Globals.NODATA) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
                 writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "C{0}{1}{2}\r\n",
                     tmpLat,
                     tmpLon,
@@ -265,8 +264,8 @@ namespace SeeYouStructure
             tp = task.Landing;
             if (task.Count < 1 || !Tools.IsEqualDouble(task[task.Count - 1].Latitude, tp.Latitude) || !Tools.IsEqualDouble(task[task.Count - 1].Longitude, tp.Longitude))
             {
-                tmpLat = (tp.Latitude != -16384d) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
-                tmpLon = (tp.Longitude != -16384d) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
+                tmpLat = (tp.Latitude != Globals.NODATA) ? Globals.LatToIgcStr(tp.Latitude, false, false, 'N') : "0000000N";
+                tmpLon = (tp.Longitude != Globals.NODATA) ? Globals.LonToIgcStr(tp.Longitude, false, false, 'E') : "00000000E";
             }
             else { tmpLat = "0000000N"; tmpLon = "00000000E"; }
             writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "C{0}{1}{2}\r\n",
@@ -291,7 +290,7 @@ namespace SeeYouStructure
 
         public static void DecodeHRecord(IFlight FlightItem, string buffer)
         {
-            int tmp, ep;
+            int century, ep;
             if (buffer[0].Equals('H'))
             {
                 if (buffer[1].Equals('F') || buffer[1].Equals('O') || buffer[1].Equals('P') || buffer[1].Equals('S'))
@@ -305,8 +304,8 @@ namespace SeeYouStructure
                         case "DTE":
                             j = 5;
                             while (!char.IsNumber(buffer[j])) j++;
-                            if (int.Parse(buffer.Substring(j + 4, 2)) > 32) { tmp = 1900; } else { tmp = 2000; }
-                            try { FlightItem.UtcDate = new DateTime(tmp + int.Parse(buffer.Substring(j + 4, 2)), int.Parse(buffer.Substring(j + 2, 2)), int.Parse(buffer.Substring(j, 2))); }
+                            if (int.Parse(buffer.Substring(j + 4, 2)) > 32) { century = 1900; } else { century = 2000; }
+                            try { FlightItem.UtcDate = new DateTime(century + int.Parse(buffer.Substring(j + 4, 2)), int.Parse(buffer.Substring(j + 2, 2)), int.Parse(buffer.Substring(j, 2))); }
                             catch (Exception) { FlightItem.UtcDate = DateTime.MinValue; result = -1; }
                             break;
                         case "FXA":
@@ -375,7 +374,7 @@ namespace SeeYouStructure
         public static void EncodeHRecord(StreamWriter writer, IFlight flightInfo)
         {
             if (flightInfo.UtcDate != DateTime.MinValue) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "DTE", flightInfo.UtcDate.ToString(@"ddMMyy", NumberFormatInfo.InvariantInfo)));
-            if (flightInfo.FXA != -16384) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1:000}\r\n", "FXA", Math.Min(flightInfo.FXA, 999)));
+            if (flightInfo.FXA != Globals.NODATA) writer.Write(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1:000}\r\n", "FXA", Math.Min(flightInfo.FXA, 999)));
             if (!String.IsNullOrEmpty(flightInfo.Pilot)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "PLTPILOT:", flightInfo.Pilot), true));
             if (!String.IsNullOrEmpty(flightInfo.CoPilot)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "CM2CREW2:", flightInfo.CoPilot), true));
             if (!String.IsNullOrEmpty(flightInfo.Glider)) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "GTYGLIDERTYPE:", flightInfo.Glider), true));
@@ -392,9 +391,9 @@ namespace SeeYouStructure
             if (flightInfo is IFlightCU)
             {
                 IFlightCU flight = (IFlightCU)flightInfo;
-                if (flight.TimeZoneOffset != -16384) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "TZNTIMEZONE:", flight.TimeZoneOffset / 3600), true));
-                if (flight.AptPressure != -16384d) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ATS:", flight.AptPressure), true));
-                if (flight.AptElevation != -16384d) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ELV:", flight.AptElevation), true));
+                if (flight.TimeZoneOffset != Globals.NODATA) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "TZNTIMEZONE:", flight.TimeZoneOffset / 3600), true));
+                if (flight.AptPressure != Globals.NODATA) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ATS:", flight.AptPressure), true));
+                if (flight.AptElevation != Globals.NODATA) writer.Write(EnsureIgcLineLength(String.Format(NumberFormatInfo.InvariantInfo, "HF{0}{1}\r\n", "ELV:", flight.AptElevation), true));
             }
             writer.Flush();
         }
@@ -407,7 +406,7 @@ namespace SeeYouStructure
                 {
                     if (FlightItem.Fixes[FlightItem.Fixes.Count - 1] is IFixCU)
                     {
-                        WDI = WVE = -16384d;
+                        WDI = WVE = Globals.NODATA;
                         IFixCU tmpCUFix = FlightItem.Fixes[FlightItem.Fixes.Count - 1] as IFixCU;
                         foreach (var ext in Extensions)
                         {
@@ -425,14 +424,14 @@ namespace SeeYouStructure
                                 case "TRT": tmpCUFix.TRK = int.Parse(value) * ext.Factor; break;
                                 case "VAR": tmpCUFix.VAR = int.Parse(value) * ext.Factor; break;
                                 case "VAT": tmpCUFix.VAR = int.Parse(value) * ext.Factor; break;
-                                case "WDI": WDI = int.Parse(value); WDI = WDI * ext.Factor; break;
-                                case "WVE": WVE = int.Parse(value); WVE = WVE * ext.Factor; break;
+                                case "WDI": WDI = int.Parse(value) * ext.Factor; break;
+                                case "WVE": WVE = int.Parse(value) * ext.Factor; break;
                             }
                         }
                         if (SeeYouStructure.Extensions.HasValue(WDI) && SeeYouStructure.Extensions.HasValue(WVE))
                         {
-                            tmpCUFix.WX = (double)WVE * Math.Sin(WDI);
-                            tmpCUFix.WY = (double)WVE * Math.Cos(WDI);
+                            tmpCUFix.WX = WVE * Math.Sin(WDI);
+                            tmpCUFix.WY = WVE * Math.Cos(WDI);
                         }
                     }
                 }
@@ -456,13 +455,13 @@ namespace SeeYouStructure
                         case "GSP": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
                         case "TAS": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
                         case "IAS": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
-                        case "TRT": ext.Factor = (Math.PI / 180); break;
-                        case "TRM": ext.Factor = (Math.PI / 180); break;
-                        case "HDT": ext.Factor = (Math.PI / 180); break;
-                        case "HDM": ext.Factor = (Math.PI / 180); break;
+                        case "TRT": ext.Factor = Globals.DEG2RAD; break;
+                        case "TRM": ext.Factor = Globals.DEG2RAD; break;
+                        case "HDT": ext.Factor = Globals.DEG2RAD; break;
+                        case "HDM": ext.Factor = Globals.DEG2RAD; break;
                         case "VAR": ext.Factor = 1; break;
                         case "WVE": ext.Factor = (0.2777777777777778) / Math.Pow(10, (ext.EndByteNumber - ext.StartByteNumber - 2)); break;
-                        case "WDI": ext.Factor = (Math.PI / 180); break;
+                        case "WDI": ext.Factor = Globals.DEG2RAD; break;
                         default: ext.Factor = 1; break;
                     }
                     if (buffer[0].Equals('I')) FixExtensions.Add(ext);
@@ -511,34 +510,34 @@ namespace SeeYouStructure
             {
                 case 'T':
                     int ep = 4, vp = 0, vl = 0;
-                    string @var, val;
+                    string key, val;
                     while (ep > 0)
                     {
                         vp = buffer.IndexOf('=', ep) + 1;
-                        @var = buffer.Substring(ep, vp - ep - 1);
+                        key = buffer.Substring(ep, vp - ep - 1);
                         vl = buffer.IndexOf(',', ep) - vp;
                         val = vl > 0 ? buffer.Substring(vp, vl) : buffer.Substring(vp);
                         ep = vp + vl + 1;
-                        switch (@var.ToUpper())
+                        switch (key.ToUpper())
                         {
                             case "NOSTART": TaskItem.NoStartBeforeTime = Globals.StrToSecDef(val, 0); break;
                             case "TASKTIME": TaskItem.TaskTime = Globals.StrToSecDef(val, 0); break;
                             case "RANDOMORDER": TaskItem.IsRandomOrder = Globals.StrToBoolDef(val, false); break;
                             case "WPDIS": TaskItem.IsWpDist = Globals.StrToBoolDef(val, true); break;
                             case "MINDIS": TaskItem.IsMinDist = Globals.StrToBoolDef(val, true); break;
-                            case "NEARDIS": TaskItem.NearDis = Globals.StrToDistDef(val, -16384d); break;
-                            case "NEARALT": TaskItem.NearAlt = Globals.StrToDistDef(val, -16384d); break;
-                            case "MINFINALT": TaskItem.MinFinishAlt = Globals.StrToDistDef(val, -16384d); break;
-                            case "MAXPTS": TaskItem.MaxPts = Globals.StrToIntDef(val, -16384); break;
-                            case "AFTERPTS": TaskItem.AfterPts = Globals.StrToIntDef(val, -16384); break;
-                            case "BEFOREPTS": TaskItem.BeforePts = Globals.StrToIntDef(val, -16384); break;
-                            case "BONUS": TaskItem.Bonus = Globals.StrToDoubleDef(val, -16384d); break;
+                            case "NEARDIS": TaskItem.NearDis = Globals.StrToDistDef(val, Globals.NODATA); break;
+                            case "NEARALT": TaskItem.NearAlt = Globals.StrToDistDef(val, Globals.NODATA); break;
+                            case "MINFINALT": TaskItem.MinFinishAlt = Globals.StrToDistDef(val, Globals.NODATA); break;
+                            case "MAXPTS": TaskItem.MaxPts = Globals.StrToIntDef(val, Globals.NODATA); break;
+                            case "AFTERPTS": TaskItem.AfterPts = Globals.StrToIntDef(val, Globals.NODATA); break;
+                            case "BEFOREPTS": TaskItem.BeforePts = Globals.StrToIntDef(val, Globals.NODATA); break;
+                            case "BONUS": TaskItem.Bonus = Globals.StrToDoubleDef(val, Globals.NODATA); break;
                             case "MULTISTART": TaskItem.MultiStart = Globals.StrToBoolDef(val, false); break;
                             case "STARTONENTRY": TaskItem.StartOnEntry = Globals.StrToBoolDef(val, false); break;
-                            case "MAXGSP": TaskItem.StartMaxGsp = Globals.StrToDoubleDef(val, -16384d); break;
-                            case "MAXALT": TaskItem.StartMaxAlt = Globals.StrToDoubleDef(val, -16384d); break;
-                            case "BELALT": TaskItem.StartBelowAlt = Globals.StrToDoubleDef(val, -16384d); break;
-                            case "BELTIME": TaskItem.StartBelowTimer = Globals.StrToIntDef(val, -16384); break;
+                            case "MAXGSP": TaskItem.StartMaxGsp = Globals.StrToDoubleDef(val, Globals.NODATA); break;
+                            case "MAXALT": TaskItem.StartMaxAlt = Globals.StrToDoubleDef(val, Globals.NODATA); break;
+                            case "BELALT": TaskItem.StartBelowAlt = Globals.StrToDoubleDef(val, Globals.NODATA); break;
+                            case "BELTIME": TaskItem.StartBelowTimer = Globals.StrToIntDef(val, Globals.NODATA); break;
                             case "1000M": TaskItem.Finish1000m = Globals.StrToBoolDef(val, false); break;
                         }
                     }
@@ -552,22 +551,22 @@ namespace SeeYouStructure
                     while (ep > 0)
                     {
                         vp = buffer.IndexOf('=', ep) + 1;
-                        @var = buffer.Substring(ep, vp - ep - 1);
+                        key = buffer.Substring(ep, vp - ep - 1);
                         vl = buffer.IndexOf(',', ep) - vp;
                         val = vl > 0 ? buffer.Substring(vp, vl) : buffer.Substring(vp);
                         ep = vp + vl + 1;
-                        if (@var.Equals("Z")) i = int.Parse(val) + 1;
+                        if (key.Equals("Z")) i = int.Parse(val) + 1;
                         if (i >= 0 && i < TaskItem.Count)
                         {
-                            switch (@var.ToUpper())
+                            switch (key.ToUpper())
                             {
                                 case "MAXA":
                                 case "MAXALT": TaskItem[i].OZ.MaxAlt = Globals.StrToDistDef(val, 0); break;
-                                case "R1": TaskItem[i].OZ.R1 = (int)Math.Round(Globals.StrToDistDef(val, 10)); break;
+                                case "R1": TaskItem[i].OZ.R1 = (int)Math.Round(Globals.StrToDistDef(val, ObservationZone.defR1)); break;
                                 case "R2": TaskItem[i].OZ.R2 = (int)Math.Round(Globals.StrToDistDef(val, 0)); break;
-                                case "A1": TaskItem[i].OZ.A1 = (double)Globals.StrToIntDef(val, (int)Math.Round(180.0)) * (Math.PI / 180.0); break; // From Degree
-                                case "A2": TaskItem[i].OZ.A2 = (double)Globals.StrToIntDef(val, (int)Math.Round(0.0)) * (Math.PI / 180.0); break;
-                                case "A12": TaskItem[i].OZ.A12 = (double)Globals.StrToDoubleDef(val, (int)Math.Round(0.0)) * (Math.PI / 180.0); break;
+                                case "A1": TaskItem[i].OZ.A1 = Globals.StrToIntDef(val, 180) * Globals.DEG2RAD; break; // From Degree
+                                case "A2": TaskItem[i].OZ.A2 = Globals.StrToIntDef(val, 0) * Globals.DEG2RAD; break;
+                                case "A12": TaskItem[i].OZ.A12 = Globals.StrToDoubleDef(val, 0) * Globals.DEG2RAD; break;
                                 case "STYLE": TaskItem[i].OZ.Style = (ObservationZoneStyle)Globals.StrToIntDef(val, 5); break;
                                 case "MOVE": TaskItem[i].OZ.MovePoint = Globals.StrToBoolDef(val, false, true); break;
                                 case "REDUCE": TaskItem[i].OZ.ReduceDistance = Globals.StrToBoolDef(val, false, true); break;
@@ -592,11 +591,11 @@ namespace SeeYouStructure
 
         private static void PointFromString(string buffer, int offset, IFix fix)
         {
-            int tmp0 = int.Parse(buffer.Substring(offset, 7));
-            int tmp1 = int.Parse(buffer.Substring(offset + 8, 8));
-            hour = tmp0 / 100000; minute = (tmp0 - hour * 100000) / 1000; second = tmp0 - hour * 100000 - minute * 1000;
+            int latValue = int.Parse(buffer.Substring(offset, 7));
+            int lonValue = int.Parse(buffer.Substring(offset + 8, 8));
+            hour = latValue / 100000; minute = (latValue - hour * 100000) / 1000; second = latValue - hour * 100000 - minute * 1000;
             fix.Latitude = ((hour + ((double)minute) / 60 + ((double)second) / 60000) * Math.PI / 180) * (buffer[offset + 7] == 'S' ? -1 : 1);
-            hour = tmp1 / 100000; minute = (tmp1 - hour * 100000) / 1000; second = tmp1 - hour * 100000 - minute * 1000;
+            hour = lonValue / 100000; minute = (lonValue - hour * 100000) / 1000; second = lonValue - hour * 100000 - minute * 1000;
             fix.Longitude = ((hour + ((double)minute) / 60 + ((double)second) / 60000) * Math.PI / 180) * (buffer[offset + 16] == 'W' ? -1 : 1);
         }
 
@@ -605,7 +604,7 @@ namespace SeeYouStructure
             int degs = int.Parse(buffer.Substring(offset, 2));
             int mins = int.Parse(buffer.Substring(offset + 2, 2));
             int thou = int.Parse(buffer.Substring(offset + 4, 3));
-            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * (Math.PI / 180.0) * (buffer[offset + 7] == 'S' ? -1 : 1));
+            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * Globals.DEG2RAD * (buffer[offset + 7] == 'S' ? -1 : 1));
         }
 
         private static double LongitudeFromString(string buffer, int offset)
@@ -613,7 +612,7 @@ namespace SeeYouStructure
             int degs = int.Parse(buffer.Substring(offset, 3));
             int mins = int.Parse(buffer.Substring(offset + 3, 2));
             int thou = int.Parse(buffer.Substring(offset + 5, 3));
-            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * (Math.PI / 180.0) * (buffer[offset + 8] == 'W' ? -1 : 1));
+            return ((((degs * 60000.0) + (mins * 1000.0) + (thou)) / 60000.0) * Globals.DEG2RAD * (buffer[offset + 8] == 'W' ? -1 : 1));
         }
     }
 }

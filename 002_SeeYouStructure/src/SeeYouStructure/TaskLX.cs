@@ -104,10 +104,10 @@ namespace SeeYouStructure
                        !StartOnEntry &&
                        !MultiStart &&
                        Tools.IsEqualDouble(MinFinishAlt, 0.0) &&
-                       StartMaxGsp == -16384d &&
-                       StartMaxAlt == -16384d &&
-                       StartBelowAlt == -16384d &&
-                       StartBelowTimer == -16384 &&
+                       StartMaxGsp == Globals.NODATA &&
+                       StartMaxAlt == Globals.NODATA &&
+                       StartBelowAlt == Globals.NODATA &&
+                       StartBelowTimer == Globals.NODATA &&
                        !Finish1000m;
             }
         }
@@ -297,10 +297,10 @@ namespace SeeYouStructure
             StartOnEntry = defStartOnEntry;
             MultiStart = defMultiStart;
             MinFinishAlt = defMinFinishAlt;
-            StartMaxGsp = -16384d;
-            StartMaxAlt = -16384d;
-            StartBelowAlt = -16384d;
-            StartBelowTimer = -16384;
+            StartMaxGsp = Globals.NODATA;
+            StartMaxAlt = Globals.NODATA;
+            StartBelowAlt = Globals.NODATA;
+            StartBelowTimer = Globals.NODATA;
             Finish1000m = defFinish1000m;
         }
 
@@ -452,7 +452,7 @@ namespace SeeYouStructure
         {
             bool Result = false;
             double dis = 0;
-            double crs = 0;
+            double closingDis = 0;
 
             if (Count == 4)
             {
@@ -460,8 +460,8 @@ namespace SeeYouStructure
             }
             else if (Count == 5)
             {
-                Globals.DisCrs(ref crs, ref dis, this[1].Latitude, this[1].Longitude, this[Count - 2].Latitude, this[Count - 2].Longitude);
-                dis = TotDis - this[1].Dis - this[Count - 1].Dis + crs;
+                Globals.DisCrs(ref closingDis, ref dis, this[1].Latitude, this[1].Longitude, this[Count - 2].Latitude, this[Count - 2].Longitude);
+                dis = TotDis - this[1].Dis - this[Count - 1].Dis + closingDis;
                 Result = dis * 1.75 >= TotDis * 1.5;
             }
             Triangle = Result;
@@ -543,7 +543,6 @@ namespace SeeYouStructure
             {
                 pp = 0;
             }
-            Boolean result = true;
             if (td < FaiDist)
             {
                 if ((pp < Fac28)) // short distances - no max. length of tp
@@ -559,7 +558,7 @@ namespace SeeYouStructure
                     return false;
                 }
             }
-            return result;
+            return true;
         }
 
         private void MinMaxDistance()
