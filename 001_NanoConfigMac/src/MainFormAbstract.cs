@@ -357,7 +357,7 @@ namespace NanoConfig
             }
 
             if (num1 != 2 || num2 != 2)
-                res = num1 < num2 ? -1 : 1;
+                res = num1.CompareTo(num2);
 
             return res;
         }
@@ -853,7 +853,7 @@ namespace NanoConfig
 
         public void cbNmeaBaudrate_SelectedIndexChanged(Object sender, EventArgs e)
         {
-            if (GetSelectedIndex(this.cbDistanceUnit) >= 0)
+            if (GetSelectedIndex(this.cbNmeaBaudrate) >= 0)
                 this.hasChanged = true;
         }
 

@@ -29,7 +29,8 @@ namespace NanoConfig.Tests
                         Directory.Delete(Path.Combine(folder, "updates"), true);
                         // a file named out of the cache is not fetched
                         string list = Path.Combine(folder, "banners/NanoConfig/banners.xml");
-                        File.WriteAllText(list, File.ReadAllText(list).Replace("</nanoconfig_win>", "<banner src=\"\">../out.png</banner></nanoconfig_win>"));
+                        File.WriteAllText(list, File.ReadAllText(list).Replace("</nanoconfig_win>", "<banner src=\"\">../out.png</banner></nanoconfig_win>")
+                            .Replace("src=\"http:", "src=\"https:"));
                         File.Copy(Path.Combine(folder, "banners/NanoConfig/win/banner1.png"), Path.Combine(folder, "banners/NanoConfig/out.png"));
                     }))
                     {
@@ -68,7 +69,7 @@ namespace NanoConfig.Tests
                         }
                         for (DateTime end = DateTime.Now.AddSeconds(10); DateTime.Now < end && (!File.Exists(opened) || new FileInfo(opened).Length == 0);)
                             Thread.Sleep(50);
-                        Assert.Equal("http://www.vendor.example/\n", File.ReadAllText(opened));
+                        Assert.Equal("https://www.vendor.example/\n", File.ReadAllText(opened));
                         box.Stop();
                     }
                 }
@@ -77,6 +78,34 @@ namespace NanoConfig.Tests
             {
                 Environment.CurrentDirectory = currentDirectory;
                 Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void BannerList_WithoutItsBanners_FailsTheFetch_AndEndsIt()
+        {
+            string cache = Path.Combine(Path.GetTempPath(), "nanoconfig-banners-" + Guid.NewGuid().ToString("N")), currentDirectory = Environment.CurrentDirectory;
+            Directory.CreateDirectory(cache);
+            bool finished = false;
+            EventHandler done = (s, e) => finished = true;
+            try
+            {
+                using (NanoHarness h = new NanoHarness())
+                using (new StandInServer(folder => File.WriteAllText(Path.Combine(folder, "banners/NanoConfig/banners.xml"), "<banners/>")))
+                {
+                    Environment.CurrentDirectory = cache;
+                    WaitFor(h, () => AdManager.status != AdManager.AdsDownloadStatus.DOWNLOADING);
+                    AdManager.DownloadFinished += done;
+                    AdManager.UpdateAds();
+                    WaitFor(h, () => finished);
+                    Assert.Equal(AdManager.AdsDownloadStatus.DOWNLOAD_FAILED, AdManager.status);
+                }
+            }
+            finally
+            {
+                AdManager.DownloadFinished -= done;
+                Environment.CurrentDirectory = currentDirectory;
+                Directory.Delete(cache, true);
             }
         }
 

@@ -105,17 +105,20 @@ namespace NanoConfig.Tests
             {
                 Assert.True(h.Form.SortCompare(first, second) < 0);
                 Assert.True(h.Form.SortCompare(second, first) > 0);
+                Assert.Equal(0, h.Form.SortCompare(first, first));
             }
         }
 
         [Fact]
-        public void Rows_SortedWithoutTheTasksOrder_KeepTheEmptyRowLast()
+        public void Rows_SortedWithoutTheTasksOrder_KeepTheEmptyRowLast_OrFirstDescending()
         {
             LXTableViewDataSource rows = new LXTableViewDataSource(null);
             rows.RowsAdd(new[] { "b" });
             rows.RowsAdd(new[] { "a" });
             rows.Sort(0, System.ComponentModel.ListSortDirection.Ascending);
             Assert.Equal(new[] { "a", "b", "" }, rows.Rows.Select(r => r[0]));
+            rows.Sort(0, System.ComponentModel.ListSortDirection.Descending);
+            Assert.Equal(new[] { "", "b", "a" }, rows.Rows.Select(r => r[0]));
         }
     }
 }

@@ -97,6 +97,23 @@ namespace NanoConfig.Tests
             }
         }
 
+        [Fact]
+        public void Update_ThatSucceeded_CanBeRequestedAgain()
+        {
+            using (new StandInServer())
+            {
+                NanoInfo nano = Nano4("Bootloader v1.00\nApplication v1.20\n");
+                LXUpdater updater = new LXUpdater();
+                Events events = new Events(updater);
+                updater.Update(nano, UpdateApps.NanoBoot);
+                Assert.Equal(("Updating", UpdateApps.NanoBoot), (events.Next().Name, events.Last.Args.Updates));
+                // requested again once the first update has ended
+                SpinWait.SpinUntil(() => !updater.IsUpdating(), 10000);
+                updater.Update(nano, UpdateApps.NanoApp);
+                Assert.Equal(("Updating", UpdateApps.NanoApp), (events.Next().Name, events.Last.Args.Updates));
+            }
+        }
+
         // the updated program is started with /delete and the path of the copy that installed it
         [Fact]
         public void DeleteArgument_RemovesTheInstallingCopy_ThenSaysNanoConfigWasUpdated_AndRunsOn()

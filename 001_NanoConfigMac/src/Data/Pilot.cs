@@ -51,7 +51,7 @@ namespace NanoConfig.Data
 
             Pilot p = obj as Pilot;
             if (p == null)
-                throw new ArgumentException();
+                return false;
 
             return (this.PilotName == p.PilotName) &&
                 (this.CopilotName == p.CopilotName) &&

@@ -118,7 +118,7 @@ namespace NanoConfig.Updating
                                 UtilAbstract.CopyFileOrFolder(src, dest);
                                 break;
                             }
-                            catch (Exception)
+                            catch (Exception) when (tryCount < 2)
                             {
                                 //File locked... retrying
                                 Thread.Sleep(1000);
@@ -581,6 +581,7 @@ namespace NanoConfig.Updating
                                 error |= UpdateApps.NanoConfig;
                             }
                         }
+                        AllowUpdate = true; // unlock update process
                         UpdateApps updated = (UpdateApps)((~((uint)error)) & (uint)toUpdate);
                         // Update Okay message works like a callback, hence it should have a context dependent update function
                         if ((uint)updated > 0)
@@ -589,7 +590,6 @@ namespace NanoConfig.Updating
                         // Error messages also need to know the context..., this way bootloader comunication is optimized
                         if ((uint)error > 0)
                         {
-                            AllowUpdate = true; // unlock update process    
                             OnDownloadFailed(error, 0, 0);
                         }
 

@@ -171,7 +171,8 @@ namespace NanoConfig.GUI.Ads
             if (link == null) return;
 
             // try open default browser, update http link !
-            if (!link.StartsWith("http://", true, System.Globalization.CultureInfo.InvariantCulture))
+            if (!link.StartsWith("http://", true, System.Globalization.CultureInfo.InvariantCulture)
+                && !link.StartsWith("https://", true, System.Globalization.CultureInfo.InvariantCulture))
             {
                 link = "http://" + link;
             }

@@ -105,6 +105,8 @@ namespace NanoConfig.GUI.Ads
                 status = AdsDownloadStatus.DOWNLOADING;
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.DoWork += new DoWorkEventHandler(DownloadImageList);
+                // a list that cannot be read ends the download as failed
+                bw.RunWorkerCompleted += (sender, e) => { if (e.Error != null) { status = AdsDownloadStatus.DOWNLOAD_FAILED; OnDownloadFinished(); } };
                 bw.RunWorkerAsync();
             }
         }

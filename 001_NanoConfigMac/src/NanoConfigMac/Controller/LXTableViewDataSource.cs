@@ -83,8 +83,8 @@ namespace NanoConfig
         {
             Rows.Sort((r1, r2) =>
                 {
-                    String s1 = r1[Column];
-                    String s2 = r2[Column];
+                    String s1 = (Direction == ListSortDirection.Ascending ? r1 : r2)[Column];
+                    String s2 = (Direction == ListSortDirection.Ascending ? r2 : r1)[Column];
                     if (SortDelegate != null) return SortDelegate.Invoke(s1, s2);
                     if (s1 == "" || s2 == "") return s2.Length.CompareTo(s1.Length);
                     return s1.CompareTo(s2);

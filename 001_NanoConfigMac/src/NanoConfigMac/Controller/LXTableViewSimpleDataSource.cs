@@ -48,8 +48,8 @@ namespace NanoConfig
         {
             Rows.Sort((r1, r2) =>
             {
-                String s1 = r1[Column];
-                String s2 = r2[Column];
+                String s1 = (Direction == ListSortDirection.Ascending ? r1 : r2)[Column];
+                String s2 = (Direction == ListSortDirection.Ascending ? r2 : r1)[Column];
                 return s1.CompareTo(s2);
             });
         }
