@@ -159,6 +159,30 @@ namespace SeeYouStructure.Tests
             Assert.Equal(new[] { "P1", "P2", "P3" }, flight.TaskItem.Stat.Select(s => s.taskpoint.Name));
         }
 
+        [Fact]
+        public void Load_DropsANearMissOfTheStartBeforeTheRealStart()
+        {
+            // random order: start at x = 0, P2 20 km east, P3 and P4 west of the start; the glider passes 400 m short
+            // of the start zone, turns P3 and P4, loops back east through the start, turns P2 and finishes
+            int[] xs = { -6000, 0, 20000, -4000, -9000, 10000, -6000 }, ys = { 0, 0, 0, 7000, 0, 0, 0 };
+            var t = new Track(Head + "C150718080000150718000101\r\n" + string.Concat(xs.Select((x, i) =>
+                "C" + Track.Lat(ys[i]) + Track.Lon(x) + "P" + i + "\r\n"))).Ground(-6000, 6);
+            for (int i = 1; i <= 7; i++) t.Fix(-6000 + 300 * i, 0, 300 + 1000 * i / 7.0);
+            double px = -3900, py = 0, alt = 1300;
+            foreach (int[] p in new[] { new[] { -3400, 0 }, new[] { -4000, 7000 }, new[] { -9000, 0 }, new[] { 2000, 0 },
+                new[] { 4000, 6000 }, new[] { 6000, 0 }, new[] { 20100, 0 }, new[] { 9000, 0 } })
+            {
+                int n = (int)Math.Ceiling(Math.Sqrt((p[0] - px) * (p[0] - px) + (p[1] - py) * (p[1] - py)) / 300);
+                for (int k = 1; k <= n; k++) t.Fix(px + (p[0] - px) * k / n, py + (p[1] - py) * k / n, alt -= 3);
+                px = p[0]; py = p[1];
+            }
+            var flight = new FlightCU();
+            IgcTests.Parse(flight, t.Ground(9000, 40).ToString());
+            flight.TaskItem.IsRandomOrder = true;
+            flight.Load();
+            Assert.Equal(new[] { "P1", "P2", "P5" }, flight.TaskItem.Stat.Select(s => s.taskpoint.Name));
+        }
+
         sealed class Leg : IEtap
         {
             public int StartIndex { get; set; }

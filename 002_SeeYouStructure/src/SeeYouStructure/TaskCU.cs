@@ -591,9 +591,10 @@ namespace SeeYouStructure
                 {
                     for (j = i - 1; j >= 0; j--)
                     {
-                        if (ZoneList[i].Ind == 0 && ZoneList[i].IsNear == true)
+                        if (ZoneList[j].Ind == 0 && ZoneList[j].IsNear == true)
                         {
                             ZoneList.RemoveAt(j);
+                            i--;
                         }
                     }
                 }
