@@ -70,7 +70,7 @@ namespace SeeYouStructure.PolarImplementation
         private double W(double v, double LoadFac) {
             v = Globals.MsToPolar(v);
             if (LoadFac > 1) {
-                System.Math.Sqrt(LoadFac);
+                LoadFac = System.Math.Sqrt(LoadFac);
             }
             return (A / LoadFac * v + B) * v + C * LoadFac;
         }
