@@ -379,7 +379,7 @@ namespace SeeYouStructure.FlightImplementation
 			}
 			EngineTime = 0;
 
-			enlSum /= Fixes[0].UtcTime - Fixes[0].UtcTime;
+			enlSum /= Fixes[Landing.Index].UtcTime - Fixes[0].UtcTime;
 			int peak = -1;
 			double max = 0;
 			for (int actualFix = 0; actualFix <= 99; actualFix++)
