@@ -265,6 +265,15 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void NewFix_CopiesTheSiuVoltageOfACuFix()
+        {
+            var fix = new SeeYouStructure.FixImplementation.FixCU { SIU = 12.5, GSP = 30 };
+            var copy = (IFixCU)new FlightCU().NewFix(fix);
+            Assert.Equal(12.5, copy.SIU);
+            Assert.Equal(30, copy.GSP);
+        }
+
+        [Fact]
         public void Calculate_RejectsAFlightWithoutFixes()
         {
             var ex = Assert.Throws<Exception>(() => new FlightCU().Calculate());

@@ -295,6 +295,7 @@ namespace SeeYouStructure
     /// </summary>
     public interface IFixCU : IFixExt
     {
+        double SIU { get; set; }
         double GSP { get; set; }
         double TAS { get; set; }
         double VAR { get; set; }

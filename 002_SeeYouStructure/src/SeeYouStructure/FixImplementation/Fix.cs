@@ -256,6 +256,7 @@ namespace SeeYouStructure.FixImplementation
             if (fix is IFixCU)
             {
                 IFixCU newFix = fix as IFixCU;
+                    SIU = newFix.SIU;
                     GSP = newFix.GSP;
                     TAS = newFix.TAS;
                     TRK = newFix.TRK;
