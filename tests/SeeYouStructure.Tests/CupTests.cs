@@ -122,6 +122,20 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void Load_GivesTaskPointsTheirOwnCopyOfTheWaypointFields()
+        {
+            var points = new List<IWaypoint>();
+            var tasks = new List<ITaskLX>();
+            Load("name,lat,lon,userdata,pics,extra\r\n\"A\",4600.000N,01400.000E,\"note\",\"a.jpg\",\"x\"\r\n" +
+                "-----Related Tasks-----\r\n\"T\",\"A\",\"A\",\"A\"\r\n", points, tasks);
+            ITaskPoint tp = tasks[0][0];
+            Assert.Equal("note", tp.UserData);
+            Assert.Equal("a.jpg", tp.Pictures);
+            tp.Other.Add("y");
+            Assert.Equal(new[] { "x" }, points[0].Other);
+        }
+
+        [Fact]
         public void Save_WritesWhatLoadReadsBack()
         {
             var points = new List<IWaypoint>();

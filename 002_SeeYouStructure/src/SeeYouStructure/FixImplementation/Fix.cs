@@ -801,7 +801,9 @@ namespace SeeYouStructure.FixImplementation
                 RunwayWidth = newWp.RunwayWidth;
                 AirportFrequency = newWp.AirportFrequency;
                 Description = newWp.Description;
-                Other = newWp.Other;
+                UserData = newWp.UserData;
+                Pictures = newWp.Pictures;
+                Other = new List<string>(newWp.Other);
             }
         }
 
