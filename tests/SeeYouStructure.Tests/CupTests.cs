@@ -136,6 +136,14 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void Load_ReadsAnAreaFlagSetOff()
+        {
+            var tasks = new List<ITaskLX>();
+            Load(Cup.Replace("AAT=1", "AAT=0"), new List<IWaypoint>(), tasks);
+            Assert.False(tasks[0][1].OZ.IsAAT);
+        }
+
+        [Fact]
         public void Save_WritesWhatLoadReadsBack()
         {
             var points = new List<IWaypoint>();

@@ -242,7 +242,7 @@ namespace SeeYouStructure.Tests
             var flight = new FlightCU();
             Parse(flight, Declaration +
                 "LSEEYOU OZ=-1,Style=2,R1=5000m,A1=180,Line=1\r\n" +
-                "LSEEYOU OZ=0,Style=1,R1=500m,A1=45\r\n" +
+                "LSEEYOU OZ=0,Style=1,R1=500m,A1=45,AAT=0\r\n" +
                 "LSEEYOU TSK,NoStart=12:30:00,TaskTime=03:00:00,WpDis=False,NearDis=0.7km\r\n" +
                 "LCU::NOut and back\r\n");
             ITaskCU task = flight.TaskItem;
@@ -254,6 +254,7 @@ namespace SeeYouStructure.Tests
             Assert.Equal(ObservationZoneStyle.Symmetric, task[1].OZ.Style);
             Assert.Equal(500, task[1].OZ.R1);
             Assert.Equal(Math.PI / 4, task[1].OZ.A1, 9);
+            Assert.False(task[1].OZ.IsAAT);
             Assert.Equal(12 * 3600 + 30 * 60, task.NoStartBeforeTime);
             Assert.Equal(3 * 3600, task.TaskTime);
             Assert.False(task.IsWpDist);

@@ -542,7 +542,7 @@ namespace SeeYouStructure
           else if (key == "LON")  // ObsZone=0,Lon=Value
             zone.AATLon = Globals.IgcStrToLon(value, true, ref err);
           else if (key == "AAT")  // ObsZone=0,AAT=Bool
-            zone.IsAAT = true;
+            zone.IsAAT = Globals.StrToBoolDef(value, true, true);
           else if (key == "AUTONEXT")  // ObsZone=0,Autonext=Bool
             zone.IsAutoNext = Globals.StrToBoolDef(value, true, true);
         }

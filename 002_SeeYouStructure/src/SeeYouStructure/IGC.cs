@@ -571,7 +571,7 @@ namespace SeeYouStructure
                                 case "MOVE": TaskItem[i].OZ.MovePoint = Globals.StrToBoolDef(val, false, true); break;
                                 case "REDUCE": TaskItem[i].OZ.ReduceDistance = Globals.StrToBoolDef(val, false, true); break;
                                 case "LINE": TaskItem[i].OZ.LineOnly = Globals.StrToBoolDef(val, false, true); break;
-                                case "AAT": TaskItem[i].OZ.IsAAT = true; break;
+                                case "AAT": TaskItem[i].OZ.IsAAT = Globals.StrToBoolDef(val, true, true); break;
                                 case "LAT": TaskItem[i].OZ.AATLat = LatitudeFromString((val.IndexOf('.') < 0) ? val : val.Replace(".", ""), 0); break;
                                 case "LON": TaskItem[i].OZ.AATLon = LongitudeFromString((val.IndexOf('.') < 0) ? val : val.Replace(".", ""), 0); break;
                                 case "AUTONEXT": TaskItem[i].OZ.IsAutoNext = Globals.StrToBoolDef(val, true, true); break;
