@@ -54,6 +54,16 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
+        public void Load_SkipsUnreadableAndBlankLinesAndAddGivesTheIndex()
+        {
+            PolarContainer polars = PolarContainer.Get;
+            polars.Load(new MemoryStream(Encoding.ASCII.GetBytes(
+                "LS 8,32kg/m2,75km/h,1.64,-2.47,1.43\r\nClub,30,20,1.71,-2.43,x\r\n\r\nASW 28,29kg/m2,72km/h,1.39,-1.86,1.10\r\n")));
+            Assert.Equal(new[] { "LS 8", "ASW 28" }, polars.Select(p => p.Name));
+            Assert.Equal(2, polars.Add(new Polar("A", 1.71, -2.43, 1.46, 21, 30)));
+        }
+
+        [Fact]
         public void DoSort_OrdersByTheValueBeforeTheName()
         {
             PolarContainer polars = PolarContainer.Get;

@@ -59,7 +59,7 @@ namespace SeeYouStructure
 			    if (Result<0)
 			    {
 				    base.Add(APolar);
-				    return Count;
+				    return Count - 1;
 			    }
 			    return Result;
 		    }

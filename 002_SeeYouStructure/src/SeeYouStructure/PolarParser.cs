@@ -52,8 +52,9 @@ namespace SeeYouStructure
             while (!reader.EndOfStream)
             {
                 IPolar polar = PolarContainerRef.NewPolar();
-                polar.LoadFromString(reader.ReadLine());
-                PolarContainerRef.Add(polar);
+                string line = reader.ReadLine();
+                if (line.Trim().Length > 0 && polar.LoadFromString(line))
+                    PolarContainerRef.Add(polar);
             }
 
         }
