@@ -157,6 +157,7 @@ namespace SeeYouStructure.Tests
             var copy = new ObservationZone();
             copy.CopyZone(zone);
             Assert.True(copy.Equals(zone));
+            Assert.Equal(zone.GetHashCode(), copy.GetHashCode());
         }
 
         [Fact]

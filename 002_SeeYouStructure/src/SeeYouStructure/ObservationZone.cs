@@ -151,7 +151,7 @@ public class ObservationZone : IObservationZone, ISettingsClient
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return ((int)Style * 31 + R1) * 31 + R2;
 		}
 	}
 }
