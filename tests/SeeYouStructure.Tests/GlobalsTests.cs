@@ -209,5 +209,16 @@ namespace SeeYouStructure.Tests
             Assert.Equal("\"say \"\"hi\"\"\"", quoted);
             Assert.Equal("say \"hi\"", Tools.AnsiExtractQuotedStr(quoted, '"'));
         }
+
+        [Fact]
+        public void Globals_StrUseOnlyAndTheHttpPrefix()
+        {
+#pragma warning disable CS0618
+            Assert.True(Globals.StrUseOnly("BAB", "AB"));
+            Assert.False(Globals.StrUseOnly("A#", "AB"));
+#pragma warning restore CS0618
+            Assert.Equal("http://example.org/", Globals.IncludeLeadingHttpTrailingSlash("example.org"));
+            Assert.Equal("https://example.org/", Globals.IncludeLeadingHttpTrailingSlash("https://example.org"));
+        }
     }
 }

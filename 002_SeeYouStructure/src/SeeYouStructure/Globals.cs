@@ -1274,9 +1274,9 @@ namespace SeeYouStructure
 		{
 			Char[] charray = str.ToCharArray();
 
-			for (Int32 i = 0; i < allowed.Length; i++)
+			for (Int32 i = 0; i < charray.Length; i++)
 			{
-				if (allowed.IndexOfAny(charray) < 0)
+				if (allowed.IndexOf(charray[i]) < 0)
 				{
 					return false;
 				}
@@ -2209,7 +2209,7 @@ namespace SeeYouStructure
 
 		public static string IncludeLeadingHttpTrailingSlash(string URL)
 		{
-			if (!URL.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase))
+			if (!URL.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) && !URL.StartsWith("https://", StringComparison.CurrentCultureIgnoreCase))
 			{
 				URL = "http://" + URL;
 			}
