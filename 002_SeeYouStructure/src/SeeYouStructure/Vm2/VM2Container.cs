@@ -240,6 +240,7 @@ namespace SeeYouStructure.Vm2 {
             }
             if (Items.Count > 0 && Layers.Contains(PaintItems.Town) && km <= Options.ScaleLabel)
                 Items[0].PaintLabels(g, brush, kx, ky, TopLeft, BottomRight);
+            brush.Dispose();
         }
     }
 }

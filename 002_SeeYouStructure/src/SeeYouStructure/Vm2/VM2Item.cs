@@ -826,7 +826,7 @@ namespace SeeYouStructure.Vm2
                                 {
                                     Parent.Pts2Draw = new System.Drawing.Point[Parent.Skip[j + 1] - Parent.Skip[j] + 1];
                                     Array.Copy(Parent.Pts, Parent.Skip[j], Parent.Pts2Draw, 0, Parent.Skip[j + 1] - Parent.Skip[j] + 1);
-                                    g.DrawLines(new System.Drawing.Pen(brush), Parent.Pts2Draw);
+                                    using (System.Drawing.Pen pen = new System.Drawing.Pen(brush)) g.DrawLines(pen, Parent.Pts2Draw);
                                 }
                             }
                         }
@@ -919,7 +919,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.FillClosedCurve(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("water")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("water"))) g.FillClosedCurve(fill, Parent.Pts2Draw);
                         h = 0;
                     }
                     else if ((Item.Water[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -928,7 +928,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("water")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("water"))) g.DrawLines(pen, Parent.Pts2Draw);
                         }
                         h = 0;
                     }
@@ -967,7 +967,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 1)
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("rail")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("rail"))) g.DrawLines(pen, Parent.Pts2Draw);
                         h = 0;
                     }
                 }
@@ -1005,7 +1005,7 @@ namespace SeeYouStructure.Vm2
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                             if (h > 1)
-                                g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("highway")), Parent.Pts2Draw);
+                                using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("highway"))) g.DrawLines(pen, Parent.Pts2Draw);
                             h=0;
                         }
                         if ((Item.Road[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1015,7 +1015,7 @@ namespace SeeYouStructure.Vm2
                                 Parent.Pts2Draw = new System.Drawing.Point[h];
                                 Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                                 if (h > 1)
-                                    g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("road")), Parent.Pts2Draw);
+                                    using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("road"))) g.DrawLines(pen, Parent.Pts2Draw);
                             }
                             h=0;
                         }
@@ -1060,7 +1060,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("town")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("town"))) g.FillPolygon(fill, Parent.Pts2Draw);
                         Parent.Skip[Skipy] = h;
                         for (j = 0; j < Skipy; j++)
                         {
@@ -1069,7 +1069,7 @@ namespace SeeYouStructure.Vm2
                                 Parent.Pts2Draw = new System.Drawing.Point[h];
                                 Array.Copy(Parent.Pts, Parent.Skip[j], Parent.Pts2Draw, 0, Parent.Skip[j + 1] - Parent.Skip[j]);
                                 if (h > 2)
-                                    g.DrawPolygon(new System.Drawing.Pen(Parent.OsmScheme.Get("town")), Parent.Pts2Draw);
+                                    using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("town"))) g.DrawPolygon(pen, Parent.Pts2Draw);
                             }
                         }
                         h = 0;
@@ -1078,7 +1078,7 @@ namespace SeeYouStructure.Vm2
                     else if ((Item.Town[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
                     {
                         if ((Parent.Pts[0].X < 8192) && (Parent.Pts[0].Y < 8192))
-                            g.FillEllipse(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("town")), Parent.Pts[0].X - tSize / 2, Parent.Pts[0].Y - tSize / 2, tSize, tSize);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("town"))) g.FillEllipse(fill, Parent.Pts[0].X - tSize / 2, Parent.Pts[0].Y - tSize / 2, tSize, tSize);
                         h = 0;
                     }
                 }
@@ -1098,11 +1098,11 @@ namespace SeeYouStructure.Vm2
         /// <param name="BottomRight"></param>
         public void PaintLabels(System.Drawing.Graphics g, System.Drawing.SolidBrush brush, double kx, double ky, IFix TopLeft, IFix BottomRight)
         {
-            System.Drawing.Font LabelFont = new System.Drawing.Font("Verdana", (float)(-ky / 20000));
-
+            brush.Color = System.Drawing.Color.Black;
+            using (System.Drawing.Font LabelFont = new System.Drawing.Font("Verdana", (float)(-ky / 20000)))
             foreach (VM2Label l in Parent.Labels)
                 if ((TopLeft.Longitude < l.lo) && (BottomRight.Longitude > l.lo) && (TopLeft.Latitude > l.la) && (BottomRight.Latitude < l.la) && (((Parent.IsoMask | 1) & l.flag) > 0))
-                    g.DrawString(l.Name, LabelFont, new System.Drawing.SolidBrush(System.Drawing.Color.Black), (float)((l.lo - TopLeft.Longitude) * kx), -(float)((TopLeft.Latitude - l.la) * ky));
+                    g.DrawString(l.Name, LabelFont, brush, (float)((l.lo - TopLeft.Longitude) * kx), -(float)((TopLeft.Latitude - l.la) * ky));
         }
 
 
@@ -1139,7 +1139,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("forest")),Parent.Pts2Draw); 
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("forest"))) g.FillPolygon(fill, Parent.Pts2Draw); 
                         }
                         h=0;
                     }
@@ -1149,7 +1149,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("forest")), Parent.Pts2Draw); 
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("forest"))) g.DrawLines(pen, Parent.Pts2Draw); 
                         }
                         h=0;
                     }
@@ -1158,7 +1158,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("forest")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("forest"))) g.FillPolygon(fill, Parent.Pts2Draw);
                         h=0;
                     }
                     else if ((Item.Forest[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1167,7 +1167,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("forest")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("forest"))) g.DrawLines(pen, Parent.Pts2Draw);
                         }
                         h=0;
                     }
@@ -1204,7 +1204,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("grassfield")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("grassfield"))) g.FillPolygon(fill, Parent.Pts2Draw);
                         h = 0;
                     }
                     else if ((Item.Flatland[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1213,7 +1213,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("farmfield")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("farmfield"))) g.FillPolygon(fill, Parent.Pts2Draw);
                         }
                         h = 0;
                     }
@@ -1250,7 +1250,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("minor road")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("minor road"))) g.DrawLines(pen, Parent.Pts2Draw);
                         h = 0;
                     }
                     else if ((Item.MinorRoad[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1259,7 +1259,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("street")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("street"))) g.DrawLines(pen, Parent.Pts2Draw);
                         }
                         h = 0;
                     }
@@ -1296,7 +1296,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("water")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("water"))) g.FillPolygon(fill, Parent.Pts2Draw);
                         h = 0;
                     }
                     else if ((Item.MinorWater[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1305,7 +1305,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("water")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("water"))) g.DrawLines(pen, Parent.Pts2Draw);
                         }
                         h = 0;
                     }
@@ -1342,7 +1342,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("power")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("power"))) g.DrawLines(pen, Parent.Pts2Draw);
                         h = 0;
                     }
                     else if ((Item.Power[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1351,7 +1351,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("power")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("power"))) g.DrawLines(pen, Parent.Pts2Draw);
                         }
                         h = 0;
                     }
@@ -1388,7 +1388,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("glacier")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("glacier"))) g.FillPolygon(fill, Parent.Pts2Draw);
                         h = 0;
                     }
                     else if ((Item.Glacier[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1397,7 +1397,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.FillPolygon(new System.Drawing.SolidBrush(Parent.OsmScheme.Get("glacier")), Parent.Pts2Draw);
+                            using (System.Drawing.SolidBrush fill = new System.Drawing.SolidBrush(Parent.OsmScheme.Get("glacier"))) g.FillPolygon(fill, Parent.Pts2Draw);
                         }
                         h = 0;
                     }
@@ -1435,7 +1435,7 @@ namespace SeeYouStructure.Vm2
                         Parent.Pts2Draw = new System.Drawing.Point[h];
                         Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
                         if (h > 2)
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("aeroway")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("aeroway"))) g.DrawLines(pen, Parent.Pts2Draw);
                         h = 0;
                     }
                     else if ((Item.Track[i].flag & Flags.FLAG_ENDPOLYLINE) == Flags.FLAG_ENDPOLYLINE)
@@ -1444,7 +1444,7 @@ namespace SeeYouStructure.Vm2
                         {
                             Parent.Pts2Draw = new System.Drawing.Point[h];
                             Array.Copy(Parent.Pts, 0, Parent.Pts2Draw, 0, h);
-                            g.DrawLines(new System.Drawing.Pen(Parent.OsmScheme.Get("raceway")), Parent.Pts2Draw);
+                            using (System.Drawing.Pen pen = new System.Drawing.Pen(Parent.OsmScheme.Get("raceway"))) g.DrawLines(pen, Parent.Pts2Draw);
                         }
                         h = 0;
                     }
