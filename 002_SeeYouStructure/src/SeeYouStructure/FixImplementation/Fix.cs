@@ -256,6 +256,7 @@ namespace SeeYouStructure.FixImplementation
             if (fix is IFixCU)
             {
                 IFixCU newFix = fix as IFixCU;
+                    SIU = newFix.SIU;
                     GSP = newFix.GSP;
                     TAS = newFix.TAS;
                     TRK = newFix.TRK;
@@ -800,7 +801,9 @@ namespace SeeYouStructure.FixImplementation
                 RunwayWidth = newWp.RunwayWidth;
                 AirportFrequency = newWp.AirportFrequency;
                 Description = newWp.Description;
-                Other = newWp.Other;
+                UserData = newWp.UserData;
+                Pictures = newWp.Pictures;
+                Other = new List<string>(newWp.Other);
             }
         }
 
