@@ -24,11 +24,11 @@ namespace SeeYouStructure.Tests
         }
 
         [Fact]
-        public void Load_ParsesPolarsWithSinkBestGlideAndMinimumSink()
+        public void Load_ParsesPolarsWithSinkBestGlideAndMinimumSink_SkippingUnreadableAndBlankLines()
         {
             PolarContainer polars = PolarContainer.Get;
             polars.Load(new MemoryStream(Encoding.ASCII.GetBytes(
-                "LS 8,32kg/m2,75km/h,1.64,-2.47,1.43\r\nASW 28,29kg/m2,72km/h,1.39,-1.86,1.10\r\n")));
+                "LS 8,32kg/m2,75km/h,1.64,-2.47,1.43\r\nClub,30,20,1.71,-2.43,x\r\n\r\nASW 28,29kg/m2,72km/h,1.39,-1.86,1.10\r\n")));
 
             Assert.Equal(new[] { "LS 8", "ASW 28" }, polars.Select(p => p.Name));
             IPolar ls8 = polars[0];
@@ -43,6 +43,7 @@ namespace SeeYouStructure.Tests
             Assert.Equal(scan[0], ls8.EMax, 2);
             Assert.Equal(scan[1], ls8.WMin, 4);
             Assert.Equal(Scan(polars[1])[0], polars[1].EMax, 2);
+            Assert.Equal(2, polars.Add(new Polar("A", 1.71, -2.43, 1.46, 21, 30)));    // the new polar's index
         }
 
         [Fact]
@@ -51,16 +52,6 @@ namespace SeeYouStructure.Tests
             IPolar polar = new Polar();
             Assert.True(polar.LoadFromString("Club,30,20,1.71,-2.43,1.46"));
             Assert.False(polar.LoadFromString("Club,30,20,1.71,-2.43,x"));
-        }
-
-        [Fact]
-        public void Load_SkipsUnreadableAndBlankLinesAndAddGivesTheIndex()
-        {
-            PolarContainer polars = PolarContainer.Get;
-            polars.Load(new MemoryStream(Encoding.ASCII.GetBytes(
-                "LS 8,32kg/m2,75km/h,1.64,-2.47,1.43\r\nClub,30,20,1.71,-2.43,x\r\n\r\nASW 28,29kg/m2,72km/h,1.39,-1.86,1.10\r\n")));
-            Assert.Equal(new[] { "LS 8", "ASW 28" }, polars.Select(p => p.Name));
-            Assert.Equal(2, polars.Add(new Polar("A", 1.71, -2.43, 1.46, 21, 30)));
         }
 
         [Fact]
